@@ -1,0 +1,75 @@
+using System;
+using GalsaNia.BW.Game.Core.Debug;
+using GalsaNia.BW.Game.Core.Dialogs;
+using GalsaNia.BW.Game.Core.Resources;
+
+namespace GalsaNia.BW.Game.Core.Dialogs
+{
+	/// <summary>
+	/// Keeps at most one running dialog and reports when it starts and stops.
+	/// </summary>
+	public class DialogManager
+	{
+		public event EventHandler<DialogEventArgs> DialogStarted;
+		public event EventHandler<DialogEventArgs> DialogStopped;
+
+		public readonly DialogRepository Repository;
+
+		public Dialog CurrentDialog
+		{
+			get; private set;
+		}
+
+		public DialogManager()
+		{
+			Repository = new DialogRepository();
+		}
+
+		public void StartDialog(string name)
+		{
+			var dialog = Repository.GetDialog(name);
+			// Dialogs that are unknown, already running or exhausted are ignored without raising
+			// any event.
+			if (dialog == null || dialog == CurrentDialog || dialog.Exhausted)
+			{
+				return;
+			}
+			else
+			{
+				if (CurrentDialog != null)
+				{
+					// The running dialog is stopped first, so listeners get the stop event before
+					// the start event of the new one.
+					StopDialog();
+				}
+
+				CurrentDialog = dialog;
+				CurrentDialog.Start();
+
+				FireDialogStarted();
+			}
+		}
+
+		/// <summary>
+		/// CurrentDialog is not cleared, so the stop event still carries the dialog, and starting
+		/// that same dialog again is ignored.
+		/// </summary>
+		public void StopDialog()
+		{
+			CurrentDialog.Stop();
+			FireDialogStopped();
+		}
+
+		private void FireDialogStopped()
+		{
+			if (DialogStopped != null)
+				DialogStopped(this, new DialogEventArgs(CurrentDialog));
+		}
+
+		private void FireDialogStarted()
+		{
+			if (DialogStarted != null)
+				DialogStarted(this, new DialogEventArgs(CurrentDialog));
+		}
+	}
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace GalsaNia.BW.Game.Core.Maps
+{
+	/// <summary>
+	/// Campaign progress flags for one node.
+	/// </summary>
+	public class CampaignNode
+	{
+		public int NodeId { get; set; }
+		public bool Done { get; set; }
+		public bool Unlocked { get; set; }
+	}
+
+	public class CampaignMap : CampaignNode
+	{
+		public int MissionNumber { get; set; }
+		public Guid MapGuid { get; set; }
+	}
+}

@@ -1,0 +1,24 @@
+using System;
+using GalsaNia.BW.Game.Core.Resources;
+
+namespace GalsaNia.BW.Game.Core.Orders
+{
+    public class OrderFactory
+    {
+
+        public static Order DeserializeOrder(IGraphSerializer orderNode)
+        {
+            string orderType = orderNode.GetAttribute("type", "");
+            Type type = Type.GetType(orderType);
+            Order order = Activator.CreateInstance(type) as Order;
+            order.Deserialize(orderNode);
+            return order;
+        }
+
+        public static void SerializeOrder(Order order, IGraphSerializer orderNode)
+        {
+            orderNode.SetAttribute("type", order.GetType());
+            order.Serialize(orderNode);
+        }
+    }
+}

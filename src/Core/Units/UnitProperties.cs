@@ -1,0 +1,9 @@
+namespace GalsaNia.BW.Game.Core.Units
+{
+	/// <summary>
+	/// Unit properties.
+	/// </summary>
+	public class UnitProperties
+	{
+	}
+}

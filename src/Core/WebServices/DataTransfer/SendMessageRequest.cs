@@ -1,0 +1,13 @@
+namespace GalsaNia.BW.Game.Core.WebServices.DataTransfer
+{
+    public class SendMessageRequest
+    {
+        public int userId { get; set; }
+
+        public string receiverName { get; set; }
+
+        public string message { get; set; }
+
+        public int lastMessage { get; set; }
+    }
+}

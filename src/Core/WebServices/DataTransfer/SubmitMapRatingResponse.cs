@@ -1,0 +1,7 @@
+namespace GalsaNia.BW.Game.Core.WebServices.DataTransfer
+{
+    public class SubmitMapRatingResponse
+    {
+        public bool result;
+    }
+}
