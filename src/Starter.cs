@@ -11,7 +11,6 @@ using GalsaNia.BW.Game.Core.Utils;
 using GalsaNia.BW.Game.Core.Input;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Components;
-using GalsaNia.BW.Game.Core.Loading;
 using GalsaNia.BW.Game.Unity;
 using GalsaNia.BW.Game.Unity.Components;
 using GalsaNia.BW.Game.Core.Maps;
@@ -180,6 +179,7 @@ namespace GalsaNia.BW.Game
             switch (e.level)
             {
                 case LogLevel.Trace:
+                case LogLevel.Debug:
                 case LogLevel.Log:
                     Debug.Log(prefix + e.message);
                     break;
@@ -265,7 +265,7 @@ namespace GalsaNia.BW.Game
             Unit unit = e.Unit;
             if (unit != null)
             {
-                if (_app.Game.Processor.CurrentPlayer.Team == unit.Team && _app.Game.Processor.CurrentPlayer.PlayerType == PlayerType.LocalPlayer)
+                if (_app.Game.Processor.CurrentPlayer.Team == unit.Team && _app.Game.Processor.CurrentPlayer.PlayerType == Core.Game.PlayerType.LocalHuman)
                 {
                     _app.Input.startInputMode(new MoveUnitInputMode(unit, _app.Game.Units, _app.Game.Map));
                 }

@@ -1,4 +1,3 @@
-using GalsaNia.BW.Game.Core.Resources.Deserialization;
 
 namespace GalsaNia.BW.Game.Core
 {

@@ -4,17 +4,17 @@ using System;
 namespace Pixelpracht.Geometry2D
 {
 	/// <summary>
-	/// An axis-aligned rectangle of grid cells. Left, Top, Right and Bottom are all inclusive,
+	/// An axis-aligned rectangle over grid cells. Left, Top, Right and Bottom are all inclusive,
 	/// so (x, y, 0, 0) covers one cell.
 	/// </summary>
 	public struct Rectangle2D
 	{
-		public int X;
-		public int Y;
-		public int Width;
-		public int Height;
+		public double X;
+		public double Y;
+		public double Width;
+		public double Height;
 
-		public Rectangle2D(int x, int y, int width, int height)
+		public Rectangle2D(double x, double y, double width, double height)
 		{
 			X = x;
 			Y = y;
@@ -22,16 +22,16 @@ namespace Pixelpracht.Geometry2D
 			Height = height;
 		}
 
-		public int Left { get { return X; } }
-		public int Top { get { return Y; } }
-		public int Right { get { return X + Width; } }
-		public int Bottom { get { return Y + Height; } }
-		public int Area { get { return (Width + 1) * (Height + 1); } }
+		public double Left { get { return X; } }
+		public double Top { get { return Y; } }
+		public double Right { get { return X + Width; } }
+		public double Bottom { get { return Y + Height; } }
+		public double Area { get { return (Width + 1) * (Height + 1); } }
 
 		/// <summary>
 		/// Grows the rectangle to hold the cell.
 		/// </summary>
-		public void Add(int x, int y)
+		public void Add(double x, double y)
 		{
 			SetBounds(Math.Min(Left, x), Math.Min(Top, y), Math.Max(Right, x), Math.Max(Bottom, y));
 		}
@@ -47,7 +47,7 @@ namespace Pixelpracht.Geometry2D
 		/// <summary>
 		/// Clips the rectangle to the given inclusive bounds.
 		/// </summary>
-		public void Constrain(int minX, int minY, int maxX, int maxY)
+		public void Constrain(double minX, double minY, double maxX, double maxY)
 		{
 			SetBounds(Math.Max(Left, minX), Math.Max(Top, minY), Math.Min(Right, maxX), Math.Min(Bottom, maxY));
 		}
@@ -63,17 +63,17 @@ namespace Pixelpracht.Geometry2D
 		/// <summary>
 		/// Moves each side outwards by the margin; a negative margin shrinks.
 		/// </summary>
-		public void ApplyMargin(int dx, int dy)
+		public void ApplyMargin(double dx, double dy)
 		{
 			SetBounds(Left - dx, Top - dy, Right + dx, Bottom + dy);
 		}
 
-		public bool Contains(int x, int y)
+		public bool Contains(double x, double y)
 		{
 			return x >= Left && x <= Right && y >= Top && y <= Bottom;
 		}
 
-		private void SetBounds(int left, int top, int right, int bottom)
+		private void SetBounds(double left, double top, double right, double bottom)
 		{
 			X = left;
 			Y = top;

@@ -186,6 +186,8 @@ namespace UnityEngine
 			return Euler(pitch, yaw, 0);
 		}
 
+		public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
+
 		public static Quaternion FromToRotation(Vector3 from, Vector3 to)
 		{
 			Vector3 axis = Vector3.Cross(from, to);
@@ -295,6 +297,8 @@ namespace UnityEngine
 			m[2, 3] = pos.z;
 			return m;
 		}
+
+		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
 		public Vector3 MultiplyPoint(Vector3 p) { return MultiplyPoint3x4(p); }
 		public Vector3 MultiplyPoint3x4(Vector3 p) { return MultiplyVector(p) + new Vector3(this[0, 3], this[1, 3], this[2, 3]); }

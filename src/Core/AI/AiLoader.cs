@@ -1,11 +1,6 @@
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.Resources;
-using GalsaNia.BW.Game.Core.Map.Event;
-using GalsaNia.BW.Game.Core.Resources.CebitBridge;
-using GalsaNia.BW.Game.Core.Loader;
 using GalsaNia.BW.Game.Core.Utils;
-using GalsaNia.BW.Game.Core.Map;
-using GalsaNia.BW.Game.Core.Dialog;
 
 namespace GalsaNia.BW.Game.Core.AI
 {

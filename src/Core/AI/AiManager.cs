@@ -34,6 +34,7 @@ namespace GalsaNia.BW.Game.Core.AI
 			_eventFeed.Add(new UnitReceivedHandler(this));
 			_eventFeed.Add(new UnitLevelUpHandler(this, _game.Random));
 			_eventFeed.Add(new WakeOnAttackHandler(this));
+			_eventFeed.Add(new UpdateSquadDistributionAfterMoveOrder(this));
 		}
 
 		private void OnMissionEnded(object sender, MissionEndEventArgs e)

@@ -3,13 +3,10 @@ using GalsaNia.BW.Game.Core.AI.Intel;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.AI.Behavior.Activities;
 using GalsaNia.BW.Game.Core.AI.Behavior.Conditions;
-using GalsaNia.BW.Game.Core.AI.Behavior.Tasks;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.AI.Behavior;
-using GalsaNia.BW.Game.Core.AI.Intel.FieldScore;
 
 using Selector = GalsaNia.BW.Game.Core.AI.Behavior.SelectorNode;
-using Sequence = GalsaNia.BW.Game.Core.AI.Behavior.SequenceNode;
 using Weights = GalsaNia.BW.Game.Core.AI.Intel.FieldScore.Weights;
 
 namespace GalsaNia.BW.Game.Core.AI {

@@ -29,9 +29,9 @@ namespace GalsaNia.BW.Game.Core.AI
 
 		public void Add(FeedListener listener)
 		{
-			// Detaches the listener from its previous feed first. With Feed null nothing is
-			// removed, so adding the same listener twice lists it twice.
+			// Detaches the listener from its previous feed first, so a listener is listed once.
 			listener.StopListening();
+			listener.Feed = this as GameEventFeed;
 			_listeners.Add(listener);
 		}
 

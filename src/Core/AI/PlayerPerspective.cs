@@ -86,13 +86,14 @@ namespace GalsaNia.BW.Game.Core.AI
 		{
 			// The potential field is built from the center hex outward; nodes it cannot reach
 			// never appear in the traversal.
-			var endNode = NavLayer.ComputePotentialField( centerHex, costProvider, 42, false );
-			// The start node is the only one without a predecessor, so this drops the center hex
-			// itself from the result.
-			var allNodes = endNode.Traverse().Where( navNode => navNode.Previous != null );
+			var navigation = Game.Map.Navigation;
+			navigation.Flood( centerHex, costProvider );
+			// The start node is the only reached one without a predecessor, so this drops the
+			// center hex itself from the result.
+			var allNodes = navigation.Values.Where( navNode => navNode != null && navNode.Previous != null ).ToList();
 			foreach( var node in allNodes )
 			{
-				var value = new FieldValue( node.HexNode, node.MinDist );
+				var value = new FieldValue { Field = node.Field, Value = node.CombinedCost };
 				yield return value;
 			}
 		}

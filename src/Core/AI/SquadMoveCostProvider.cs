@@ -4,7 +4,6 @@ using System.Linq;
 
 using GalsaNia.BW.Game.Core.Layers;
 using GalsaNia.BW.Game.Core.Maps;
-using GalsaNia.BW.Game.Core.Units.Definitions;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Utils;
 using GalsaNia.BW.Game.Core.Units;
@@ -17,7 +16,7 @@ namespace GalsaNia.BW.Game.Core.AI
 	public class SquadMoveCostProvider: INavNodeCostProvider
 	{
         private Squad _squad;
-        private Maps.Map _map;
+        private Map _map;
         
         /// <summary>
         /// MovecostField-ID zu MovementFactor

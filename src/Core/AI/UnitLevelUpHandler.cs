@@ -1,6 +1,5 @@
 using GalsaNia.BW.Game.Core.Missions;
 using GalsaNia.BW.Game.Core.Orders;
-using GalsaNia.BW.Game.Core.Primitives.Events;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Utils;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GalsaNia.BW.Game.Core.AI.Behavior;
 using GalsaNia.BW.Game.Core.Orders;
 using System.Linq;
-using GalsaNia.BW.Game.Core.Teams;
 using GalsaNia.BW.Game.Core.Units;
 
 namespace GalsaNia.BW.Game.Core.AI

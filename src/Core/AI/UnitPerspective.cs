@@ -7,7 +7,6 @@ using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Units.Weapons;
 using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.AI.Intel;
-using GalsaNia.BW.Game.Core.Players;
 using Action = GalsaNia.BW.Game.Core.Units.Action;
 using InteractionType = GalsaNia.BW.Game.Core.Units.Weapons.Tool.InteractionType;
 
@@ -436,7 +435,7 @@ namespace GalsaNia.BW.Game.Core.AI
 			}
 		}
 
-		public bool VerifyActionsAvailable(ActionType[] _requiredActions)
+		public bool VerifyActionsAvailable(params ActionType[] _requiredActions)
 		{
 			// Each required action uses up one matching action, or a Joker if none matches, so two
 			// needs of the same type need two actions.

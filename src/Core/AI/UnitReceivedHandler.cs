@@ -2,7 +2,6 @@ using GalsaNia.BW.Game.Core.AI.Behavior;
 using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.Missions;
 using System.Linq;
-using GalsaNia.BW.Game.Core.Teams;
 using GalsaNia.BW.Game.Core.Units;
 
 namespace GalsaNia.BW.Game.Core.AI

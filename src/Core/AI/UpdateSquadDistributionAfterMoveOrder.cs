@@ -2,7 +2,6 @@ using System.Linq;
 using GalsaNia.BW.Game.Core.AI.Behavior;
 using GalsaNia.BW.Game.Core.Missions;
 using GalsaNia.BW.Game.Core.Orders;
-using GalsaNia.BW.Game.Core.Primitives.Events;
 
 namespace GalsaNia.BW.Game.Core.AI
 {

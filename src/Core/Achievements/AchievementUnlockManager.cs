@@ -7,6 +7,7 @@ using GalsaNia.BW.Game.Core.Utils;
 using GalsaNia.BW.Game.Core.Maps;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.WebServices.DataTransfer;
+using UnitEventArgs = GalsaNia.BW.Game.Core.Units.UnitEventArgs;
 
 #endregion
 

@@ -2,7 +2,6 @@ using System;
 using GalsaNia.BW.Game.Core.Triggers;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.AI;
-using GalsaNia.BW.Game.Core.Globalization;
 using GalsaNia.BW.Game.Core.Resources.Serialization;
 using GalsaNia.BW.Game.Core.Resources;
 using Action = GalsaNia.BW.Game.Core.Triggers.Action;

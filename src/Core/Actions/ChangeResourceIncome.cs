@@ -5,7 +5,6 @@ using GalsaNia.BW.Game.Core.Resources.Serialization;
 using GalsaNia.BW.Game.Core.Triggers;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Orders;
-using GalsaNia.BW.Game.Core.Shops;
 using Action = GalsaNia.BW.Game.Core.Triggers.Action;
 
 namespace GalsaNia.BW.Game.Core.Actions

@@ -7,7 +7,7 @@ using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Filter;
 using GalsaNia.BW.Game.Core.Utils;
 using System.Linq;
-using GalsaNia.BW.Game.Core.Map.Event;
+using Action = GalsaNia.BW.Game.Core.Triggers.Action;
 
 namespace GalsaNia.BW.Game.Core.Actions
 {

@@ -5,6 +5,7 @@ using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Layers;
 using GalsaNia.BW.Game.Core.Game;
+using Action = GalsaNia.BW.Game.Core.Triggers.Action;
 
 namespace GalsaNia.BW.Game.Core.Actions {
     public class EndBasicTutorial : Action {

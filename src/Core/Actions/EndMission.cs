@@ -12,6 +12,7 @@ namespace GalsaNia.BW.Game.Core.Actions
 	using Pixelpracht.Geometry2D;
 
 	using UnityEngine;
+	using Action = GalsaNia.BW.Game.Core.Triggers.Action;
 
 	/// <summary>
 	/// Action that ends the mission for Team, as a success or as a failure.

@@ -1,12 +1,11 @@
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.Map.Event;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Resources.Serialization;
 using GalsaNia.BW.Game.Core.Triggers;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Filter;
 using GalsaNia.BW.Game.Core.Utils;
-using GalsaNia.BW.Game.Core.Map;
+using Action = GalsaNia.BW.Game.Core.Triggers.Action;
 
 namespace GalsaNia.BW.Game.Core.Actions
 {

@@ -3,6 +3,7 @@ using GalsaNia.BW.Game.Core.Triggers;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Resources.Serialization;
+using Action = GalsaNia.BW.Game.Core.Triggers.Action;
 
 namespace GalsaNia.BW.Game.Core.Actions
 {
@@ -59,8 +60,8 @@ namespace GalsaNia.BW.Game.Core.Actions
             return new HealUnit()
             {
                 Amount = serializer.GetAttribute<float>("amount", 0f),
-                IncludeTags = TagCollection.LoadTags(serializer, "include_for"),
-                ExcludeTags = TagCollection.LoadTags(serializer, "exclude_for"),
+                IncludeTags = TagCollection.LoadTags(serializer, "include_for", false),
+                ExcludeTags = TagCollection.LoadTags(serializer, "exclude_for", false),
                 RemoveOnExecute = serializer.GetAttribute<bool>("removeonexecute",false)
             };
         }
@@ -76,9 +77,9 @@ namespace GalsaNia.BW.Game.Core.Actions
                 // Tag collections are written only when set, so loading them again relies on
                 // LoadTags handling the absent keys.
                 if (action.IncludeTags != null)
-                    action.IncludeTags.SaveTags(serializer, "include_for");
+                    action.IncludeTags.SaveTags(serializer, "include_for", false);
                 if (action.ExcludeTags != null)
-                    action.ExcludeTags.SaveTags(serializer, "exclude_for");
+                    action.ExcludeTags.SaveTags(serializer, "exclude_for", false);
                 return true;
             }
 

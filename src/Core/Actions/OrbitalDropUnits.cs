@@ -57,7 +57,7 @@ namespace GalsaNia.BW.Game.Core.Actions
                 if (count >= units.Count) break;
                 var unit = units[count];
                 var movement = unit.Modules.FindFirst<MovementModule>();
-                var legal = movement.IsLegalHex(hex);
+                var legal = movement.IsLegalHex(hex, false);
                 if (!legal) continue;
 
                 // Dropped units always face north.

@@ -1,16 +1,12 @@
-using GalsaNia.BW.Game.Core.Rules.Area.Filter;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.Missions.Abilities;
-using GalsaNia.BW.Game.Core.Rules;
-using GalsaNia.BW.Game.Core.Rules.Area;
 using GalsaNia.BW.Game.Core.Triggers;
 using GalsaNia.BW.Game.Core.Units;
-using GalsaNia.BW.Game.Core.Units.AI;
-using GalsaNia.BW.Game.Core.Util;
 using System;
 using System.Collections.Generic;
 using GalsaNia.BW.Game.Core.Units.Filter;
 using System.Linq;
+using Action = GalsaNia.BW.Game.Core.Triggers.Action;
 
 namespace GalsaNia.BW.Game.Core.Actions
 {

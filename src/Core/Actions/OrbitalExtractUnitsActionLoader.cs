@@ -1,13 +1,10 @@
-using GalsaNia.BW.Game.Core.Rules;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Resources.Serialization;
 using GalsaNia.BW.Game.Core.Triggers;
 using GalsaNia.BW.Game.Core.Resources;
-using GalsaNia.BW.Game.Core.Util;
 using System.Linq;
-using GalsaNia.BW.Game.Core.Rules.Area.Filter;
 using GalsaNia.BW.Game.Core.Units.Filter;
-using GalsaNia.BW.Game.Core.Rules.Area;
+using Action = GalsaNia.BW.Game.Core.Triggers.Action;
 
 namespace GalsaNia.BW.Game.Core.Actions
 {

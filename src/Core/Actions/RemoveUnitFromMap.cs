@@ -1,4 +1,3 @@
-using GalsaNia.BW.Game.Core.Expressions;
 using GalsaNia.BW.Game.Core.Triggers;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.MapObjects;

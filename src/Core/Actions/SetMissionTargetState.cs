@@ -5,6 +5,7 @@ using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Resources.Serialization;
 using GalsaNia.BW.Game.Core.Missions;
 using GalsaNia.BW.Game.Core.Game;
+using Action = GalsaNia.BW.Game.Core.Triggers.Action;
 
 namespace GalsaNia.BW.Game.Core.Actions
 {

@@ -1,6 +1,4 @@
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.Grid;
-using GalsaNia.BW.Game.Core.Lifter;
 using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Resources.Serialization;
@@ -8,8 +6,6 @@ using GalsaNia.BW.Game.Core.Triggers;
 using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.BW.Game.Core.Units;
-using GalsaNia.BW.Game.Core.Squads;
-using GalsaNia.BW.Game.Core.Weapons;
 using GalsaNia.BW.Game.Core.AI;
 using System;
 

@@ -1,7 +1,5 @@
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.Players;
 using GalsaNia.BW.Game.Core.Triggers;
-using GalsaNia.BW.Game.Core.Annotations;
 using GalsaNia.BW.Game.Core.MapObjects;
 using GalsaNia.BW.Game.Core.Utils;
 

@@ -65,13 +65,13 @@ namespace GalsaNia.BW.Game.Core.Actions
 				return;
 			}
 
-			Hex nextUnfrozenField;
+			Hex nextUnfrozenField = new Hex();
 
 			// The unit goes to the closest placeable field found from Field, which may differ from
 			// Field itself.
 			if (!movementModule.FindClosestPlaceableField(Field, 10,
 				NavLayer.FieldOccupationFlags.NONE,
-				out nextUnfrozenField))
+				ref nextUnfrozenField))
 			{
 				return;
 			}
@@ -79,7 +79,7 @@ namespace GalsaNia.BW.Game.Core.Actions
 			unit.AddToMap(_map, nextUnfrozenField, Direction);
 			// Turn start runs after placing the unit, then all its actions are used, so it starts
 			// with its actions spent.
-			unit.TurnStarted(unit.OwnerPlayer);
+			unit.TurnStarted(unit.OwnerPlayer, false);
 
 			var actionModule = unit.Modules.FindFirst<ActionModule>();
 

@@ -111,7 +111,7 @@ namespace GalsaNia.BW.Game.Core.Dialogs
             //so we have to schedule it ourselves.
             if (_currentNode != null && _currentNode.OnLeaveActions != null)
             {
-                _currentNode.OnLeaveActions.ExecuteAll();
+                _currentNode.OnLeaveActions.ExecuteAll(new Triggers.Implementation.EventContext());
             }
             _currentNode = null;
         }
@@ -124,11 +124,11 @@ namespace GalsaNia.BW.Game.Core.Dialogs
         {
             if (_currentNode != null && _currentNode.OnLeaveActions != null)
             {
-                _currentNode.OnLeaveActions.ExecuteAll();
+                _currentNode.OnLeaveActions.ExecuteAll(new Triggers.Implementation.EventContext());
             }
             if (transition != null && transition.Actions != null)
             {
-                transition.Actions.ExecuteAll();
+                transition.Actions.ExecuteAll(new Triggers.Implementation.EventContext());
             }
             if (String.IsNullOrEmpty(targetNodeName))
             {
@@ -140,7 +140,7 @@ namespace GalsaNia.BW.Game.Core.Dialogs
             _currentNode = GetNode(CurrentNodeName);
             if (_currentNode.OnEnterActions != null)
             {
-                _currentNode.OnEnterActions.ExecuteAll();
+                _currentNode.OnEnterActions.ExecuteAll(new Triggers.Implementation.EventContext());
             }
             if (!String.IsNullOrEmpty(_currentNode.Speaker))
             {

@@ -1,5 +1,4 @@
 using System;
-using GalsaNia.BW.Game.Core.Debug;
 using GalsaNia.BW.Game.Core.Dialogs;
 using GalsaNia.BW.Game.Core.Resources;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.BW.Game.Core.Actions;
-using GalsaNia.BW.Game.Core.Debug;
+using GalsaNia.BW.Game.Core.Triggers;
 
 namespace GalsaNia.BW.Game.Core.Dialogs
 {

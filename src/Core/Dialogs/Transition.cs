@@ -1,4 +1,5 @@
 using GalsaNia.BW.Game.Core.Actions;
+using GalsaNia.BW.Game.Core.Triggers;
 
 namespace GalsaNia.BW.Game.Core.Dialogs
 {

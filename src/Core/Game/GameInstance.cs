@@ -13,7 +13,6 @@ using GalsaNia.BW.Game.Core.Triggers;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Weapons;
 using GalsaNia.BW.Game.Core.Utils;
-using Geometry2D;
 using UnityEngine;
 
 namespace GalsaNia.BW.Game.Core.Game

@@ -6,6 +6,7 @@ using GalsaNia.BW.Game.Core.Units;
 using System.Xml.Serialization;
 using GalsaNia.BW.Game.Core.Resources.Serialization;
 using GalsaNia.BW.Game.Core.Triggers;
+using UnitEventArgs = GalsaNia.BW.Game.Core.Units.UnitEventArgs;
 
 namespace GalsaNia.BW.Game.Core.Game
 {

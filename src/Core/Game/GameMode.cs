@@ -1,5 +1,4 @@
 using GalsaNia.BW.Game.Core.Utils;
-using GalsaNia.BW.Game.Core.PlayerActions;
 using GalsaNia.BW.Game.Core.Resources;
 
 namespace GalsaNia.BW.Game.Core.Game

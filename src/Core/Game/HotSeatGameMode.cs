@@ -1,5 +1,3 @@
-using GalsaNia.BW.Game.Core.Game.Datagram;
-using GalsaNia.BW.Game.Core.Teams;
 
 namespace GalsaNia.BW.Game.Core.Game
 {

@@ -143,7 +143,7 @@ namespace GalsaNia.BW.Game.Core.Game
         /// <param name="category">Category</param>
         /// <param name="defaultValue">DefaultValue</param>
         /// <returns>BooleanSetting</returns>
-        public BooleanSetting InitBool(string name, string category, bool defaultValue)
+        public BooleanSetting InitBool(string name, string category, bool defaultValue = true)
         {
             var setting = Find(name);
             if (setting != null)

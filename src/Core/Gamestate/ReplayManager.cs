@@ -51,7 +51,7 @@ namespace GalsaNia.BW.Game.Core.Gamestate
                 // reset to that id so replayed ids line up.
                 var id = _currentReplay.GetOrder(0).Id;
                 _game.Game.OrderDispatcher.Reset(id);
-                _game.StateHandler.LoadGame(_currentReplay.StartGameState);
+                _game.StateHandler.LoadGame(_currentReplay.StartGameState, _game.StateHandler.CampaignId, _game.StateHandler.CampaignNodeId, _game.StateHandler.MapGuid);
                 _playHead = 0;
                 // All orders are queued at once; the replay ends when the dispatcher reports empty
                 // after a dispatch.

@@ -4,11 +4,8 @@ using System.Linq;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.I18n;
 using GalsaNia.BW.Game.Core.Resources;
-using GalsaNia.BW.Game.Core.Resources.Initialize;
-using GalsaNia.BW.Game.Core.Tasks;
 using GalsaNia.BW.Game.Core.Triggers;
 using GalsaNia.BW.Game.Core.Utils;
-using GalsaNia.BW.Shared.Extensions;
 
 namespace GalsaNia.BW.Game.Core.Help
 {

@@ -4,7 +4,7 @@ using GalsaNia.BW.Game.Core.Layers;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Units.Weapons;
-using GalsaNia.BW.Game.Core.Units.Weapons.Tool;
+using static GalsaNia.BW.Game.Core.Units.Weapons.Tool;
 
 namespace GalsaNia.BW.Game.Core.Highlights
 {

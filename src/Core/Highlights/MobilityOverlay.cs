@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Geometry2D;
 
 namespace GalsaNia.BW.Game.Core.Highlights
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Valnevan.Drawing;
+using Pixelpracht.Drawing;
 
 namespace GalsaNia.BW.Game.Core.Highlights
 {

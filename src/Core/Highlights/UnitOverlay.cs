@@ -109,7 +109,7 @@ namespace GalsaNia.BW.Game.Core.Highlights
 			if (teamHighlightSets.ContainsKey(teamId))
 				return teamHighlightSets[teamId];
 
-			HighlightSet set = new HighlightSet(Hex.ORIGIN, HighlightType.NEUTRAL);            
+			HighlightSet set = new HighlightSet(Hex.ORIGIN, new Hex[0], HighlightType.NEUTRAL);            
 			set.color = Manager.GetUnitColor(teamId);
 			teamHighlightSets[teamId] = set;
 			return set;

@@ -68,8 +68,8 @@ namespace GalsaNia.BW.Game.Core.I18n {
             }
 
 
-            SettingsList textList = _settings.InitList("TextLang", "Game", _languageNames, firstLangName);
-            SettingsList voiceList = _settings.InitList("VoiceLang", "Game", _languageNames, firstLangName);
+            ListSetting textList = _settings.InitList("TextLang", "Game", _languageNames, firstLangName);
+            ListSetting voiceList = _settings.InitList("VoiceLang", "Game", _languageNames, firstLangName);
             
             textList.Changed += TextLangChanged;
             voiceList.Changed += VoiceLangChanged;

@@ -32,7 +32,7 @@ namespace GalsaNia.BW.Game.Core.Input
 			// Any button except accept selects the hovered hex; releasing with no hex hovered does
 			// nothing.
 			if (mouseOverHex.HasValue &&
-				button != InputManager.MouseFunction.accept)
+				button != InputManager.MouseFunction.INTERACT)
 			{
 				map.SelectHex(mouseOverHex);
 			}

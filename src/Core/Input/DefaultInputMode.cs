@@ -10,7 +10,7 @@ public class DefaultInputMode : BaseInputMode {
 	private AttackRangeOverlay _attackRangeHighlight;
 
 	public DefaultInputMode(Map map) : base(map) {
-		_attackRangeHighlight = new AttackRangeOverlay(map.Highlights);
+		_attackRangeHighlight = new AttackRangeOverlay(map.Highlights, map.Visibility);
 	}
 
 	public override void Stop() {

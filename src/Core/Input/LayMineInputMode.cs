@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GalsaNia.BW.Game.Core.Evaluation;
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.Geometry;
 using GalsaNia.BW.Game.Core.Highlights;
-using GalsaNia.BW.Game.Core.IO;
 using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Utils;
-using GalsaNia.BW.Game.Models;
 using GalsaNia.BW.Game.Core.Actions;
-using GalsaNia.BW.Game.Core.Personalities;
 using GalsaNia.BW.Game.Core.Triggers;
 
 namespace GalsaNia.BW.Game.Core.Input

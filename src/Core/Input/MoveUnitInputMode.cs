@@ -6,6 +6,7 @@ using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Utils;
+using UnitEventArgs = GalsaNia.BW.Game.Core.Units.UnitEventArgs;
 
 /// <summary>
 /// Basic input mode for issuing a move action
@@ -75,8 +76,8 @@ public class MoveUnitInputMode : BaseInputMode {
 		_threatHighlight = new ThreatOverlay(map.Highlights);
 		_selectedUnitHighlight = new Overlay(map.Highlights);
 		_targetUnitHighlight = new Overlay(map.Highlights);
-		_attackRangeHighlight = new AttackRangeOverlay(map.Highlights);
-		_attackRangeHighlightSelf = new AttackRangeOverlay(map.Highlights);
+		_attackRangeHighlight = new AttackRangeOverlay(map.Highlights, map.Visibility);
+		_attackRangeHighlightSelf = new AttackRangeOverlay(map.Highlights, map.Visibility);
 	}
 
 	private void OnVisualizeSpecialAnimation(object sender, UnitEventArgs.SpecialAnimationEventArgs e) {
@@ -155,7 +156,7 @@ public class MoveUnitInputMode : BaseInputMode {
 			interactResult = _interaction.CanInteractWith(this.mouseOverUnit);
 		}
 		if (interactResult != null && interactResult.Possible) {
-			var tool = _interaction.Tools.FindTool(unit, this.mouseOverUnit, this.unit.Resources, Weapons.Tool.InteractionType.ANY);
+			var tool = _interaction.Tools.FindTool(unit, this.mouseOverUnit, this.unit.Resources, Units.Weapons.Tool.InteractionType.ANY);
 			if (tool != null) {
 				foundAction = actions.GetBestActionForType(tool.ActionCost);
 			}
@@ -196,7 +197,7 @@ public class MoveUnitInputMode : BaseInputMode {
 		bool continueSelection = true;
 		// Clicks are ignored while an issued order has not yet been acknowledged, so one click
 		// cannot queue two orders.
-		if (_awaitingOrderReceived == 0 && ((button & InputManager.MouseFunction.Action) > 0)) {
+		if (_awaitingOrderReceived == 0 && ((button & InputManager.MouseFunction.INTERACT) > 0)) {
 			CanInteractResult interactResult = null;
 			if (this.mouseOverUnit != null && _interaction != null) {
 				interactResult = _interaction.CanInteractWith(this.mouseOverUnit);

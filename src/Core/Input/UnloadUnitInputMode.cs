@@ -5,7 +5,6 @@ using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Utils;
-using GalsaNia.BW.Game.Core.ColorMap;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -78,7 +78,8 @@ public class NavLayer : HexMap<NavLayer.NavNode>
 		BLOCKED = 1 << 0,
 		PASSABLE_UNIT = 1 << 1,
 		CONTAINER_UNIT = 1 << 2,
-		HIDDEN_UNIT = 1 << 3
+		HIDDEN_UNIT = 1 << 3,
+		ENEMY_UNIT = 1 << 4
 	}
 
     public const int MIN_COST = 10;

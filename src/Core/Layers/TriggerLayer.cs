@@ -1,7 +1,5 @@
 using System;
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.ColorMap;
-using GalsaNia.BW.Game.Core.Debug;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Resources.Serialization;
 using GalsaNia.BW.Game.Core.Units;

@@ -8,7 +8,6 @@ using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Properties;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Actions;
-using GalsaNia.BW.Game.Core.MapObjects.Orders;
 using Action = GalsaNia.BW.Game.Core.Triggers.Action;
 
 namespace GalsaNia.BW.Game.Core.MapObjects

@@ -1,6 +1,5 @@
 using GalsaNia.BW.Game.Core.Actions;
 using GalsaNia.BW.Game.Core.Maps;
-using GalsaNia.BW.Game.Core.Orders.Code;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Resources.Serialization;
 using GalsaNia.BW.Game.Core.Units;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Actions;
+using GalsaNia.BW.Game.Core.Triggers;
 
 namespace GalsaNia.BW.Game.Core.MapObjects
 {

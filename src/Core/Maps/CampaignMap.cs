@@ -17,4 +17,14 @@ namespace GalsaNia.BW.Game.Core.Maps
 		public int MissionNumber { get; set; }
 		public Guid MapGuid { get; set; }
 	}
+
+	public class CampaignCutscene : CampaignNode
+	{
+		public string CutsceneId { get; set; }
+	}
+
+	public class CampaignVideo : CampaignNode
+	{
+		public string VideoId { get; set; }
+	}
 }

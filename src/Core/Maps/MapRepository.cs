@@ -346,7 +346,7 @@ namespace GalsaNia.BW.Game.Core.Maps
                         default:
                             break;
                     }
-                    playerDescriptor.PlayerType =  i == 0 ? PlayerType.LocalHuman : PlayerType.ClassicAi;
+                    playerDescriptor.PlayerType =  i == 0 ? PlayerType.LocalHuman : PlayerType.LocalAI;
                     descriptors.Add(playerDescriptor);
                 }
             }

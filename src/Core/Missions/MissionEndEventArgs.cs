@@ -1,4 +1,4 @@
-using GalsaNia.BW.Game.Core.Missions.Mission;
+using static GalsaNia.BW.Game.Core.Missions.Mission;
 using System;
 
 namespace GalsaNia.BW.Game.Core.Missions

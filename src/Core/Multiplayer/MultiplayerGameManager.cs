@@ -11,7 +11,6 @@ using GalsaNia.BW.Game.Core.Maps;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.Missions;
 using GalsaNia.BW.Game.Core.Resources;
-using SteamworksManaged;
 using UnityEngine;
 
 namespace GalsaNia.BW.Game.Core.Multiplayer
@@ -390,7 +389,7 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
 			foreach (OnlineGamePlayer player in response.players)
 			{
 				// Only the signed-in user's entry is local; every other entry plays remotely.
-				PlayerType type = _currentUser.userId == player.userId ? PlayerType.LocalHuman : PlayerType.OnlineHuman;
+				PlayerType type = _currentUser.userId == player.userId ? PlayerType.LocalHuman : PlayerType.Remote;
 
 				Player localPlayer = new Player(player.team, type);
 				localPlayer.Name = player.name;

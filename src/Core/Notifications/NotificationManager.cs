@@ -21,7 +21,7 @@ namespace GalsaNia.BW.Game.Core.Notifications
 		private void TurnStartedProcessor(object sender, GameProcessorEventArgs e) {
 			if (_game.Multiplayer.CurrentOnlineGame != null)
             {
-				if(e.Player.PlayerType == PlayerType.Human)
+				if(e.Player.PlayerType == PlayerType.LocalHuman)
 				{
 					SetNotification(_game.I18n.Translate("notification_yourTurn"), "turn_started");
 				}
@@ -38,7 +38,7 @@ namespace GalsaNia.BW.Game.Core.Notifications
 					string targetImportanceString;
 
 					foreach (var t in _game.Game.Mission.MissionTargets) {
-						if(t.State == Missions.MissionTarget.MissionState.Started  && t.State != Missions.MissionTarget.MissionState.Disabled && _game.Game.Processor.CurrentPlayer.Team == t.Team)
+						if(t.State == Missions.MissionTarget.MissionState.Started && _game.Game.Processor.CurrentPlayer.Team == t.Team)
 						{
 							targetImportanceString = t.IsPrimary ? _game.I18n.Translate("notification_midSentence_mission_primary") : _game.I18n.Translate("notification_midSentence_mission_secondary");
 							SetNotification(_game.I18n.Translate("notification_newGoal") + " " + targetImportanceString + ": " + t.GetStatusText( _game.I18n), "notification");
@@ -48,7 +48,7 @@ namespace GalsaNia.BW.Game.Core.Notifications
 				else
 				{
 					//normal turn start
-					if(e.Player.PlayerType == PlayerType.Human)
+					if(e.Player.PlayerType == PlayerType.LocalHuman)
 					{
 						SetNotification(_game.I18n.Translate("notification_yourTurn"), "turn_started");
 					}

@@ -1,6 +1,5 @@
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Units;
-using GalsaNia.BW.Game.Core.Units.Maps;
 using GalsaNia.BW.Game.Core.Utils;
 using System;
 using System.Collections.Generic;

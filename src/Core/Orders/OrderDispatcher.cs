@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GalsaNia.BW.Game.Core.Units.Commands;
 using GalsaNia.BW.Game.Core.Utils;
 
 namespace GalsaNia.BW.Game.Core.Orders

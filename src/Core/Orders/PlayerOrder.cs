@@ -1,7 +1,6 @@
 using System;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.GameSetup;
 
 namespace GalsaNia.BW.Game.Core.Orders
 {

@@ -1,6 +1,5 @@
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Units;
-using GalsaNia.BW.Game.Core.Units.Interaction;
 
 namespace GalsaNia.BW.Game.Core.Orders
 {

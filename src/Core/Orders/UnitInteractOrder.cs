@@ -1,5 +1,4 @@
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.Orders.Strategies;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Units;
 

@@ -1,9 +1,6 @@
 using GalsaNia.BW.Game.Core.Resources;
-using GalsaNia.BW.Game.Core.Campaigns;
 using GalsaNia.BW.Game.Core.Help;
 using GalsaNia.BW.Game.Core.News;
-using GalsaNia.BW.Game.Core.Inventory;
-using GalsaNia.BW.Game.Core.HighScore;
 
 namespace GalsaNia.BW.Game.Core.Profiles
 {

@@ -77,6 +77,8 @@ namespace GalsaNia.BW.Game.Core.Resources
 
         public void SetAttribute(string attribute, object value)
         {
+            // Enums are stored as their integer value, as XmlHelper does.
+            this._data[attribute] = value.GetType().IsEnum ? ((int)value).ToString() : value.ToString();
         }
 
     }

@@ -1,5 +1,4 @@
 using GalsaNia.BW.Game.Core.MapObjects;
-using GalsaNia.BW.Game.Core.Tiled;
 
 namespace GalsaNia.BW.Game.Core.Resources
 {

@@ -1,9 +1,7 @@
-using GalsaNia.BW.Core.Pathfinding;
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Missions;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Units.Modules;
-using GalsaNia.BW.Game.Core.WargameSettings;
 using System;
 using System.Collections.Generic;
 using System.Linq;

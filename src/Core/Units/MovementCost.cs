@@ -1,4 +1,3 @@
-using GalsaNia.BW.Game.Core.Units.Maps;
 using System.Collections.Generic;
 
 namespace GalsaNia.BW.Game.Core.Units

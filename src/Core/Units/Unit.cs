@@ -1,5 +1,5 @@
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.Layers.NavLayer;
+using static GalsaNia.BW.Game.Core.Layers.NavLayer;
 using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Units.Modules;
@@ -7,7 +7,7 @@ using GalsaNia.BW.Game.Core.Units.Modules.Interfaces;
 using GalsaNia.BW.Game.Core.Units.Properties;
 using GalsaNia.BW.Game.Core.Units.Resources;
 using GalsaNia.BW.Game.Core.Units.UnitEventArgs;
-using GalsaNia.BW.Game.Core.Units.Weapons.Tool;
+using static GalsaNia.BW.Game.Core.Units.Weapons.Tool;
 using GalsaNia.BW.Game.Core.Utils;
 using System;
 using System.Collections.Generic;

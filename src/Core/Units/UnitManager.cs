@@ -290,7 +290,7 @@ namespace GalsaNia.BW.Game.Core.Units
 			}
 			Game.Player player = _processor.CurrentPlayer;
 			UnityEngine.Debug.Log("==> Team : " + (player != null ? (object)player.Team : null));
-			if (player == null || player.PlayerType != PlayerType.HUMAN || _selectedUnit.Team != player.Team)
+			if (player == null || player.PlayerType != PlayerType.LocalHuman || _selectedUnit.Team != player.Team)
 			{
 				return;
 			}
@@ -442,7 +442,7 @@ namespace GalsaNia.BW.Game.Core.Units
 				if (enemy.Placement.IsOnMap && !enemy.IsHiddenFor(target.Team) && _map.Visibility.CurrentLayer.IsVisible(enemy.Placement.Position))
 				{
 					InteractModule im = enemy.Modules.FindFirst<InteractModule>();
-					if (im != null && im.CanAttack(target, targetPosition, useCachedPrediction: true))
+					if (im != null && im.CanAttack(target, targetPosition, considerAction: true))
 					{
 						enemies.Add(enemy);
 					}

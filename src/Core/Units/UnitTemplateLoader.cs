@@ -1,4 +1,3 @@
-using GalsaNia.BW.Core.Pathfinding;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Units.Properties;

@@ -1,6 +1,7 @@
 using GalsaNia.BW.Game.Core.Actions;
 using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.Units.Upgrades;
+using GalsaNia.BW.Game.Core.Triggers;
 
 namespace GalsaNia.BW.Game.Core.Units;
 

@@ -5,7 +5,6 @@ using GalsaNia.BW.Game.Core.Network;
 using GalsaNia.BW.Game.Core.Messaging;
 using UnityEngine;
 using GalsaNia.BW.Game.Core.Model;
-using GalsaNia.BW.Game.Core.Log;
 
 namespace GalsaNia.BW.Game.Core.WebServices
 {

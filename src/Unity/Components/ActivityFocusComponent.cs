@@ -2,8 +2,6 @@ using System.Linq;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.UnitEventArgs;
-using GalsaNia.BW.Game.Core.Units.UnitOrders.Orders;
-using GalsaNia.BW.Game.Unity.AI;
 using UnityEngine;
 
 namespace GalsaNia.BW.Game.Unity.Components

@@ -1,11 +1,7 @@
 using System;
 using GalsaNia.BW.Game.Core;
-using GalsaNia.BW.Game.Core.Units.UI;
 using UnityEngine;
-using GalsaNia.Generics;
-using GalsaNia.BW.Game.Unity.Generator;
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Unity.GameObjectHooks;
 
 namespace GalsaNia.BW.Game.Unity.Components
 {
@@ -42,7 +38,7 @@ namespace GalsaNia.BW.Game.Unity.Components
         /// </summary>
         public void ProcessorTurnStarted(object sender, GameProcessorEventArgs e)
         {
-            if (e.Player.PlayerType == PlayerType.Human)
+            if (e.Player.PlayerType == PlayerType.LocalHuman)
             {
                 _counter++;
             }

@@ -2,14 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Highlights;
-using GalsaNia.BW.Game.Core.Map;
-using GalsaNia.BW.Game.Unity.AI;
-using GalsaNia.BW.Game.Unity.Entities;
 using GalsaNia.BW.Game.Unity.Extensions;
 using GalsaNia.BW.Game.Unity.Rendering;
 using GalsaNia.BW.Game.Unity.ScriptableObjects;
 using GalsaNia.BW.Game.Unity.Terrain;
-using GalsaNia.BW.Game.Unity.Text;
 using UnityEngine;
 
 namespace GalsaNia.BW.Game.Unity.Components

@@ -6,6 +6,8 @@ using GalsaNia.BW.Game.Core.Utils;
 using GalsaNia.BW.Game.Core.MapObjects;
 using GalsaNia.BW.Game.Unity.Terrain;
 using System;
+using MapObject = GalsaNia.BW.Game.Core.MapObjects.MapObject;
+using MapObjectTemplate = GalsaNia.BW.Game.Unity.ScriptableObjects.MapObjectTemplate;
 
 namespace GalsaNia.BW.Game.Unity.Components
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GalsaNia.BW.Client.Ingame;
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Unity.Extensions;
 using GalsaNia.BW.Game.Unity.Rendering;

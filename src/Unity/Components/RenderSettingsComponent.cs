@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Unity.Core;
 using UnityEngine;
 
 namespace GalsaNia.BW.Game.Unity.Components

@@ -2,7 +2,6 @@ using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Utils;
 using GalsaNia.BW.Game.Core.Game;
 using UnityEngine;
-using GalsaNia.BW.Game.Unity.Components.Commands;
 using GalsaNia.BW.Game.Unity.Behaviours;
 
 namespace GalsaNia.BW.Game.Unity.Components

@@ -6,7 +6,6 @@ using UnityEngine;
 
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.Wrapper;
 
 using GalsaNia.BW.Game.Unity.Rendering;
 using GalsaNia.BW.Game.Unity.MathUtils;

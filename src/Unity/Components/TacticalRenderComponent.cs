@@ -6,7 +6,7 @@ using GalsaNia.BW.Game.Unity.Extensions;
 using GalsaNia.BW.Game.Unity.Rendering;
 using GalsaNia.BW.Game.Unity.ScriptableObjects;
 using GalsaNia.BW.Game.Unity.Terrain;
-using Pixelpracht.Drawing;
+using GalsaNia.BW.Game.Core.Units;
 using UnityEngine;
 
 namespace GalsaNia.BW.Game.Unity.Components
@@ -285,7 +285,7 @@ namespace GalsaNia.BW.Game.Unity.Components
             }
 
             // map object
-            foreach (MapObject mapObj in Game.MapObjects.GetMapObjects())
+            foreach (Core.MapObjects.MapObject mapObj in Game.MapObjects.GetMapObjects())
             {
                 if (!visLayer.IsVisible(mapObj.Position))
                     continue;

@@ -7,7 +7,6 @@ using GalsaNia.BW.Game.Unity.ScriptableObjects;
 using GalsaNia.BW.Game.Unity.Terrain;
 using Pixelpracht.Geometry2D;
 using UnityEngine;
-using HMUtils = Pixelpracht.Geometry2D.Utilities;
 using Region = GalsaNia.BW.Game.Unity.Rendering.Region<GalsaNia.BW.Game.Unity.Rendering.RenderJob>;
 
 namespace GalsaNia.BW.Game.Unity.Components

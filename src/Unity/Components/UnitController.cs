@@ -2,17 +2,15 @@ using System.Collections.Generic;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Resources;
 using GalsaNia.BW.Game.Core.Units.Modules;
-using GalsaNia.BW.Game.Core.Abilities;
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Utils;
-using GalsaNia.BW.Game.Core.Players;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.Layers;
-using GalsaNia.BW.Game.Unity.Resources;
 using GalsaNia.BW.Game.Unity.ScriptableObjects;
 using GalsaNia.BW.Game.Unity.Units;
 using System;
 using UnityEngine;
+using UnitEventArgs = GalsaNia.BW.Game.Core.Units.UnitEventArgs;
 
 namespace GalsaNia.BW.Game.Unity.Components
 {
@@ -1076,7 +1074,7 @@ namespace GalsaNia.BW.Game.Unity.Components
                 QueueOrderVisualized(e);
                 return;
             }
-            ToolModel model = e.Tool.Animation;
+            string model = e.Tool.Animation;
             UnitController tgtUnitController = Manager.GetUnitControllerByUnit(e.TargetUnit);
             
             if (_unit != e.TargetUnit)

@@ -1,6 +1,4 @@
 using UnityEngine;
-using GalsaNia.BW.Game.Unity.Actions;
-using GalsaNia.BW.Game.Unity.Ingame.UI;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Unity.Units;
 

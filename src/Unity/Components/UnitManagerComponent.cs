@@ -9,7 +9,6 @@ namespace GalsaNia.BW.Game.Unity.Components {
     using GalsaNia.BW.Game.Core.Game;
     using GalsaNia.BW.Game.Core.Terrain;
     using GalsaNia.BW.Game.Core.Units;
-    using GalsaNia.BW.Game.Core.Std;
     using GalsaNia.BW.Game.Core.Utils;
     using GalsaNia.BW.Game.Core.Highlights;
     using GalsaNia.BW.Game.Unity.ScriptableObjects;
@@ -233,7 +232,7 @@ namespace GalsaNia.BW.Game.Unity.Components {
         }
 
         //Decides if unit is visible for the current player
-        public bool IsVisible (Unit unit, bool ignoreHidden) {
+        public bool IsVisible (Unit unit, bool ignoreHidden = false) {
             if (unit == null)
                 return false;
             if (!unit.Placement.IsOnMap)
@@ -295,7 +294,7 @@ namespace GalsaNia.BW.Game.Unity.Components {
 
 
             // hack to destroy unit, shortcut: destroy current unit with key combination x + h
-            if (GameApp.Mode == GameMode.Campaign && Input.GetKey(KeyCode.X) && Input.GetKey(KeyCode.H)
+            if (GameApp.Mode == GameApplication.ApplicationMode.Debug && Input.GetKey(KeyCode.X) && Input.GetKey(KeyCode.H)
                 && _selectedUnit != null && _selectedUnit.Manager != null) {
                 _selectedUnit.FireUnitDied (_selectedUnit);
             }

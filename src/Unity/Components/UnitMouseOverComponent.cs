@@ -1,7 +1,6 @@
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.Units;
-using GalsaNia.BW.Game.Core.Units.GenericStrategies;
 using GalsaNia.BW.Game.Core.Utils;
 using GalsaNia.BW.Game.Unity.Terrain;
 using UnityEngine;

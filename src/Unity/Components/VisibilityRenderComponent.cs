@@ -4,7 +4,6 @@ using GalsaNia.BW.Game.Core.Layers;
 using GalsaNia.BW.Game.Unity.Rendering;
 using GalsaNia.BW.Game.Unity.Terrain;
 using UnityEngine;
-using GalsaNia.BW.Game.Unity.Debug;
 using Material = UnityEngine.Material;
 
 namespace GalsaNia.BW.Game.Unity.Components
@@ -104,7 +103,7 @@ namespace GalsaNia.BW.Game.Unity.Components
 							n1 = false;
 						if (!visib.IsVisible(hex.GetNeighbour(HexField.NextCW(seg))))
 							n2 = false;
-						mesh.PushTransition(hex, seg, GameComponent.HexEdge, Overlap, blendNeighbourCCW: n1, blendNeighbourCW: n2);
+						mesh.PushTransition(hex, seg, GameComponent.HexEdge, Overlap, leftWide: n1, rightWide: n2);
 					}
 				}
 			}
@@ -151,7 +150,7 @@ namespace GalsaNia.BW.Game.Unity.Components
 							n1 = false;
 						if (!visib.IsDiscovered(hex.GetNeighbour(HexField.NextCW(seg))))
 							n2 = false;
-						mesh.PushTransition(hex, seg, GameComponent.HexEdge, Overlap, blendNeighbourCCW: n1, blendNeighbourCW: n2);
+						mesh.PushTransition(hex, seg, GameComponent.HexEdge, Overlap, leftWide: n1, rightWide: n2);
 					}
 				}
 			}

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using GalsaNia.BW.Game.Unity;
-using GalsaNia.Generics;
 
 
 namespace GalsaNia.BW.Game.Unity.Rendering

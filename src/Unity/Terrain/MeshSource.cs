@@ -112,7 +112,7 @@ namespace GalsaNia.BW.Game.Unity.Terrain
             }
         }
 
-        public IEnumerator GetEnumerator()
+        public IEnumerator<Mesh> GetEnumerator()
         {
             Flush();
             return Meshes.GetEnumerator();

@@ -1,5 +1,4 @@
 using GalsaNia.BW.Game.Unity.Components;
-using GalsaNia.BW.Game.Unity.Scripting;
 using UnityEngine;
 
 namespace GalsaNia.BW.Game.Unity.Units

@@ -1,6 +1,5 @@
 using UnityEngine;
 using GalsaNia.BW.Game.Core.Units.Upgrades;
-using GalsaNia.BW.Game.RuleLogic.Templates;
 using GalsaNia.BW.Game.Unity.Components;
 
 namespace GalsaNia.BW.Game.Unity.Viewmodels

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Unity.Components;
-using GalsaNia.BW.Game.Core.Net.ServerGameController;
 
 namespace GalsaNia.BW.Game.Unity.Viewmodels
 {
@@ -102,6 +101,7 @@ namespace GalsaNia.BW.Game.Unity.Viewmodels
         }
 
         protected delegate void UIElementClickHandler();
+        protected delegate void OnClose();
 
 
         public void RegisterViewmodel(WindowManagerComponent windowManager)

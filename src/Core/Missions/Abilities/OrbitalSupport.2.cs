@@ -1,8 +1,6 @@
 using GalsaNia.BW.Game.Core.Layers;
-using GalsaNia.BW.Game.Core.Missions.Events;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Triggers;
-using GalsaNia.BW.Game.Core.Units.Transport;
 
 namespace GalsaNia.BW.Game.Core.Missions.Abilities
 {

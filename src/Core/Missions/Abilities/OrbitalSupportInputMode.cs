@@ -5,7 +5,6 @@ using System.Linq;
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.Input;
-using GalsaNia.BW.Game.Core.Input.Actions.Commands.Validators;
 using GalsaNia.BW.Game.Core.Highlights;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Modules;
@@ -63,7 +62,7 @@ namespace GalsaNia.BW.Game.Core.Missions.Abilities
         public override void mouseUp(InputManager.MouseFunction button)
         {
             // The drop fires on any button release except LEFT, and only while a hex is hovered.
-            if (_mouseOverHex.HasValue && button != InputManager.MouseFunction.LEFT)
+            if (_mouseOverHex.HasValue && button != InputManager.MouseFunction.SELECT)
             {
                 SpawnDropSquad();
                 _map.SelectHex(_mouseOverHex);

@@ -63,7 +63,7 @@ namespace GalsaNia.BW.Game.Core.Missions.Abilities
 				if( !OrbitalSupport.IsReady )
 					return false;
 				// Only human players may call orbital support; AI players always get false.
-				if( _game.Processor.CurrentPlayer.PlayerType == PlayerType.Human )
+				if( _game.Processor.CurrentPlayer.PlayerType == PlayerType.LocalHuman )
 					return true;
 				return false;
 			}

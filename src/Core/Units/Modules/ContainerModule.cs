@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.BW.Game.Core.Layers;
 using GalsaNia.BW.Game.Core.Orders;
-using GalsaNia.BW.Game.Core.Orders.Resolver;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Utils;
 namespace GalsaNia.BW.Game.Core.Units.Modules
@@ -365,7 +364,7 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
             var missingLife = (1.0f - health.Health);
             var deltaCost = (int)Math.Ceiling(missingLife * cost);
             var resources = Container.Unit.Resources;
-            if (resources == null || !resources.Has("material"))
+            if (resources == null || !resources.Has("material", 0))
             {
                 return false;
             }

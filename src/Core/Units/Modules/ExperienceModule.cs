@@ -2,7 +2,6 @@ using System;
 using GalsaNia.BW.Game.Core.Actions;
 using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.Resources;
-using GalsaNia.BW.Game.Core.Tutorial;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Units.Modules.Interfaces;
 using System.Collections.Generic;

@@ -379,7 +379,7 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
         void HandleOrder(UnitInteractOrder o, InteractContext context)
         {
             bool success = false;
-            if (o.Phase == UnitInteractOrder.UnitInteractPhase.Start)
+            if (o.Phase == UnitInteractOrder.UnitInteractPhase.Init)
             {
                 // A self-targeted order skips Pre, so a unit never first-strikes itself.
                 if (_currentInteractOrder.TargetUnit == Container.Unit)

@@ -105,7 +105,7 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
 
             public override bool Matches(object other)
             {
-                return other == this.callback;
+                return this.callback.Equals(other);
             }
         }
 

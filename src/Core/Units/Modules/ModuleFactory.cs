@@ -1,8 +1,5 @@
-using GalsaNia.BW.Game.Core.Mines;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Units.Weapons;
-using GalsaNia.BW.Game.Core.Units.Weapons.Ammo;
-using GalsaNia.BW.Game.Core.Units.Weapons.TargetSelector;
 
 namespace GalsaNia.BW.Game.Core.Units.Modules
 {

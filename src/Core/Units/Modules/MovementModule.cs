@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Geometry2D;
 using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.Units.Modules.Interfaces;
-using GalsaNia.BW.Game.Core.Units.Orders;
 
 using GalsaNia.BW.Game.Core.Layers;
 using GalsaNia.BW.Game.Core.Units.UnitEventArgs;
@@ -361,7 +359,7 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
         public bool IsLegalHex(Hex hex, bool allowTransporters)
         {
             var flags = _map.Navigation.GetOccupation(Container.Unit, hex);
-            if (flags != NavLayer.FieldOccupationFlags.NO_OCCUPATION)
+            if (flags != NavLayer.FieldOccupationFlags.NONE)
             {
                 if ((allowTransporters && (flags == NavLayer.FieldOccupationFlags.CONTAINER_UNIT)))
                     return true;

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 
-using GalsaNia.Generics;
 
 using GalsaNia.BW.Game.Core.Units.Resources;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using GalsaNia.BW.Game.Core.Layers;
 using GalsaNia.BW.Game.Core.Units.Modules.Interfaces;
-using GalsaNia.BW.Game.Core.Units.Weapons.Tool;
+using static GalsaNia.BW.Game.Core.Units.Weapons.Tool;
 
 namespace GalsaNia.BW.Game.Core.Units.Modules
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Geometry2D;
 
 using GalsaNia.BW.Game.Core.Layers;
 

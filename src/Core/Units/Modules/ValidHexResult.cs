@@ -1,14 +1,4 @@
-using GalsaNia.BW.Game.Core.Ammunition;
 using GalsaNia.BW.Game.Core.Layers;
-using GalsaNia.BW.Game.Core.Model.Actions;
-using GalsaNia.BW.Game.Core.Model.Templates;
-using GalsaNia.BW.Game.Core.Movement;
-using GalsaNia.BW.Game.Core.Visibility;
-using GalsaNia.BW.Game.Core.Weapons;
-using GalsaNia.BW.Game.Core.Serialization;
-using GalsaNia.BW.Game.Core.Actions.ActionCommands;
-using GalsaNia.BW.Game.Core.Units.Modules.Load;
-using GalsaNia.BW.Game.Core.World;
 
 namespace GalsaNia.BW.Game.Core.Units.Modules
 {

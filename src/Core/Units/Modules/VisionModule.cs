@@ -1,9 +1,7 @@
 using GalsaNia.BW.Game.Core.Layers;
-using GalsaNia.BW.Game.Core.Units.Events;
 using GalsaNia.BW.Game.Core.Units.Modules.Interfaces;
 using GalsaNia.BW.Game.Core.Units.Properties;
 using GalsaNia.BW.Game.Core.Units.UnitEventArgs;
-using GalsaNia.BW.Game.Core.Utils.Heap;
 
 namespace GalsaNia.BW.Game.Core.Units.Modules
 {

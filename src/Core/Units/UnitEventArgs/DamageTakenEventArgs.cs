@@ -1,5 +1,4 @@
 using GalsaNia.BW.Game.Core.Actions;
-using GalsaNia.BW.Game.Core.DamageTypes;
 
 namespace GalsaNia.BW.Game.Core.Units.UnitEventArgs {
     /// <summary>

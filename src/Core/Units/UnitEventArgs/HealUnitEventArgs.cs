@@ -1,4 +1,3 @@
-using GalsaNia.BW.Game.Core.Units.Events;
 using GalsaNia.BW.Game.Core.Units.Weapons;
 
 namespace GalsaNia.BW.Game.Core.Units.UnitEventArgs

@@ -1,4 +1,3 @@
-using GalsaNia.BW.Game.Core.Units.Abilities;
 
 namespace GalsaNia.BW.Game.Core.Units.UnitEventArgs
 {

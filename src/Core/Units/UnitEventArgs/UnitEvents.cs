@@ -1,9 +1,7 @@
 using GalsaNia.BW.Game.Core.Model;
-using GalsaNia.BW.Game.Core.Model.Visualisation;
 using GalsaNia.BW.Game.Core.Units.Properties;
 using GalsaNia.BW.Game.Core.Units.Resources;
 using GalsaNia.BW.Game.Core.Units.Weapons;
-using GalsaNia.BW.Core.Pathfinding;
 
 namespace GalsaNia.BW.Game.Core.Units.UnitEventArgs
 {

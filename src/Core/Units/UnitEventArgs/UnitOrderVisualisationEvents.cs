@@ -5,8 +5,6 @@ using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Utils;
 using GalsaNia.BW.Game.Core.Orders;
-using GalsaNia.BW.Game.Core.Players;
-using GalsaNia.BW.Game.Core.Level;
 using GalsaNia.BW.Game.Core.Units.Weapons;
 
 using Pixelpracht.Geometry2D;

@@ -2,6 +2,7 @@ using GalsaNia.BW.Game.Core.Actions;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Utils;
 using System;
+using GalsaNia.BW.Game.Core.Triggers;
 
 namespace GalsaNia.BW.Game.Core.Units.Upgrades
 {

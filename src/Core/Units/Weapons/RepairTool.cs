@@ -1,5 +1,4 @@
 using System;
-using GalsaNia.BW.Core.Pathfinding;
 using GalsaNia.BW.Game.Core.Units.Resources;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Units.UnitEventArgs;

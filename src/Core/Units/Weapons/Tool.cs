@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.Modifiers;
-using GalsaNia.BW.Game.Core.Modifiers.Properties;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Units.Properties;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.BW.Game.Core.Actions;
 using GalsaNia.BW.Game.Core.Resources;
-using GalsaNia.BW.Game.Core.Units.Maps;
 using GalsaNia.BW.Game.Core.Units.Modules;
 using GalsaNia.BW.Game.Core.Units.Resources;
 using GalsaNia.BW.Game.Core.Units.Weapons;

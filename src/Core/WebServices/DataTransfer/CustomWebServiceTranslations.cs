@@ -1,15 +1,7 @@
-using GalsaNia.BW.Application.Alert;
-using GalsaNia.BW.CommonUI.Alert;
-using GalsaNia.BW.Environment;
-using GalsaNia.BW.Environment.Base;
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Achievements;
-using GalsaNia.BW.Game.Core.Battleground.Shop;
-using GalsaNia.BW.Game.Core.Effects;
 using GalsaNia.BW.Game.Core.League;
 using GalsaNia.BW.Game.Core.WebServices.DataTransfer;
-using GalsaNia.BW.WebService.Protocol.Base;
-using GalsaNia.BW.Utility;
 
 namespace GalsaNia.BW.Game.Core.WebServices.DataTransfer {
     /// <summary>

@@ -1,5 +1,4 @@
 using GalsaNia.BW.Game.Core.Model;
-using GalsaNia.BW.Game.Core.MapData;
 namespace GalsaNia.BW.Game.Core.WebServices.DataTransfer
 {
     /// <summary>

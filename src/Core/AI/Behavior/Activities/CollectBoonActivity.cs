@@ -17,7 +17,7 @@ namespace GalsaNia.BW.Game.Core.AI.Behavior.Activities
         protected FieldScore _fieldScore;
         private readonly Type[] _boonTypes;
 
-        public CollectBoonActivity(UnitPerspective p, FieldScore.Weights weights, Type[] boonTypes)
+        public CollectBoonActivity(UnitPerspective p, FieldScore.Weights weights, params Type[] boonTypes)
             : base(p)
         {
             _fieldScore = new FieldScore(p, weights) { IgnoreCombat = true };

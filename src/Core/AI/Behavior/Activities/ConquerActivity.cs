@@ -2,7 +2,7 @@ using System.Linq;
 using GalsaNia.BW.Game.Core.AI.Intel;
 using GalsaNia.BW.Game.Core.Orders;
 using GalsaNia.BW.Game.Core.Units;
-using GalsaNia.BW.Game.Core.Units.Weapons.Tool;
+using static GalsaNia.BW.Game.Core.Units.Weapons.Tool;
 
 namespace GalsaNia.BW.Game.Core.AI.Behavior.Activities
 {

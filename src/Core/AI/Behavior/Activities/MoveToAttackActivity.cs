@@ -1,6 +1,5 @@
 using GalsaNia.BW.Game.Core.AI.Intel;
 using GalsaNia.BW.Game.Core.Orders;
-using GalsaNia.BW.Game.Core.Teams;
 using GalsaNia.BW.Game.Core.Units;
 
 namespace GalsaNia.BW.Game.Core.AI.Behavior.Activities
@@ -27,7 +26,7 @@ namespace GalsaNia.BW.Game.Core.AI.Behavior.Activities
             get
             {
                 // -1000 marks that no position was found during Plan.
-                return _rating > -1000 ? (int)_priority : (int)Priorities.Nothing;
+                return _rating > -1000 ? (int)_priority : (int)Priorities.Never;
             }
         }
 

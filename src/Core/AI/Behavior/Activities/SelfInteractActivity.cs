@@ -29,7 +29,7 @@ namespace GalsaNia.BW.Game.Core.AI.Behavior.Activities
             {
                 // The priority and the rating both drop to the no-action values when Plan found no
                 // self interaction possible.
-                return _selfInteractionPossible ? (int)Priorities.SelfInteract : (int)Priorities.Nothing;
+                return _selfInteractionPossible ? (int)Priorities.SelfInteract : (int)Priorities.Never;
             }
         }
 

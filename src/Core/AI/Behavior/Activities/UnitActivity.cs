@@ -18,7 +18,8 @@ namespace GalsaNia.BW.Game.Core.AI.Behavior.Activities
             Attack,
             SupportAttack,
             MoveToAttack,
-            Takeover
+            Takeover,
+            SelfInteract
         }
 
         UnitPerspective _unitPerspective;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.Resources;
-using GalsaNia.BW.Game.Core.Resources.Types;
 using GalsaNia.BW.Game.Core.Units;
 using GalsaNia.BW.Game.Core.Units.Filter;
 using GalsaNia.BW.Game.Core.Units.UnitEventArgs;

@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Game;
-using GalsaNia.BW.Game.Core.MapNodes;
 using GalsaNia.BW.Game.Core.Resources.Serialization;
 using GalsaNia.BW.Game.Core.Utils;
 using GalsaNia.BW.Game.Core.Triggers;

@@ -7,7 +7,6 @@ using GalsaNia.BW.Game.Core.Resources.Serialization;
 using System.Linq;
 using GalsaNia.BW.Game.Core.EventArguments;
 using System.ComponentModel;
-using Geometry2D;
 
 namespace GalsaNia.BW.Game.Core.Triggers.Implementation.Triggers
 {
