@@ -32,9 +32,9 @@ namespace GalsaNia.BW.Game.Core.Actions
         public override void Execute(IEventContext context)
         {
             var unit = context.GetValue<Unit>("unit");
-            // When RemoveOnExecute is false, ChangeAmount is never called, so the amount is not
-            // applied.
-            if (unit.Resources != null && RemoveOnExecute && unit.Resources.ChangeAmount(ResourceType, Amount) > 0)
+            // The amount is applied first; the map object is removed only when RemoveOnExecute is
+            // set.
+            if (unit.Resources != null && unit.Resources.ChangeAmount(ResourceType, Amount) > 0 && RemoveOnExecute)
             {
                 var removeMapObjectAction = new RemoveMapObject();
                 removeMapObjectAction.Execute(context);

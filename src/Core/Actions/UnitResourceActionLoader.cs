@@ -32,9 +32,10 @@ namespace GalsaNia.BW.Game.Core.Actions
             var action = item as UnitResource;
             if (action != null)
             {
-                // Only the type attribute is written back; amount, resource type and remove flag
-                // are not saved.
                 serializer.SetAttribute("type", "UnitResource");
+                serializer.SetAttribute("amount", action.Amount);
+                serializer.SetAttribute("resourcetype", action.ResourceType);
+                serializer.SetAttribute("removeonexecute", action.RemoveOnExecute);
                 return true;
             }
 

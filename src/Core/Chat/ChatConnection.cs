@@ -142,7 +142,7 @@ namespace GalsaNia.BW.Game.Core.Chat
             // with the socket released.
             _galsaNiaServerConnection.ConnectionFailed += _galsaNiaServerConnection_Disconnected;
             _galsaNiaServerConnection.Disconnected += _galsaNiaServerConnection_Disconnected;
-           _galsaNiaServerConnection.Connect("203.0.113.10", 6667);
+           _galsaNiaServerConnection.Connect(System.Environment.GetEnvironmentVariable("BW_CHAT_HOST") ?? "203.0.113.10", int.Parse(System.Environment.GetEnvironmentVariable("BW_CHAT_PORT") ?? "6667"));
         }
 
         /// <summary>

@@ -119,7 +119,7 @@ namespace GalsaNia.BW.Game.Core.FileRepository
                                callback(GetObject(path));
                            };
             // Runs on a thread-pool thread, so the callback does not run on the Unity main thread.
-            a.BeginInvoke(null,null);
+            System.Threading.ThreadPool.QueueUserWorkItem(_ => a());
         }
 
         public void AddLoader(Predicate<string> pathPredicate, Func<string, byte[]> f)

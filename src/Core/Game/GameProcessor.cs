@@ -105,6 +105,7 @@ namespace GalsaNia.BW.Game.Core.Game
         public void ClearPlayers()
         {
             _players.Clear();
+            _lastLocalHuman = null;
         }
 
         /// <summary>

@@ -356,7 +356,7 @@ namespace GalsaNia.BW.Game.Core.Help
                 }
                 Logger.Log("Adding triggers for Tutorial entry " + entry.TutorialID+ entry.TriggerData, LogLevel.Log);
                 var reader = _resources.GetSerializerFromXml(entry.TriggerData, "triggers");
-                var triggerObjs = game.Triggers.DeserializeTriggers(reader);
+                var triggerObjs = game.Triggers.DeserializeTriggers(reader).ToList();
                 entry.Triggers = triggerObjs;
 
                 // apply!

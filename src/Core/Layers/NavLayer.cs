@@ -165,8 +165,8 @@ public class NavLayer : HexMap<NavLayer.NavNode>
 	private void ClearUsedFlags() {
 		_dirtyX1 = this.Width;
 		_dirtyY1 = this.Height;
-		_dirtyX2 = 0;
-		_dirtyY2 = 0;
+		_dirtyX2 = -1;
+		_dirtyY2 = -1;
 	}
 	
 	public void RegisterBlocker(Hex field, IBlocker blocker)

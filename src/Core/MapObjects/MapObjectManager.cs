@@ -53,7 +53,7 @@ namespace GalsaNia.BW.Game.Core.MapObjects
 		/// </summary>
 		public MapObject SpawnWreck(Units.Unit unit, Hex field, SegmentDirection dir, string wreckType)
         {
-			MapObjectTemplate entry = this._templates.GetEntry(wreckType);
+			MapObjectTemplate entry = this._templates.Contains(wreckType) ? this._templates.GetEntry(wreckType) : null;
 			if (entry != null)
 			{
 				MapObject mapObject = new MapObject(this, entry, unit);

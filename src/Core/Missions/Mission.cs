@@ -100,7 +100,9 @@ namespace GalsaNia.BW.Game.Core.Missions
 
         private void Processor_GameStarted(object sender, EventArgs e)
         {
-            Reset();
+            // A game resumed from a save keeps the target states it read.
+            if (!((GameProcessorEventArgs)e).IsAfterLoad)
+                Reset();
         }
 
         private void Processor_GameStopped(object sender, EventArgs e)

@@ -237,9 +237,9 @@ namespace GalsaNia.BW.Game.Core.News
 
         private void fillSingleplayerMessages(List<NewsMessage> messages)
         {
-            // Only the first save whose name does not contain "autosave" is shown, in the order
+            // Only the first save whose name does not contain "Autosave" is shown, in the order
             // GetSavegames returns.
-            var savegame = saveGameMgr.GetSavegames().FirstOrDefault(desc => !desc.Name.Contains("autosave"));
+            var savegame = saveGameMgr.GetSavegames().FirstOrDefault(desc => !desc.Name.Contains("Autosave"));
             if (savegame != null)
             {
                 var news = createMessageFromDescrptor(savegame);

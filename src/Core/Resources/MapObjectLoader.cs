@@ -53,7 +53,7 @@ namespace GalsaNia.BW.Game.Core.Resources
 
             // Names starting with "_wreck_" are loaded even without a template. Other unknown
             // types are dropped without error.
-            if (typeName.StartsWith("_wreck_") || _moManager.MapObjectTemplates.Contains(typeName))
+            if (typeName != null && (typeName.StartsWith("_wreck_") || _moManager.MapObjectTemplates.Contains(typeName)))
             {
                 MapObject newObject = _moManager.Create(typeName);
                 newObject.Position = new Hex(x, y);

@@ -63,14 +63,13 @@ namespace GalsaNia.BW.Game.Core.Resources {
       doc.XmlResolver = null;
       doc.LoadXml(data);
 
-      // If the document root has a different name, the indexer returns null and the helper wraps
-      // null.
-      XmlHelper helper = new XmlHelper(doc[rootnodename]);
-      return helper;
+      // If the document root has a different name, the indexer returns null and so does this.
+      System.Xml.XmlElement root = doc[rootnodename];
+      return root == null ? null : new XmlHelper(root);
     }
 
     public string GetFileContents(string filename) {
-      using(System.IO.FileStream stream = new System.IO.FileStream(filename, System.IO.FileMode.Open)) {
+      using(System.IO.FileStream stream = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read)) {
         System.IO.StreamReader reader = new System.IO.StreamReader(stream);
 
         string contents = reader.ReadToEnd();

@@ -79,7 +79,7 @@ namespace GalsaNia.BW.Game.Core.Resources
 
             // Nodes whose type is missing or is not a known template are skipped without a
             // message.
-            if (this._unitManager.UnitTemplates.Contains(unitType))
+            if (unitType != null && this._unitManager.UnitTemplates.Contains(unitType))
             {
                 // A team without a player gets a local human player, so every loaded unit's team
                 // has a player.

@@ -14,9 +14,9 @@ namespace GalsaNia.BW.Game.Core.WebServices
 
         public RemoteServices()
         {
-            string baseUrl = "https://secure.portal.example/portalapi";
+            string baseUrl = System.Environment.GetEnvironmentVariable("BW_PORTAL_URL") ?? "https://secure.portal.example/portalapi";
 
-            string apiBaseUrl = "http://203.0.113.10/api/";
+            string apiBaseUrl = System.Environment.GetEnvironmentVariable("BW_API_URL") ?? "http://203.0.113.10/api/";
 
             this.queue = new JsonRpcMessageQueue();
             PlayerService = new PlayerService(queue, apiBaseUrl + "userservice.php");

@@ -218,8 +218,8 @@ namespace GalsaNia.BW.Game.Unity.Components
 
                 // fill it
                 string filename = "Assets/Resources/Mapobjects/MapObject_" + typeName + ".asset";
-                GameApp.Editor.UnityEditor.CreateAsset(unitInfo, filename);
-                GameApp.Editor.UnityEditor.SetDirty(unitInfo);
+                GameApp.Editor.CreateAsset(unitInfo, filename);
+                GameApp.Editor.SetDirty(unitInfo);
 
                 return unitInfo;
             }

@@ -138,7 +138,7 @@ namespace GalsaNia.BW.Game.Unity.Components
         private string getFileName()
         {
             String filetag = DateTime.Now.Ticks.ToString();
-            return Directory.GetParent(Application.dataPath).FullName + "\\screenshot_" + filetag + ".png";
+            return Path.Combine(Directory.GetParent(Application.dataPath).FullName, "screenshot_" + filetag + ".png");
         }
 
     }

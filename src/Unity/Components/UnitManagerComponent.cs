@@ -543,8 +543,8 @@ namespace GalsaNia.BW.Game.Unity.Components {
 
             foreach (Transform unitNode in transform) {
                 UnitController unitController = unitNode.GetComponent<UnitController>();
-                Unit unit = unitController.GetUnit();
-                if (unitController == null || unit == null || unit.Tags.Has("facility") || !unit.Placement.IsOnMap)
+                Unit unit = unitController == null ? null : unitController.GetUnit();
+                if (unit == null || unit.Tags.Has("facility") || !unit.Placement.IsOnMap)
                     continue;
                 // 1 means "not faded". Each source can only lower this value, clamped to at least
                 // 0.2. Example: a moving source 1.0 away gives 0.75 * 1.0 = 0.75, and a static
@@ -770,8 +770,8 @@ namespace GalsaNia.BW.Game.Unity.Components {
                     // since we are running in Editor we can create and persist .asset files
 
 
-                    GameApp.Editor.UnityEditor.CreateAsset(newUnitData, "Assets/Resources/Units/"+typeName+".asset");
-                    GameApp.Editor.UnityEditor.SetDirty(newUnitData);
+                    GameApp.Editor.CreateAsset(newUnitData, "Assets/Resources/Units/"+typeName+".asset");
+                    GameApp.Editor.SetDirty(newUnitData);
                     return newUnitData;
                 }
                 else
