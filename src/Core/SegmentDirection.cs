@@ -17,7 +17,7 @@ namespace GalsaNia.BW.Game.Core
 
 	/// <summary>
 	/// The six corners of a hex, clockwise from the top left, and its centre. HexGrid.CORNERS is
-	/// indexed by it.
+	/// indexed by the corners; MapTopography keeps the centre in the slot before them, so it is -1.
 	/// </summary>
 	public enum CornerDirection
 	{
@@ -27,7 +27,7 @@ namespace GalsaNia.BW.Game.Core
 		SouthEast,
 		SouthWest,
 		West,
-		Center
+		Center = -1
 	}
 
 	/// <summary>

@@ -84,13 +84,12 @@ namespace GalsaNia.BW.Game.Core.AI
 		/// <param name="costProvider">The <see cref="INavNodeCostProvider"/> to use for determining the movement cost for entering a given hex.</param>
 		public IEnumerable<FieldValue> ComputeDistanceField( Hex centerHex, INavNodeCostProvider costProvider )
 		{
-			// The potential field is built from the center hex outward; nodes it cannot reach
-			// never appear in the traversal.
+			// The flood spreads from the center hex outward; nodes it cannot reach keep an
+			// infinite cost and are left out.
 			var navigation = Game.Map.Navigation;
 			navigation.Flood( centerHex, costProvider );
-			// The start node is the only reached one without a predecessor, so this drops the
-			// center hex itself from the result.
-			var allNodes = navigation.Values.Where( navNode => navNode != null && navNode.Previous != null ).ToList();
+			// Every reached node, the center hex itself with distance 0 among them.
+			var allNodes = navigation.Values.Where( navNode => navNode != null && navNode.CombinedCost != int.MaxValue ).ToList();
 			foreach( var node in allNodes )
 			{
 				var value = new FieldValue { Field = node.Field, Value = node.CombinedCost };

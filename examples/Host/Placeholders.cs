@@ -1,0 +1,43 @@
+// Blank placeholder assets for the art the game has none of.
+using UnityEngine;
+
+namespace GalsaNia.BW.Game.Host
+{
+    public static class Placeholders
+    {
+        public static Texture2D Texture(string name)
+        {
+            return new Texture2D(1, 1) { name = name };
+        }
+
+        public static Material Material(string name)
+        {
+            return new Material(Shader.Find(name)) { name = name };
+        }
+
+        /// <summary>
+        /// An empty object that only serves to be cloned; it outlives scene loads like an asset.
+        /// </summary>
+        public static GameObject Prefab(string name)
+        {
+            var prefab = new GameObject(name);
+            UnityEngine.Object.DontDestroyOnLoad(prefab);
+            return prefab;
+        }
+
+        /// <summary>
+        /// A unit's visual: a root holding the model, a child tagged "Unit" with a blank mesh, a
+        /// material and an animation holder.
+        /// </summary>
+        public static GameObject Model(string name)
+        {
+            var root = Prefab(name);
+            var model = new GameObject(name + "_model") { tag = "Unit" };
+            model.transform.parent = root.transform;
+            model.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
+            model.AddComponent<MeshRenderer>().sharedMaterial = Material(name);
+            model.AddComponent<Animation>();
+            return root;
+        }
+    }
+}

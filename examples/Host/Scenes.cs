@@ -1,0 +1,106 @@
+// The scenes the game loads, built as the engine would build them from the scene files: the
+// objects each holds, with blank placeholder assets for the art the game has none of.
+using GalsaNia.BW.Game.Core;
+using GalsaNia.BW.Game.Unity.Components;
+using GalsaNia.BW.Game.Unity.ScriptableObjects;
+using UnityEngine;
+
+namespace GalsaNia.BW.Game.Host
+{
+    public static class Scenes
+    {
+        public static void Register()
+        {
+            EngineLoop.RegisterScene("start", () => { });
+            EngineLoop.RegisterScene("ingame", BuildIngame);
+        }
+
+        /// <summary>
+        /// The running game's scene: a camera tagged MainCamera and the game components.
+        /// </summary>
+        public static void BuildIngame()
+        {
+            RegisterAssets();
+            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            camera.transform.position = new Vector3(10, 20, -5);
+            camera.transform.rotation = Quaternion.Euler(60, 0, 0);
+
+            var game = new GameObject("Game");
+            game.AddComponent<GameViewComponent>();
+
+            var water = new GameObject("Water", typeof(MeshRenderer));
+            water.GetComponent<Renderer>().sharedMaterial = Placeholders.Material("Water");
+            var terrain = Add<TerrainRenderComponent>("Terrain", game);
+            terrain.waterLayer = water.transform;
+            water.transform.parent = terrain.transform;
+
+            Add<BridgeRenderComponent>("Bridges", game);
+
+            var units = Add<UnitManagerComponent>("Units", game);
+            units.HUDTexture = Placeholders.Texture("HUD");
+            units.UnitHUDPrefab = Placeholders.Prefab("UnitHUD");
+            units.UnitHUDPrefab.AddComponent<AbstractIngameUnitUI>();
+            units.HUDParent = new GameObject("HUD").transform;
+            units.CorpseNode = new GameObject("Corpses").transform;
+            units.UnitColors = new[] { Color.grey, Color.red, Color.blue, Color.green, Color.yellow };
+            units.TrailMaterial = Placeholders.Material("Trail");
+
+            var mapObjects = Add<MapObjectManagerComponent>("MapObjects", game);
+            mapObjects.DummyPrefab = Placeholders.Prefab("MapObject");
+
+            var highlights = Add<HighlightRenderComponent>("Highlights", game);
+            highlights.OverlayMaterial = Placeholders.Material("Overlay");
+            highlights.OutlineMaterial = Placeholders.Material("Outline");
+        }
+
+        private static bool _assetsRegistered;
+
+        /// <summary>
+        /// The assets the game's Resources folders would hold: a visual per unit, ground and map
+        /// object of the loaded manifests, each a blank placeholder.
+        /// </summary>
+        public static void RegisterAssets()
+        {
+            if (_assetsRegistered)
+                return;
+            _assetsRegistered = true;
+            var manifest = GameApplication.Instance.Manifest;
+            foreach (var template in manifest.UnitTemplates.GetEntries())
+            {
+                var visual = ScriptableObject.CreateInstance<VisualUnit>();
+                visual.name = visual.unitname = template.VisualTemplate;
+                visual.Prefab = Placeholders.Model(template.VisualTemplate);
+                visual.Speed = 4;
+                visual.MaxSpeed = 8;
+                visual.Icon = visual.IconBase = visual.Thumbnail = Placeholders.Texture(template.VisualTemplate);
+                Resources.Register("Units", visual);
+            }
+            foreach (var ground in manifest.GroundDefs.GetEntries())
+            {
+                var visual = ScriptableObject.CreateInstance<VisualGround>();
+                visual.name = ground.Name;
+                visual.MapID = ground.MapID;
+                visual.Material = Placeholders.Material(ground.Name);
+                visual.TransMaterial = Placeholders.Material(ground.Name + "_transition");
+                visual.Icon = Placeholders.Texture(ground.Name);
+                visual.MinimapColor = Color.grey;
+                Resources.Register("Terrain", visual);
+            }
+            foreach (var name in manifest.MapObjectTemplates.GetKeys())
+            {
+                var visual = ScriptableObject.CreateInstance<MapObjectTemplate>();
+                visual.name = visual.Name = name;
+                visual.GameObject = Placeholders.Prefab(name);
+                visual.Icon = visual.HoveringIcon = Placeholders.Texture(name);
+                Resources.Register("MapObjects", visual);
+            }
+        }
+
+        private static T Add<T>(string name, GameObject parent) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent.transform;
+            return go.AddComponent<T>();
+        }
+    }
+}
