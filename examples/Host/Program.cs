@@ -40,6 +40,11 @@ namespace GalsaNia.BW.Game.Host
         /// </summary>
         public static void Start(string root)
         {
+            // The game keeps its user data in the user's documents and settings folders, which a
+            // bare machine may lack.
+            string home = Environment.GetEnvironmentVariable("HOME") ?? root;
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Directory.CreateDirectory(Path.Combine(home, ".config"));
             Directory.SetCurrentDirectory(root);
             Application.dataPath = Path.Combine(root, "Data");
             Application.streamingAssetsPath = Path.Combine(Application.dataPath, "StreamingAssets");
