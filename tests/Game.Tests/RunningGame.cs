@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Host;
 using UnityEngine;
@@ -49,6 +50,35 @@ namespace GalsaNia.BW.Game.Tests
         public static bool RunUntil(Func<bool> condition, int maxFrames = 5000)
         {
             return EngineLoop.RunUntil(condition, maxFrames);
+        }
+
+        /// <summary>
+        /// Queues the order as input does and runs frames until it and all it caused are done.
+        /// </summary>
+        public static void Play(GalsaNia.BW.Game.Core.Orders.Order order)
+        {
+            App.Input.InjectOrder(order);
+            Assert.True(RunUntil(() => App.Game.OrderDispatcher.IsEmpty, 3000), "order " + order + " did not finish");
+        }
+
+        /// <summary>
+        /// Moves the unit along its path to the field.
+        /// </summary>
+        public static void Move(GalsaNia.BW.Game.Core.Units.Unit unit, Hex to)
+        {
+            var path = unit.Modules.FindFirst<GalsaNia.BW.Game.Core.Units.Modules.MovementModule>().FindPath(to).ToList();
+            Assert.NotEmpty(path);
+            Play(new GalsaNia.BW.Game.Core.Orders.MoveOrder(unit, path));
+        }
+
+        /// <summary>
+        /// Ends the current player's turn and begins the next one.
+        /// </summary>
+        public static void EndTurn()
+        {
+            var processor = App.Game.Processor;
+            Play(new GalsaNia.BW.Game.Core.Orders.PlayerOrder(processor, GalsaNia.BW.Game.Core.Orders.PlayerOrder.ActionType.EndTurn));
+            Play(new GalsaNia.BW.Game.Core.Orders.PlayerOrder(processor, GalsaNia.BW.Game.Core.Orders.PlayerOrder.ActionType.BeginTurn));
         }
     }
 }

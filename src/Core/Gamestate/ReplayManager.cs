@@ -47,19 +47,27 @@ namespace GalsaNia.BW.Game.Core.Gamestate
             if (_currentReplay != null)
             {
                 _state = ReplayMode.Playback;
-                // Reading order 0 requires a replay holding at least one order; the dispatcher is
-                // reset to that id so replayed ids line up.
-                var id = _currentReplay.GetOrder(0).Id;
-                _game.Game.OrderDispatcher.Reset(id);
+                // Loading leaves the running game, which empties the dispatcher, so the orders are
+                // queued once the loaded game has started.
+                _game.Game.Processor.GameStarted += QueueOrders;
                 _game.StateHandler.LoadGame(_currentReplay.StartGameState, _game.StateHandler.CampaignId, _game.StateHandler.CampaignNodeId, _game.StateHandler.MapGuid);
-                _playHead = 0;
-                // All orders are queued at once; the replay ends when the dispatcher reports empty
-                // after a dispatch.
-                while (_playHead < _currentReplay.GetNumOrders())
-                {
-                    var order = _currentReplay.GetOrder(_playHead++);
-                    _game.Game.OrderDispatcher.Queue(order);
-                }
+            }
+        }
+
+        void QueueOrders(object sender, System.EventArgs e)
+        {
+            _game.Game.Processor.GameStarted -= QueueOrders;
+            // Reading order 0 requires a replay holding at least one order; the dispatcher is
+            // reset to that id so replayed ids line up.
+            var id = _currentReplay.GetOrder(0).Id;
+            _game.Game.OrderDispatcher.Reset(id);
+            _playHead = 0;
+            // All orders are queued at once; the replay ends when the dispatcher reports empty
+            // after a dispatch.
+            while (_playHead < _currentReplay.GetNumOrders())
+            {
+                var order = _currentReplay.GetOrder(_playHead++);
+                _game.Game.OrderDispatcher.Queue(order);
             }
         }
 
