@@ -101,7 +101,7 @@ cannon;10-20
             replays.StartRecording();
             RunningGame.Move(app.Game.Units.GetUnit(2), new Hex(4, 6));
             RunningGame.EndTurn();
-            RunningGame.Move(app.Game.Units.GetUnit(4), new Hex(5, 6));
+            RunningGame.Move(app.Game.Units.GetUnit(4), new Hex(11, 6));
             replays.Save("recorded");
             replays.StopRecording();
             Assert.True(File.Exists(Path.Combine(app.Config.UserDataPath, "Replays", "recorded.bwr")));
@@ -113,7 +113,7 @@ cannon;10-20
             EngineLoop.RunUntil(() => !Handler.Loading, 1000);
             Assert.True(RunningGame.RunUntil(() => app.Game.OrderDispatcher.IsEmpty, 3000));
             Assert.Equal(new Hex(4, 6), app.Game.Units.GetUnit(2).Placement.Position);
-            Assert.Equal(new Hex(5, 6), app.Game.Units.GetUnit(4).Placement.Position);
+            Assert.Equal(new Hex(11, 6), app.Game.Units.GetUnit(4).Placement.Position);
             Assert.Equal(2, app.Game.Processor.CurrentPlayer.Team);
             replays.AbortReplay();
             Assert.True(app.Game.OrderDispatcher.IsEmpty);
