@@ -53,7 +53,7 @@ namespace GalsaNia.BW.Game.Host
             highlights.OutlineMaterial = Placeholders.Material("Outline");
         }
 
-        private static bool _assetsRegistered;
+        private static readonly System.Collections.Generic.HashSet<string> _registered = new System.Collections.Generic.HashSet<string>();
 
         /// <summary>
         /// The assets the game's Resources folders would hold: a visual per unit, ground and map
@@ -61,12 +61,11 @@ namespace GalsaNia.BW.Game.Host
         /// </summary>
         public static void RegisterAssets()
         {
-            if (_assetsRegistered)
-                return;
-            _assetsRegistered = true;
             var manifest = GameApplication.Instance.Manifest;
             foreach (var template in manifest.UnitTemplates.GetEntries())
             {
+                if (!_registered.Add("Units/" + template.VisualTemplate))
+                    continue;
                 var visual = ScriptableObject.CreateInstance<VisualUnit>();
                 visual.name = visual.unitname = template.VisualTemplate;
                 visual.Prefab = Placeholders.Model(template.VisualTemplate);
@@ -77,6 +76,8 @@ namespace GalsaNia.BW.Game.Host
             }
             foreach (var ground in manifest.GroundDefs.GetEntries())
             {
+                if (!_registered.Add("Terrain/" + ground.MapID))
+                    continue;
                 var visual = ScriptableObject.CreateInstance<VisualGround>();
                 visual.name = ground.Name;
                 visual.MapID = ground.MapID;
@@ -88,6 +89,8 @@ namespace GalsaNia.BW.Game.Host
             }
             foreach (var name in manifest.MapObjectTemplates.GetKeys())
             {
+                if (!_registered.Add("MapObjects/" + name))
+                    continue;
                 var visual = ScriptableObject.CreateInstance<MapObjectTemplate>();
                 visual.name = visual.Name = name;
                 visual.GameObject = Placeholders.Prefab(name);

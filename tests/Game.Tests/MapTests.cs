@@ -165,5 +165,23 @@ namespace GalsaNia.BW.Game.Tests
             grounds.DamageField(new Hex(0, 0));
             Assert.Equal(5, grounds[0, 0]);
         }
+
+        [Fact]
+        public void RandomMapFillsGroundsUnitsAndMapObjects()
+        {
+            var app = RunningGame.App;
+            RunningGame.StartMap("Hot Seat");
+            Game.Leave();
+            Game.Map.SetSize(32, 32);
+
+            new GalsaNia.BW.Game.Core.Maps.Randomizer().CompleteRebuild(app);
+
+            var known = new[] { 5, 10, 15, 105, 110, 120, 210, 225, 230, 235, 400 };
+            Assert.All(Game.Map.Grounds.Values, id => Assert.Contains(id, known));
+            Assert.True(Game.Map.Grounds.Values.Distinct().Count() > 2);
+            Assert.NotEmpty(Game.Units.GetUnitsOnMap());
+            Assert.All(Game.Units.GetUnitsOnMap(), u => Assert.Same(u, Game.Map.Units[u.Placement.Position]));
+            Assert.All(Game.MapObjects.GetMapObjects(), o => Assert.Equal("Heromountain_01", o.Template.Name));
+        }
     }
 }

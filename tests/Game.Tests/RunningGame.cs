@@ -35,6 +35,9 @@ namespace GalsaNia.BW.Game.Tests
             Home = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("HOME", Home);
             Program.Start(Root);
+            // The grounds, units and map object that the random map needs, loaded before any
+            // scene holds the assets of the manifest.
+            GameApplication.Instance.Resources.LoadManifestXml(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "randommap.xml")));
             return GameApplication.Instance;
         }
 

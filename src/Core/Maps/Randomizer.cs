@@ -457,7 +457,8 @@ namespace GalsaNia.BW.Game.Core.Maps
             var template = _unitManager.UnitTemplates.GetEntry(templateName);
             // Updates the shared team field as a side effect.
             _team = team;
-            Hex? hex = null;
+            // The unit goes on the suggested hex when it lies on the map and is free.
+            Hex? hex = _map.Navigation[suggestedHex] != null && _map.Units[suggestedHex] == null ? suggestedHex : (Hex?)null;
             if (hex != null) {
                 _unitCounter++;
                 return _unitManager.Spawn(_lastUnitId++, template, team, hex.Value, diretion);
