@@ -21,15 +21,23 @@ namespace GalsaNia.BW.Game.Host
         public static void BuildIngame()
         {
             RegisterAssets();
+            var water = new GameObject("Water", typeof(MeshRenderer));
+            water.GetComponent<Renderer>().sharedMaterial = Placeholders.Material("Water");
+            water.AddComponent<Water>();
+
+            var cameraRoot = new GameObject("Camera Root");
+            cameraRoot.transform.position = new Vector3(10, 0, 5);
             var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            camera.transform.position = new Vector3(10, 20, -5);
-            camera.transform.rotation = Quaternion.Euler(60, 0, 0);
+            camera.transform.parent = cameraRoot.transform;
+            var cam = camera.AddComponent<ManualCamMovement>();
+            cam.rootTransform = cameraRoot.transform;
+            cam.rotationCurve = AnimationCurve.Linear(0, 30, 1, 80);
+            cam.distCurve = AnimationCurve.Linear(0, 8, 1, 40);
+            cam.minimapAlpha = AnimationCurve.Linear(0, 0, 1, 1);
+            cam.waterNode = water;
 
             var game = new GameObject("Game");
             game.AddComponent<GameViewComponent>();
-
-            var water = new GameObject("Water", typeof(MeshRenderer));
-            water.GetComponent<Renderer>().sharedMaterial = Placeholders.Material("Water");
             var terrain = Add<TerrainRenderComponent>("Terrain", game);
             terrain.waterLayer = water.transform;
             water.transform.parent = terrain.transform;
