@@ -41,7 +41,7 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal(-1, tank.MoveCostProvider.GetCost(5));
             Assert.False(tank.MoveCostProvider.MayEnter(5));
             Assert.True(RunningGame.App.Manifest.UnitTemplates.GetEntry("scout").MoveCostProvider.MayEnter(5));
-            Assert.Equal("armor_plating", tank.UpgradeScheme.Single().Name);
+            Assert.Equal("armor_plating", tank.UpgradeScheme.First().Name);
             Assert.Equal(100, RunningGame.App.Manifest.UnitTemplates.GetEntry("factory").Resources.GetValue("material"));
             Assert.Equal("telit", tank.Faction);
             Assert.NotNull(tank.ModuleConfig.GetChildNode("aspect/weapon"));

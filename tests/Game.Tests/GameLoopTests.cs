@@ -1,0 +1,268 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GalsaNia.BW.Game.Core;
+using GalsaNia.BW.Game.Core.Dialogs;
+using GalsaNia.BW.Game.Core.Game;
+using GalsaNia.BW.Game.Core.Input;
+using GalsaNia.BW.Game.Core.Missions;
+using GalsaNia.BW.Game.Core.Orders;
+using GalsaNia.BW.Game.Core.Resources;
+using GalsaNia.BW.Game.Core.Units.Modules;
+using UnityEngine;
+using Xunit;
+
+namespace GalsaNia.BW.Game.Tests
+{
+    /// <summary>
+    /// The game-loop issue: the application, new games and turns, input, missions, dialogs,
+    /// variables and the game log, settings, translation, help, the profile, notifications and the
+    /// inventory.
+    /// </summary>
+    public class GameLoopTests
+    {
+        private static GameApplication App
+        {
+            get { return RunningGame.App; }
+        }
+
+        private static GameInstance Game
+        {
+            get { return App.Game; }
+        }
+
+        private static IGraphSerializer Xml(string xml, string root)
+        {
+            return ResourceManager.CreateSerializer(xml, root);
+        }
+
+        [Fact]
+        public void TheGameWaitsWhileAComponentLoads()
+        {
+            RunningGame.StartMap("Hot Seat");
+            var loading = new GameObject("slow").AddComponent<SlowComponent>();
+            EngineLoop.RunFrames(2);
+            RunningGame.App.Input.InjectOrder(new PlayerOrder(Game.Processor, PlayerOrder.ActionType.EndTurn));
+            EngineLoop.RunFrames(5);
+            Assert.False(Game.OrderDispatcher.IsEmpty);
+            loading.Done = true;
+            Assert.True(RunningGame.RunUntil(() => Game.OrderDispatcher.IsEmpty, 100));
+            UnityEngine.Object.Destroy(loading.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+
+        public class SlowComponent : Unity.Components.GameComponent
+        {
+            public bool Done;
+
+            public override bool IsLoadingComplete
+            {
+                get { return Done; }
+            }
+        }
+
+        [Fact]
+        public void TurnsCycleThroughBothLocalPlayersWithTheirEvents()
+        {
+            var events = new List<string>();
+            Game.Processor.GameStarted += (s, e) => events.Add("game");
+            Game.Processor.RoundStarted += (s, e) => events.Add("round");
+            Game.Processor.TurnStarted += (s, e) => events.Add("start" + e.Player.Team);
+            Game.Processor.TurnEnded += (s, e) => events.Add("end" + e.Player.Team);
+            Game.Processor.RoundEnded += (s, e) => events.Add("roundend");
+            RunningGame.StartMap("Hot Seat");
+            Assert.True(Game.Processor.IsHotSeat());
+            RunningGame.EndTurn();
+            RunningGame.EndTurn();
+            Assert.Equal(new[] { "game", "round", "start1", "end1", "start2", "end2", "roundend", "round", "start1" }, events.SkipWhile(e => e != "game").Take(9));
+            Assert.Equal(2, Game.Processor.CurrentRound);
+        }
+
+        [Fact]
+        public void ClicksInMoveInputBecomeMoveAndAttackOrders()
+        {
+            RunningGame.StartMap("Hot Seat");
+            var tank = Game.Units.GetUnit(1);
+            Game.Units.SelectUnit(tank);
+            Assert.IsType<MoveUnitInputMode>(App.Input.GetInputMode());
+            App.Input.injectMouseOverHex(new Hex(5, 3));
+            App.Input.injectMouseDown(InputManager.MouseFunction.INTERACT);
+            App.Input.injectMouseUp(InputManager.MouseFunction.INTERACT);
+            Assert.True(RunningGame.RunUntil(() => Game.OrderDispatcher.IsEmpty && tank.Placement.Position == new Hex(5, 3)));
+
+            var enemy = Game.Units.Spawn(Game.Units.GetFreeUnitId(), "scout", 2, new Hex(6, 3), SegmentDirection.North);
+            EngineLoop.RunFrames(1);
+            Game.Units.SelectUnit(tank);
+            App.Input.injectMouseOverHex(new Hex(6, 3));
+            App.Input.injectMouseDown(InputManager.MouseFunction.INTERACT);
+            App.Input.injectMouseUp(InputManager.MouseFunction.INTERACT);
+            RunningGame.RunUntil(() => Game.OrderDispatcher.IsEmpty);
+            var health = enemy.Modules.FindFirst<HealthModule>();
+            Assert.True(health.Hitpoints < health.MaxHitpoints);
+        }
+
+        [Fact]
+        public void MissionTargetsChangeAndAWinningOneEndsTheMissionWithBadges()
+        {
+            RunningGame.StartMap("Hot Seat");
+            var mission = Game.Mission;
+            Assert.True(mission.Badges.Active);
+            Assert.Equal(12, mission.Badges.MaxRounds);
+            var changes = new List<MissionTarget>();
+            mission.MissionTargetChanged += (s, e) => changes.Add(e.MissionTarget);
+            Game.Variables.SetValue("crates", 1);
+            Game.Variables.SetValue("crates", 2);
+            Assert.Contains(changes, t => t.Name == "crates");
+
+            MissionEndEventArgs end = null;
+            mission.MissionEnded += (s, e) => end = e;
+            mission.MissionTargets.Single(t => t.Name == "win").State = MissionTarget.MissionState.Success;
+            Assert.NotNull(end);
+            Assert.IsType<MissionSucceded>(end.MissionEnd);
+        }
+
+        [Fact]
+        public void DialogsRunTheirNodesTransitionsAndActions()
+        {
+            RunningGame.StartMap("Hot Seat");
+            new DialogLoader(Game.Dialogs.Repository).LoadMap(Xml(@"<dialogs><dialog name='briefing' start='hello'>
+  <node name='hello' text='dialog_hello' followup='orders'><onEnter><action type='SetVariable' variable='greeted' value='1' /></onEnter></node>
+  <node name='orders' text='dialog_orders'>
+    <transition id='1' target='bye' text='dialog_skip'><actions><action type='SetVariable' variable='skipped' value='1' /></actions></transition></node>
+  <node name='bye' text='dialog_bye' />
+</dialog></dialogs>", "dialogs"));
+            bool stopped = false;
+            Game.Dialogs.DialogStopped += (s, e) => stopped = true;
+            Game.Dialogs.StartDialog("briefing");
+            var dialog = Game.Dialogs.CurrentDialog;
+            Assert.Equal("hello", dialog.CurrentNode.Name);
+            Assert.Equal(1, Game.Variables.GetValue<int>("greeted"));
+            Assert.Equal("orders", dialog.MoveToFollowUp().Name);
+            Assert.Equal("bye", dialog.TakeTransition(1).Name);
+            Game.Dialogs.StopDialog();
+            Assert.True(stopped);
+            Assert.True(dialog.Exhausted);
+            Assert.Equal(1, Game.Variables.GetValue<int>("skipped"));
+        }
+
+        [Fact]
+        public void VariablesRaiseChangesAndTheGameLogCountsRounds()
+        {
+            RunningGame.StartMap("Hot Seat");
+            var changes = new List<object>();
+            Game.Variables.OnValueChanged += (s, e) => changes.Add(e.value);
+            Game.Variables.SetValue("score", 1);
+            Game.Variables.SetValue("score", 4);
+            Assert.Equal(4, Game.Variables.GetValue<int>("score"));
+            Assert.Equal(new object[] { 4 }, changes);
+
+            int rounds = Game.GameLog.Rounds.Count();
+            RunningGame.EndTurn();
+            RunningGame.EndTurn();
+            Assert.Equal(rounds + 1, Game.GameLog.Rounds.Count());
+            Assert.Equal(2, Game.GameLog.CurrentRound.TeamStates.Count);
+        }
+
+        [Fact]
+        public void SettingsSaveToAndLoadFromTheSettingsFile()
+        {
+            var settings = App.Settings;
+            var flag = settings.InitBool("Test Flag", "Game", false);
+            Assert.False(flag.Value);
+            flag.Value = true;
+            settings.Save();
+            flag.Value = false;
+            settings.Load();
+            Assert.True(settings.GetBool("Test Flag").Value);
+            Assert.Contains(File.ReadAllLines(Path.Combine(App.Config.AppLocalDataPath, "settings.txt")), l => l == "Test Flag;True");
+        }
+
+        [Fact]
+        public void TranslationFallsBackAndUsesMapTexts()
+        {
+            var i18n = App.I18n;
+            Assert.Equal("Telit", i18n.Translate("faction_telit"));
+            Assert.Equal("unknown_key", i18n.Translate("unknown_key"));
+            Assert.Equal("Yerla is playing", i18n.Translate("notification_otherPlayersTurn", new KeyValuePair<string, string>("player", "Yerla")));
+            Assert.Contains(i18n.AvailableLanguages, l => l.Name == "English");
+            ((IConfigurableMapTranslationManager)App.MapTranslationManager).TextsByLanguageByKey["map_title"] = new Dictionary<string, string> { { "en", "The Pass" } };
+            Assert.Equal("The Pass", i18n.Translate("map_title"));
+        }
+
+        [Fact]
+        public void HelpEntriesUnlockAreReadAndTheProfileKeepsThem()
+        {
+            RunningGame.StartMap("Hot Seat");
+            var help = App.HelpManager;
+            help.ResetReadTutorials();
+            Assert.Contains(help.GetTutorialEntries(), e => e.TutorialID == 1);
+            help.UnlockTutorialEntry(1);
+            Assert.Contains(help.GetUnreadTutorialEntries(), e => e.TutorialID == 1);
+            help.MarkTutorialEntryAsRead(1);
+            Assert.DoesNotContain(help.GetUnreadTutorialEntries(), e => e.TutorialID == 1);
+            string shown = null;
+            help.OnShowTextMessage += (s, e) => shown = e.data.GetAttribute("name", "");
+            help.ShowTextMessage("welcome");
+            Assert.Equal("welcome", shown);
+            bool ended = false;
+            help.OnBasicTutorialEnd += (s, e) => ended = true;
+            help.LoadMap(Xml("<tutorial entry='100' />", "tutorial"));
+            help.EndBasicTutorial();
+            Assert.True(ended);
+
+            App.Profiles.SaveProfile();
+            help.ResetReadTutorials();
+            App.Profiles.LoadProfile();
+            Assert.DoesNotContain(help.GetUnreadTutorialEntries(), e => e.TutorialID == 1);
+        }
+
+        [Fact]
+        public void TheProfileKeepsCampaignsScoresInventoryAndLogin()
+        {
+            App.Profiles.CurrentProfile.LastEmail = "player@example.invalid";
+            App.Profiles.CurrentProfile.LastLoginToken = "token-1";
+            App.InventoryManager.UnlockInventoryUnit("tank", "AB");
+            App.HighScoreManager.addScore(new System.Guid("9e8d7c6b-5a49-4382-9170-abcdef012345"), 77, System.DateTime.Now);
+            App.Profiles.SaveProfile();
+            App.Profiles.CurrentProfile.LastLoginToken = null;
+            App.Profiles.LoadProfile();
+            Assert.Equal("token-1", App.Profiles.CurrentProfile.LastLoginToken);
+            Assert.Equal("player@example.invalid", App.Profiles.CurrentProfile.LastEmail);
+            Assert.Contains("AB", App.InventoryManager.InventoryUnits["tank"]);
+            Assert.Contains(App.HighScoreManager.getScores(new System.Guid("9e8d7c6b-5a49-4382-9170-abcdef012345")), s => s.value == 77);
+        }
+
+        [Fact]
+        public void NotificationsTellWhoseTurnItIsAndOfGoals()
+        {
+            var messages = new List<string>();
+            App.Notification.NotificationChanged += (s, e) => messages.Add(e.Notification.Message);
+            RunningGame.StartMap("Hot Seat");
+            Assert.Contains(messages, m => m.StartsWith("New goal"));
+            RunningGame.EndTurn();
+            Assert.Contains(messages, m => m == "Your turn" || m.EndsWith("is playing"));
+            Game.Mission.MissionTargets.Single(t => t.Name == "win").State = MissionTarget.MissionState.Success;
+            Assert.Contains(messages, m => m.Contains("Goal achieved"));
+        }
+
+        [Fact]
+        public void InventoryUnitsUnlockAtTheMissionsEndAndArePlacedUpToAMight()
+        {
+            RunningGame.StartMap("Hot Seat");
+            var veteran = Game.Units.GetUnit(1);
+            var experience = veteran.Modules.FindFirst<ExperienceModule>();
+            experience.GrantExperience(5);
+            experience.GrantExperience(5);
+            RunningGame.Play(new UpgradeOrder(veteran, "A1"));
+            RunningGame.Play(new UpgradeOrder(veteran, "B1"));
+            App.InventoryManager.InventoryUnits.Clear();
+            Game.Mission.EndMission(new MissionSucceded(1));
+            Assert.True(App.InventoryManager.InventoryUnits.ContainsKey("tank"));
+
+            int requested = 0;
+            App.InventoryManager.PlaceInventoryUnitsRequested += (s, e) => requested = e.MaxMight;
+            App.InventoryManager.PlaceInventoryUnits(20);
+            Assert.Equal(20, requested);
+        }
+    }
+}
