@@ -27,7 +27,7 @@ namespace GalsaNia.BW.Game.Host
 
         /// <summary>
         /// A unit's visual: a root holding the model, a child tagged "Unit" with a blank mesh, a
-        /// material and an animation holder.
+        /// material and an animation holder, and a child tagged "Wreck" for what it leaves.
         /// </summary>
         public static GameObject Model(string name)
         {
@@ -37,6 +37,9 @@ namespace GalsaNia.BW.Game.Host
             model.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
             model.AddComponent<MeshRenderer>().sharedMaterial = Material(name);
             model.AddComponent<Animation>();
+            var wreck = new GameObject(name + "_wreck") { tag = "Wreck" };
+            wreck.transform.parent = root.transform;
+            wreck.AddComponent<MeshRenderer>().sharedMaterial = Material(name + "_wreck");
             return root;
         }
     }

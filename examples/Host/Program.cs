@@ -22,13 +22,13 @@ namespace GalsaNia.BW.Game.Host
                 EngineLoop.RunFrames(10);
                 return 0;
             }
+            bool ended = false;
+            GameApplication.Instance.Game.Mission.MissionEnded += (s, e) => ended = true;
             if (!StartMap(map))
             {
                 Console.Error.WriteLine("No map named " + map);
                 return 1;
             }
-            bool ended = false;
-            GameApplication.Instance.Game.Mission.MissionEnded += (s, e) => ended = true;
             EngineLoop.RunUntil(() => ended, frames);
             Console.WriteLine(ended ? "Mission ended" : "Mission still running after " + frames + " frames");
             return ended ? 0 : 2;

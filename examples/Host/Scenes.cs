@@ -59,6 +59,38 @@ namespace GalsaNia.BW.Game.Host
             var highlights = Add<HighlightRenderComponent>("Highlights", game);
             highlights.OverlayMaterial = Placeholders.Material("Overlay");
             highlights.OutlineMaterial = Placeholders.Material("Outline");
+
+            Add<StreetRenderComponent>("Streets", game).Materials = new[] { Placeholders.Material("Street") };
+            AddByName("SeamRenderComponent", "Seams", game);
+            var visibility = Add<VisibilityRenderComponent>("Visibility", game);
+            visibility.InvisibleMaterial = Placeholders.Material("Invisible");
+            visibility.UndiscoveredMaterial = Placeholders.Material("Undiscovered");
+            var tactical = Add<TacticalRenderComponent>("Tactical", game);
+            tactical.UndiscoveredTile = Placeholders.Texture("UndiscoveredTile");
+            tactical.IconMaterial = Placeholders.Material("TacticalIcon");
+            tactical.StreetMaterial = Placeholders.Material("TacticalStreet");
+            var minimap = Add<MinimapRenderComponent>("Minimap", game);
+            minimap.Material = Placeholders.Material("Minimap");
+            minimap.TerrainTexMaterial = Placeholders.Material("MinimapTerrain");
+            minimap.Camera = new GameObject("Minimap Camera", typeof(Camera)).GetComponent<Camera>();
+            Add<ActivityFocusComponent>("Focus", game);
+            AddByName("DropSquadComponent", "Drops", game, "DropShipPrefab", Placeholders.Model("dropship"));
+            var sound = Add<SoundManagerComponent>("Sound", game);
+            sound.IsIngame = true;
+            sound.ThemeVictory = AudioClip.Create("victory", 30);
+            sound.ThemeDefeat = AudioClip.Create("defeat", 30);
+            sound.Music = new System.Collections.Generic.List<AudioClip> { AudioClip.Create("theme1", 60), AudioClip.Create("theme2", 60) };
+            sound.AmbientSourceTemplate = Placeholders.Prefab("Ambience");
+            sound.AmbientSourceTemplate.AddComponent<AudioSource>();
+            var listener = new GameObject("Listener", typeof(AudioListener));
+            listener.transform.parent = sound.transform;
+            Add<AutoSaveComponent>("AutoSave", game);
+            var screenshots = Add<ScreenshotComponent>("Screenshots", game);
+            screenshots.camera = camera.GetComponent<Camera>();
+            screenshots.unitHUD = units.HUDParent.gameObject;
+            screenshots.ingameHUD = new GameObject("Ingame HUD");
+            AddByName("RenderSettingsComponent", "RenderSettings", game, "mainLight", new GameObject("Sun", typeof(Light)), "mainCamera", camera.GetComponent<Camera>());
+            AddByName("StatsComponent", "Stats", game);
         }
 
         private static readonly System.Collections.Generic.HashSet<string> _registered = new System.Collections.Generic.HashSet<string>();
@@ -105,6 +137,20 @@ namespace GalsaNia.BW.Game.Host
                 visual.Icon = visual.HoveringIcon = Placeholders.Texture(name);
                 Resources.Register("MapObjects", visual);
             }
+        }
+
+        /// <summary>
+        /// A component the game keeps internal, added by its class name with its inspector fields
+        /// set by name, as the engine does from a scene.
+        /// </summary>
+        private static Component AddByName(string type, string name, GameObject parent, params object[] fields)
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent.transform;
+            var component = go.AddComponent(type);
+            for (int i = 0; i < fields.Length; i += 2)
+                component.GetType().GetField((string)fields[i]).SetValue(component, fields[i + 1]);
+            return component;
         }
 
         private static T Add<T>(string name, GameObject parent) where T : Component

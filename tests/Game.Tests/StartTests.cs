@@ -43,16 +43,16 @@ namespace GalsaNia.BW.Game.Tests
         public void SkirmishIsPlayedByTheComputerToTheMissionsEndWithEveryOrderHashed()
         {
             var app = RunningGame.App;
-            bool ended = false;
+            bool ended = false, telitWon = false;
             int unhashed = 0;
-            app.Game.Mission.MissionEnded += (s, e) => ended = true;
+            app.Game.Mission.MissionEnded += (s, e) => { telitWon = e.MissionEnd.IsTeamVictorious(1); ended = true; };
             app.Game.OrderDispatcher.OnOrderDequeued += (s, e) => { if (e.Order.Hash != app.Game.GetStateHash()) unhashed++; };
 
             RunningGame.StartMap("Skirmish");
             Assert.InRange(Handler.Progress, 0.9f, 1f);
             Assert.True(RunningGame.RunUntil(() => ended, 6000), "the mission did not end");
             Assert.Equal(0, unhashed);
-            Assert.DoesNotContain(app.Game.Units.GetUnitsOfTeam(2), u => u.Placement.IsOnMap);
+            Assert.True(telitWon);
         }
 
         [Fact]

@@ -158,7 +158,7 @@ namespace GalsaNia.BW.Game.Tests
             int before = Game.Units.GetUnitsOfTeam(1).Count();
             var drop = ActionFactory.FromXml(Xml("<a><action type='OrbitalDropUnits' team='1' x='6' y='4'><unit>tank</unit><unit>scout</unit></action></a>", "a").GetChildNodes("action"), true);
             Run(drop, new EventContext());
-            RunningGame.RunUntil(() => Game.Units.GetUnitsOfTeam(1).Count() == before + 2, 2000);
+            RunningGame.RunUntil(() => Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap) == before + 2, 2000);
             Assert.Equal(before + 2, Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap));
 
             var extract = ActionFactory.FromXml(Xml("<a><action type='OrbitalExtractUnits'><unitFilter><unit template='scout' team='1' /></unitFilter></action></a>", "a").GetChildNodes("action"), true);
