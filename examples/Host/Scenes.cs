@@ -1,6 +1,7 @@
 // The scenes the game loads, built as the engine would build them from the scene files: the
 // objects each holds, with blank placeholder assets for the art the game has none of.
 using GalsaNia.BW.Game.Core;
+using GalsaNia.BW.Game.Core.Highlights;
 using GalsaNia.BW.Game.Unity.Components;
 using GalsaNia.BW.Game.Unity.ScriptableObjects;
 using UnityEngine;
@@ -13,6 +14,18 @@ namespace GalsaNia.BW.Game.Host
         {
             EngineLoop.RegisterScene("start", () => { });
             EngineLoop.RegisterScene("ingame", BuildIngame);
+            EngineLoop.RegisterScene("intro", BuildCutscene);
+        }
+
+        /// <summary>
+        /// The demo campaign's cutscene: a CutsceneComponent whose film is a blank ten-second clip.
+        /// </summary>
+        public static void BuildCutscene()
+        {
+            var film = new GameObject("Film", typeof(AudioSource));
+            film.audio.clip = AudioClip.Create("intro", 10);
+            var cutscene = new GameObject("Cutscene").AddComponent<CutsceneComponent>();
+            cutscene.go = film;
         }
 
         /// <summary>
@@ -39,6 +52,7 @@ namespace GalsaNia.BW.Game.Host
             var game = new GameObject("Game");
             game.AddComponent<GameViewComponent>();
             var terrain = Add<TerrainRenderComponent>("Terrain", game);
+            terrain.RegionSize = 16;
             terrain.waterLayer = water.transform;
             water.transform.parent = terrain.transform;
 
@@ -59,6 +73,10 @@ namespace GalsaNia.BW.Game.Host
             var highlights = Add<HighlightRenderComponent>("Highlights", game);
             highlights.OverlayMaterial = Placeholders.Material("Overlay");
             highlights.OutlineMaterial = Placeholders.Material("Outline");
+            foreach (HighlightType type in System.Enum.GetValues(typeof(HighlightType)))
+                if (type != HighlightType.DEPLOYMENT_ZONE)
+                    highlights.HighlightProps.Add(new HighlightRenderComponent.HighlightProperties { Type = type, Speed = 10, MaxDelay = 1, Smoothness = 0.2f });
+            highlights.OutlineProps.Add(new HighlightRenderComponent.OutlineProperties { Type = HighlightType.ACCESSABLE, Smoothness = 0.2f, Color = Color.white });
 
             Add<StreetRenderComponent>("Streets", game).Materials = new[] { Placeholders.Material("Street") };
             AddByName("SeamRenderComponent", "Seams", game);
@@ -121,11 +139,47 @@ namespace GalsaNia.BW.Game.Host
                 var visual = ScriptableObject.CreateInstance<VisualGround>();
                 visual.name = ground.Name;
                 visual.MapID = ground.MapID;
+                // Water lies below the land, so shores and bridges have an edge to follow.
+                visual.FieldHeight = ground.Type == "water" ? -0.5f : 0f;
                 visual.Material = Placeholders.Material(ground.Name);
                 visual.TransMaterial = Placeholders.Material(ground.Name + "_transition");
                 visual.Icon = Placeholders.Texture(ground.Name);
                 visual.MinimapColor = Color.grey;
                 Resources.Register("Terrain", visual);
+            }
+            foreach (var street in manifest.StreetDefs.GetEntries())
+            {
+                if (street.Name != "bridge" || !_registered.Add("Bridges/" + street.StreetId))
+                    continue;
+                var visual = ScriptableObject.CreateInstance<VisualBridge>();
+                visual.name = street.Name;
+                visual.StreetID = street.StreetId;
+                visual.Height = 0.5f;
+                // One piece per mesh index of BridgeRenderComponent's lookup table.
+                visual.Placables = new GameObject[13];
+                for (int i = 0; i < visual.Placables.Length; i++)
+                {
+                    visual.Placables[i] = Placeholders.Prefab("bridge" + i);
+                    visual.Placables[i].AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "bridge" + i };
+                    visual.Placables[i].AddComponent<MeshRenderer>().sharedMaterial = Placeholders.Material("bridge");
+                }
+                Resources.Register("Bridges", visual);
+            }
+            if (_registered.Add("Seams/forest"))
+            {
+                // Bushes scattered where forest meets grass.
+                var seam = ScriptableObject.CreateInstance<ScatterSeamTemplate>();
+                seam.name = "forest edge";
+                seam.InnerGroundTypes = "3";
+                seam.OuterGroundTypes = "1";
+                seam.Density = 2;
+                seam.SegmentConnectionMask = 15;
+                seam.MaxTangentPlacement = seam.MaxEdgeDistance = 1;
+                var bush = Placeholders.Prefab("bush");
+                bush.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "bush" };
+                bush.AddComponent<MeshRenderer>().sharedMaterial = Placeholders.Material("bush");
+                seam.Placables = new[] { new ScatterSeamTemplate.ScatterSeamObjectTemplate { Prefab = bush, MinScale = 1, MaxScale = 1 } };
+                Resources.Register("Seams", seam);
             }
             foreach (var name in manifest.MapObjectTemplates.GetKeys())
             {
