@@ -1,4 +1,5 @@
 // Blank placeholder assets for the art the game has none of.
+using GalsaNia.BW.Game.Unity.Components;
 using UnityEngine;
 
 namespace GalsaNia.BW.Game.Host
@@ -27,7 +28,8 @@ namespace GalsaNia.BW.Game.Host
 
         /// <summary>
         /// A unit's visual: a root holding the model, a child tagged "Unit" with a blank mesh, a
-        /// material and an animation holder, and a child tagged "Wreck" for what it leaves.
+        /// material and an animation holder, a child tagged "Wreck" for what it leaves and one tagged
+        /// "DamageEffect" for its smoke.
         /// </summary>
         public static GameObject Model(string name)
         {
@@ -40,7 +42,24 @@ namespace GalsaNia.BW.Game.Host
             var wreck = new GameObject(name + "_wreck") { tag = "Wreck" };
             wreck.transform.parent = root.transform;
             wreck.AddComponent<MeshRenderer>().sharedMaterial = Material(name + "_wreck");
+            var damage = new GameObject(name + "_damage") { tag = "DamageEffect" };
+            damage.transform.parent = root.transform;
+            var smoke = damage.AddComponent<DamageSmoke>();
+            smoke.SmokeLow = Effect("smoke_low");
+            smoke.SmokeHigh = Effect("smoke_high");
+            smoke.StunEffect = Effect("stun");
+            smoke.Explosion = Effect("explosion");
             return root;
+        }
+
+        /// <summary>
+        /// A blank particle effect.
+        /// </summary>
+        public static GameObject Effect(string name)
+        {
+            var effect = Prefab(name);
+            effect.AddComponent<ParticleSystem>();
+            return effect;
         }
     }
 }

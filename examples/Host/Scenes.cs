@@ -12,7 +12,7 @@ namespace GalsaNia.BW.Game.Host
     {
         public static void Register()
         {
-            EngineLoop.RegisterScene("start", () => { });
+            EngineLoop.RegisterScene("start", () => AddByName("BackgroundMusicComponent", "Music", new GameObject("Menu"), "MusicClip", AudioClip.Create("menu", 120)));
             EngineLoop.RegisterScene("ingame", BuildIngame);
             EngineLoop.RegisterScene("intro", BuildCutscene);
         }

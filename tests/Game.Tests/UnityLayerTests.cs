@@ -175,6 +175,21 @@ namespace GalsaNia.BW.Game.Tests
             RunningGame.Move(tank, new Hex(6, 3));
             Assert.True(RunningGame.RunUntil(() => !manager.HasBusyUnits(), 1000));
             Assert.Equal(manager.GetScenePositionOfField(new Hex(6, 3)), controller.transform.position);
+
+            var health = tank.Modules.FindFirst<HealthModule>();
+            health.ApplyDamage(null, health.Hitpoints * 2 / 3);
+            EngineLoop.RunFrames(2);
+            var smoke = controller.GetComponentsInChildren<ParticleSystem>();
+            Assert.Contains(smoke, s => s.name.StartsWith("smoke_low") && s.enableEmission);
+            Assert.Contains(smoke, s => s.name.StartsWith("smoke_high") && !s.enableEmission);
+
+            var shell = new GameObject("shell").AddComponent<Unity.Components.Projectiles.BallisticProjectile>();
+            shell.Speed = 10;
+            shell.TargetPosition = new Vector3(10, 0, 0);
+            EngineLoop.RunFrames(31);
+            Assert.True(shell.transform.position.y > 0);
+            EngineLoop.RunUntil(() => shell.Done, 100);
+            Assert.True(shell.Done);
         }
 
         [Fact]
@@ -325,6 +340,8 @@ namespace GalsaNia.BW.Game.Tests
             EngineLoop.RunUntil(() => !Handler.Loading, 1000);
             Handler.LeaveCustomScene();
             EngineLoop.RunUntil(() => !Handler.Loading, 1000);
+            EngineLoop.RunFrames(1);
+            Assert.True(GameObject.Find("Music").audio.isPlaying);
 
             App.Settings.GetBool("Display FPS").Value = true;
             RunningGame.StartMap("Hot Seat");
