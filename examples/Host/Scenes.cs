@@ -18,7 +18,8 @@ namespace GalsaNia.BW.Game.Host
         }
 
         /// <summary>
-        /// The demo campaign's cutscene: a CutsceneComponent whose film is a blank ten-second clip.
+        /// The demo campaign's cutscene: a CutsceneComponent whose film is a blank ten-second clip, and
+        /// a camera that moves to its shot.
         /// </summary>
         public static void BuildCutscene()
         {
@@ -26,6 +27,9 @@ namespace GalsaNia.BW.Game.Host
             film.audio.clip = AudioClip.Create("intro", 10);
             var cutscene = new GameObject("Cutscene").AddComponent<CutsceneComponent>();
             cutscene.go = film;
+            var shot = new GameObject("Shot");
+            shot.transform.position = new Vector3(0, 10, -10);
+            AddByName("CutSceneCamera", "Cutscene Camera", new GameObject("Cameras"), "Target", shot.transform, "Speed", 4f).gameObject.AddComponent<Camera>();
         }
 
         /// <summary>

@@ -183,6 +183,16 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Contains(smoke, s => s.name.StartsWith("smoke_low") && s.enableEmission);
             Assert.Contains(smoke, s => s.name.StartsWith("smoke_high") && !s.enableEmission);
 
+            var engine = new AnimationClip { name = "drive" };
+            var sounds = new GameObject("engine").AddComponent<AnimationSoundPlayer>();
+            sounds.AnimationSounds = new[] { new AnimationSound { Animation = engine, AudioClip = AudioClip.Create("engine", 1) } };
+            sounds.PlayAnimationSound(new AnimationClip { name = "drive" });
+            EngineLoop.RunFrames(1);
+            Assert.True(sounds.audio.isPlaying);
+            Assert.Equal(sounds.SoundVolume, sounds.audio.volume);
+            EngineLoop.RunFrames(40);
+            Assert.True(sounds.audio.volume < sounds.SoundVolume);
+
             var shell = new GameObject("shell").AddComponent<Unity.Components.Projectiles.BallisticProjectile>();
             shell.Speed = 10;
             shell.TargetPosition = new Vector3(10, 0, 0);
@@ -231,8 +241,10 @@ namespace GalsaNia.BW.Game.Tests
             Handler.LoadCustomScene("intro");
             EngineLoop.RunUntil(() => !Handler.Loading, 1000);
             Assert.NotNull(Find<CutsceneComponent>());
-            EngineLoop.RunFrames(5);
+            var camera = GameObject.Find("Cutscene Camera").transform;
+            EngineLoop.RunFrames(200);
             Assert.Null(done);
+            Assert.InRange(Vector3.Distance(GameObject.Find("Shot").transform.position, camera.position), 0f, 0.1f);
 
             Tap(KeyCode.Escape);
             Assert.Equal("intro", done);
