@@ -14,13 +14,142 @@ using Xunit;
 namespace GalsaNia.BW.Game.Tests
 {
     /// <summary>
-    /// The online issue's jobs that need no server: campaign progress and the loopback link.
+    /// The online issue: against the stand-in server (login, community, chat) and without one
+    /// (campaign progress, the loopback link).
     /// </summary>
     public class OnlineTests
     {
         private static GameApplication App
         {
             get { return RunningGame.App; }
+        }
+
+        /// <summary>
+        /// Signs in as ann through the portal, as the login window does.
+        /// </summary>
+        private static void LogIn()
+        {
+            App.Multiplayer.LoginChanged += OnLoginChanged;
+            if (App.Multiplayer.CurrentUser == null)
+                App.Multiplayer.Login("ann@example.invalid", "secret-a");
+            Assert.True(Wait(() => App.Multiplayer.CurrentUser != null && App.Community.initialized), "no login");
+        }
+
+        private static void OnLoginChanged(object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Runs frames, a few milliseconds apart so that the server's answers can arrive, for up
+        /// to about ten seconds.
+        /// </summary>
+        private static bool Wait(Func<bool> condition)
+        {
+            return RunningGame.RunUntil(() => { System.Threading.Thread.Sleep(5); return condition(); }, 2000);
+        }
+
+        [Fact]
+        public void PortalLoginAutoLoginLogoutAndAWrongPassword()
+        {
+            int failed = 0;
+            App.Multiplayer.LoginFailed += (s, e) => failed = e.ErrorCode;
+            App.Multiplayer.Logout();
+            App.Multiplayer.Login("ann@example.invalid", "wrong");
+            Assert.True(Wait(() => failed != 0));
+            Assert.Equal(100, failed);
+            Assert.Null(App.Multiplayer.CurrentUser);
+
+            LogIn();
+            Assert.Equal("ann", App.Multiplayer.CurrentUser.name);
+            string token = App.Profiles.CurrentProfile.LastLoginToken;
+            Assert.NotNull(token);
+
+            App.Multiplayer.Logout();
+            Assert.Null(App.Multiplayer.CurrentUser);
+            Assert.Null(App.Profiles.CurrentProfile.LastLoginToken);
+            App.Profiles.CurrentProfile.LastLoginToken = token;
+            App.Multiplayer.AutoLogin();
+            Assert.True(Wait(() => App.Multiplayer.CurrentUser != null));
+            Assert.Equal("ann", App.Multiplayer.CurrentUser.name);
+        }
+
+        [Fact]
+        public void ProfilesWatchlistAndPrivateMessages()
+        {
+            LogIn();
+            var community = App.Community;
+            community.GetProfile("bob");
+            Assert.True(Wait(() => community.CurrentlyViewedProfile != null && community.CurrentlyViewedProfile.user.name == "bob"));
+            int bob = community.CurrentlyViewedProfile.user.userId;
+            community.UpdateProfile("1;1;1", "Ann", "eng-uk", "Harbour");
+            Assert.True(Wait(() => community.CurrentUser.hometown == "Harbour"));
+
+            community.AddUserToWatchlist("bob");
+            Assert.True(Wait(() => community.GetCurrentUserWatchlist.Any(w => w.friend_name == "bob")));
+            community.RemoveUserFromWatchlist("bob");
+            Assert.True(Wait(() => !community.GetCurrentUserWatchlist.Any()));
+
+            var players = App.Web.PlayerService;
+            Core.Messaging.MessageBundle[] inbox = null;
+            Core.WebServices.DataTransfer.GetMessageResponse read = null;
+            players.getMessages.onComplete += r => inbox = r.messageBundle;
+            players.getMessage.onComplete += r => read = r;
+            community.SendMessage("bob", "hello bob", 0);
+            EngineLoop.RunFrames(30);
+            players.GetMessages(bob);
+            Assert.True(Wait(() => inbox != null && inbox.Any()));
+            var sent = inbox.Single().message;
+            Assert.Equal("ann", sent.author_name);
+            players.GetMessage(bob, sent.id);
+            Assert.True(Wait(() => read != null));
+            Assert.Equal("hello bob", read.message.message);
+            inbox = null;
+            players.DeleteMessage(bob, sent.id);
+            EngineLoop.RunFrames(30);
+            players.GetMessages(bob);
+            Assert.True(Wait(() => inbox != null));
+            Assert.Empty(inbox);
+        }
+
+        [Fact]
+        public void ChatLoginJoinUsersMessagesPartAndLogout()
+        {
+            LogIn();
+            var chat = App.Chat;
+            chat.Login();
+            Assert.True(Wait(() => chat.State == Core.Chat.ChatConnection.ChatState.loggedIn));
+            var lobby = chat.JoinChannel("#lobby");
+            Assert.True(Wait(() => lobby.Users.Any(u => u.name == "ann")));
+
+            // bob, on a plain IRC connection of his own.
+            using (var bob = new System.Net.Sockets.TcpClient("127.0.0.1", RunningGame.Server.ChatPort))
+            {
+                bob.ReceiveTimeout = 5000;
+                var stream = bob.GetStream();
+                var reader = new System.IO.StreamReader(stream);
+                var writer = new System.IO.StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true };
+                writer.WriteLine("NICK bob");
+                writer.WriteLine("USER player_2 host server bob");
+                writer.WriteLine("JOIN #lobby");
+                Assert.True(Wait(() => lobby.Users.Any(u => u.name == "bob")));
+                writer.WriteLine("PRIVMSG #lobby :hi ann");
+                Assert.True(Wait(() => lobby.Messages.Any(m => m.sender == "bob" && m.message == "hi ann")));
+
+                chat.SendMessage("#lobby", "hi bob");
+                string line;
+                do
+                    line = reader.ReadLine();
+                while (line != null && !line.Contains("PRIVMSG"));
+                Assert.Equal(":ann!player_1@127.0.0.1 PRIVMSG #lobby :hi bob", line);
+
+                lobby.Part();
+                do
+                    line = reader.ReadLine();
+                while (line != null && !line.Contains("PART"));
+                Assert.StartsWith(":ann!", line);
+            }
+            chat.Logout();
+            Assert.Equal(Core.Chat.ChatConnection.ChatState.disconnected, chat.State);
         }
 
         [Fact]

@@ -27,6 +27,8 @@ namespace GalsaNia.BW.Game.Tests
 
         public static string Home { get; private set; }
 
+        public static GameServer.StandInServer Server { get; private set; }
+
         private static GameApplication Start()
         {
             Root = AppContext.BaseDirectory;
@@ -34,6 +36,16 @@ namespace GalsaNia.BW.Game.Tests
                 Root = Path.GetDirectoryName(Root);
             Home = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("HOME", Home);
+            // The stand-in for the game's servers, with two players, before the game reads the
+            // addresses.
+            Server = new GameServer.StandInServer();
+            Server.AddUser("ann@example.invalid", "secret-a", "ann");
+            Server.AddUser("bob@example.invalid", "secret-b", "bob");
+            Server.Start();
+            Environment.SetEnvironmentVariable("BW_PORTAL_URL", "http://127.0.0.1:" + Server.WebPort + "/portal");
+            Environment.SetEnvironmentVariable("BW_API_URL", "http://127.0.0.1:" + Server.WebPort + "/api/");
+            Environment.SetEnvironmentVariable("BW_CHAT_HOST", "127.0.0.1");
+            Environment.SetEnvironmentVariable("BW_CHAT_PORT", Server.ChatPort.ToString());
             Program.Start(Root);
             // The grounds, units and map object that the random map needs, loaded before any
             // scene holds the assets of the manifest.

@@ -137,15 +137,21 @@ namespace GalsaNia.BW.Game.Core.Network
         {
             ProtoMessage result = null;
             // Several workers wait on one auto-reset event; each wakes exactly one, which
-            // re-signals while items remain, so the queue drains across threads.
-            _OutgoingPendingSignal.WaitOne();
-            lock (outgoing)
+            // re-signals while items remain, so the queue drains across threads. A worker woken by
+            // a signal that another worker already used finds the queue empty and waits again.
+            while (result == null)
             {
-                result = outgoing.Dequeue();
-                if (outgoing.Count > 0)
-                    _OutgoingPendingSignal.Set();
-                else
-                    _OutgoingPendingSignal.Reset();
+                _OutgoingPendingSignal.WaitOne();
+                lock (outgoing)
+                {
+                    if (outgoing.Count == 0)
+                        continue;
+                    result = outgoing.Dequeue();
+                    if (outgoing.Count > 0)
+                        _OutgoingPendingSignal.Set();
+                    else
+                        _OutgoingPendingSignal.Reset();
+                }
             }
             return result;
         }
