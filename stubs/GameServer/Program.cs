@@ -1,5 +1,6 @@
 // Plain stand-in for the game's servers. Usage: GameServer <web port> <chat port> <users file>,
-// where each line of the users file is "email;password;name". Stops on Enter.
+// where each line of the users file is "email;password;name", "stat;id;name" or
+// "achievement;id;name". Stops on Enter.
 using System;
 using System.IO;
 using System.Linq;
@@ -19,7 +20,12 @@ namespace GameServer
             foreach (var line in File.ReadAllLines(args[2]).Where(l => l.Contains(';')))
             {
                 var parts = line.Split(';');
-                server.AddUser(parts[0], parts[1], parts[2]);
+                if (parts[0] == "stat")
+                    server.AddStat(int.Parse(parts[1]), parts[2]);
+                else if (parts[0] == "achievement")
+                    server.AddAchievement(int.Parse(parts[1]), parts[2]);
+                else
+                    server.AddUser(parts[0], parts[1], parts[2]);
             }
             server.Start();
             Console.WriteLine("web on http://127.0.0.1:" + server.WebPort + "/ (portal /portal, API /api/), chat on 127.0.0.1:" + server.ChatPort);

@@ -235,7 +235,7 @@ namespace GameServer
                     OwnMessage(p).Deleted = true;
                     return new JsonObject { ["result"] = true };
                 default:
-                    throw new RpcError(-32601, "no method " + method);
+                    return CallLeaguesAndAchievements(method, p, session);
             }
         }
 

@@ -111,6 +111,78 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Empty(inbox);
         }
 
+        private static int UserId(string name)
+        {
+            Core.Model.OnlineProfile profile = null;
+            Core.Network.AsyncCall<Core.Model.OnlineProfile>.AsyncCallComplete found = r => profile = r;
+            App.Web.PlayerService.getProfileByName.onComplete += found;
+            App.Community.GetProfile(name);
+            Assert.True(Wait(() => profile != null));
+            App.Web.PlayerService.getProfileByName.onComplete -= found;
+            return profile.user.userId;
+        }
+
+        [Fact]
+        public void LeaguesAreCreatedJoinedWithTheirPasswordDetailedAndLeft()
+        {
+            LogIn();
+            int bob = UserId("bob");
+            var service = App.Web.LeagueService;
+            Core.League.OnlineLeague league = null;
+            bool? joined = null;
+            Core.WebServices.DataTransfer.GetLeagueDetailsResponse details = null;
+            Core.League.OnlineLeague[] mine = null, all = null;
+            service.createLeague.onComplete += r => league = r.league;
+            service.joinLeague.onComplete += r => joined = r.result;
+            service.getLeagueDetails.onComplete += r => details = r;
+            service.getMyLeagues.onComplete += r => mine = r.myLeagues;
+            service.getLeagues.onComplete += r => all = r.leagues;
+
+            App.League.CreateLeague("Harbour League " + Guid.NewGuid().ToString("N"), "1", "pw");
+            Assert.True(Wait(() => league != null));
+            Assert.Equal("ann", league.owner);
+            App.League.JoinLeague(bob, league.id, "wrong");
+            Assert.True(Wait(() => joined != null));
+            Assert.False(joined);
+            joined = null;
+            App.League.JoinLeague(bob, league.id, "pw");
+            Assert.True(Wait(() => joined != null));
+            Assert.True(joined);
+            App.League.GetLeagueDetails(league.id);
+            Assert.True(Wait(() => details != null));
+            Assert.Equal(new[] { "ann", "bob" }, details.member.Select(m => m.user.name));
+
+            App.League.LeaveLeague(bob, league.id);
+            EngineLoop.RunFrames(30);
+            App.League.GetMyLeagues(bob);
+            Assert.True(Wait(() => mine != null));
+            Assert.DoesNotContain(mine, l => l.id == league.id);
+            App.League.GetLeagues();
+            Assert.True(Wait(() => all != null));
+            Assert.Contains(all, l => l.id == league.id && l.playerCount == 1);
+        }
+
+        [Fact]
+        public void AchievementsLoadAtLoginSyncStatsUnlockAndReachSteam()
+        {
+            LogIn();
+            var achievements = App.Achievements;
+            Assert.True(Wait(() => achievements.initialized));
+            Assert.Contains(7, achievements.achievements.Keys);
+            int before = achievements.userStats[1].value;
+            achievements.IncreaseStat(1);
+            achievements.SyncUserStats();
+            Assert.True(Wait(() => achievements.userStats[1].value == before + 1));
+            achievements.SetAchievement(7);
+            Assert.True(Wait(() => achievements.userAchievements.ContainsKey(7)));
+            Assert.DoesNotContain(7, achievements.user_open_achievements.Keys);
+
+            achievements.UnlockMissionDoneAchievement(1);
+            EngineLoop.RunFrames(1);
+            var steam = (ManagedSteam.Steam)typeof(SteamAPI.SteamManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(App.SteamManager);
+            Assert.Contains("M1_PRIMARY_GOALS", steam.Stats.Stored);
+        }
+
         [Fact]
         public void ChatLoginJoinUsersMessagesPartAndLogout()
         {
