@@ -97,7 +97,7 @@ namespace GameServer
                         throw new RpcError(404, "no achievement " + achievement);
                     return new JsonObject { ["result"] = _unlocked.Add((SignedIn(session).Id, achievement)), ["result_id"] = achievement };
                 default:
-                    throw new RpcError(-32601, "no method " + method);
+                    return CallMaps(method, p, session);
             }
         }
 

@@ -94,8 +94,11 @@ namespace GalsaNia.BW.Game.Tests
             Core.WebServices.DataTransfer.GetMessageResponse read = null;
             players.getMessages.onComplete += r => inbox = r.messageBundle;
             players.getMessage.onComplete += r => read = r;
+            bool sentOk = false, deleted = false;
+            players.sendMessage.onComplete += r => sentOk = r.result;
+            players.deleteMessage.onComplete += r => deleted = r.result;
             community.SendMessage("bob", "hello bob", 0);
-            EngineLoop.RunFrames(30);
+            Assert.True(Wait(() => sentOk));
             players.GetMessages(bob);
             Assert.True(Wait(() => inbox != null && inbox.Any()));
             var sent = inbox.Single().message;
@@ -105,7 +108,7 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal("hello bob", read.message.message);
             inbox = null;
             players.DeleteMessage(bob, sent.id);
-            EngineLoop.RunFrames(30);
+            Assert.True(Wait(() => deleted));
             players.GetMessages(bob);
             Assert.True(Wait(() => inbox != null));
             Assert.Empty(inbox);
@@ -152,8 +155,10 @@ namespace GalsaNia.BW.Game.Tests
             Assert.True(Wait(() => details != null));
             Assert.Equal(new[] { "ann", "bob" }, details.member.Select(m => m.user.name));
 
+            bool left = false;
+            service.leaveLeague.onComplete += r => left = r.result;
             App.League.LeaveLeague(bob, league.id);
-            EngineLoop.RunFrames(30);
+            Assert.True(Wait(() => left));
             App.League.GetMyLeagues(bob);
             Assert.True(Wait(() => mine != null));
             Assert.DoesNotContain(mine, l => l.id == league.id);
@@ -181,6 +186,61 @@ namespace GalsaNia.BW.Game.Tests
             EngineLoop.RunFrames(1);
             var steam = (ManagedSteam.Steam)typeof(SteamAPI.SteamManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(App.SteamManager);
             Assert.Contains("M1_PRIMARY_GOALS", steam.Stats.Stored);
+        }
+
+        [Fact]
+        public void CustomMapsUploadListDownloadRateAndDelete()
+        {
+            LogIn();
+            MapData skirmish = null;
+            App.MapRepository.GetMapDataByGuid(Program.FindMap("Skirmish").Uid, d => skirmish = d);
+            Assert.True(Wait(() => skirmish != null));
+            var upload = new Core.Model.OnlineMapDescriptor(Program.FindMap("Skirmish")) { uid = Guid.NewGuid().ToString(), displayName = "Uploaded skirmish" };
+            var maps = App.Web.MapService;
+            bool? stored = null;
+            maps.updateMap.onComplete += r => stored = r.success;
+            maps.UpdateMap(upload, skirmish.Data);
+            Assert.True(Wait(() => stored == true));
+
+            MapDescriptor listed = null;
+            EventHandler<MapRefreshEventArgs> onRefresh = (s, e) =>
+            {
+                if (e.Classification == MapClassification.Custom)
+                    listed = e.Maps.FirstOrDefault(m => m.Uid == new Guid(upload.uid));
+            };
+            App.MapRepository.OnMapsRefreshed += onRefresh;
+            App.MapRepository.RefreshCustomMapRepository();
+            Assert.True(Wait(() => listed != null));
+            MapData downloaded = null;
+            App.MapRepository.GetMapDataByGuid(listed.Uid, d => downloaded = d);
+            Assert.True(Wait(() => downloaded != null));
+            Assert.Equal("14", downloaded.Data.GetAttribute("width"));
+
+            Core.Model.MapRating[] ratings = null;
+            maps.getMapRatings.onComplete += r => ratings = r.ratings;
+            bool rated = false;
+            maps.submitMapRating.onComplete += r => rated = r.result;
+            maps.SubmitMapRating(listed.MapId, "fun", 4, 1);
+            Assert.True(Wait(() => rated));
+            maps.GetMapRatings(listed.MapId);
+            Assert.True(Wait(() => ratings != null && ratings.Length == 1));
+            Assert.Equal("ann", ratings[0].user.name);
+            listed = null;
+            App.MapRepository.RefreshCustomMapRepository();
+            Assert.True(Wait(() => listed != null));
+            Assert.Equal(4f, listed.AverageRating);
+
+            bool deleted = false;
+            maps.deleteMap.onComplete += r => deleted = r.success;
+            maps.DeleteMap(listed.MapId);
+            Assert.True(Wait(() => deleted));
+            listed = null;
+            bool refreshed = false;
+            App.MapRepository.OnMapsRefreshed += (s, e) => refreshed = true;
+            App.MapRepository.RefreshCustomMapRepository();
+            Assert.True(Wait(() => refreshed));
+            App.MapRepository.OnMapsRefreshed -= onRefresh;
+            Assert.Null(listed);
         }
 
         [Fact]
