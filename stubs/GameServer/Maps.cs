@@ -68,7 +68,7 @@ namespace GameServer
                     MapById((int)p[0]["id"]).Ratings[SignedIn(session).Id] = ((int)p[0]["rating"], (string)p[0]["comment"], (int)p[0]["revision"]);
                     return new JsonObject { ["result"] = true };
                 default:
-                    throw new RpcError(-32601, "no method " + method);
+                    return CallGames(method, p, session);
             }
         }
     }

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using GalsaNia.BW.Game.Core;
 using GalsaNia.BW.Game.Core.Maps;
 using GalsaNia.BW.Game.Core.Missions;
@@ -43,9 +45,9 @@ namespace GalsaNia.BW.Game.Tests
         /// Runs frames, a few milliseconds apart so that the server's answers can arrive, for up
         /// to about ten seconds.
         /// </summary>
-        private static bool Wait(Func<bool> condition)
+        private static bool Wait(Func<bool> condition, int frames = 2000)
         {
-            return RunningGame.RunUntil(() => { System.Threading.Thread.Sleep(5); return condition(); }, 2000);
+            return RunningGame.RunUntil(() => { System.Threading.Thread.Sleep(5); return condition(); }, frames);
         }
 
         [Fact]
@@ -241,6 +243,92 @@ namespace GalsaNia.BW.Game.Tests
             Assert.True(Wait(() => refreshed));
             App.MapRepository.OnMapsRefreshed -= onRefresh;
             Assert.Null(listed);
+        }
+
+        /// <summary>
+        /// A JSON-RPC call of bob's own client, with his own session cookie.
+        /// </summary>
+        private static JsonNode Bob(System.Net.Http.HttpClient client, string service, string method, params object[] parameters)
+        {
+            var body = new JsonObject { ["jsonrpc"] = "2.0", ["method"] = method, ["params"] = JsonSerializer.SerializeToNode(parameters), ["id"] = 1 };
+            var reply = client.PostAsync("http://127.0.0.1:" + RunningGame.Server.WebPort + "/api/" + service + ".php", new System.Net.Http.StringContent(body.ToJsonString())).Result;
+            var answer = JsonNode.Parse(reply.Content.ReadAsStringAsync().Result);
+            Assert.Null(answer["error"]);
+            return answer["result"];
+        }
+
+        private static string Packed(Order order)
+        {
+            var document = new System.Xml.XmlDocument();
+            var node = document.CreateElement("order");
+            document.AppendChild(node);
+            var serializer = new Core.Resources.XmlHelper(node);
+            OrderFactory.SerializeOrder(order, serializer);
+            return serializer.GetAsString();
+        }
+
+        [Fact]
+        public void AnOnlineGameIsCreatedEnteredPlayedByTurnsSavedAndAborted()
+        {
+            LogIn();
+            int ann = App.Multiplayer.CurrentUser.userId, bob = UserId("bob");
+            var hotSeat = Program.FindMap("Hot Seat");
+            int created = 0;
+            App.Web.GameService.createGame.onComplete += r => created = r.id;
+            App.Multiplayer.CreateGame("Duel", hotSeat.Uid, new[]
+            {
+                new Core.Model.OnlineGamePlayer { userId = ann, team = 1, name = "ann", color = "#C03020" },
+                new Core.Model.OnlineGamePlayer { userId = bob, team = 2, name = "bob", color = "#2040C0" }
+            }, 0);
+            Assert.True(Wait(() => created != 0));
+            App.Multiplayer.RefreshGames();
+            Assert.True(Wait(() => App.Multiplayer.RunningGames != null && App.Multiplayer.RunningGames.Any(g => g.gameId == created)));
+
+            var handler = (GameStateHandler)App.StateHandler;
+            App.Multiplayer.EnterGame(created);
+            Assert.True(Wait(() => App.Multiplayer.IsOnlineGameRunning && !handler.Loading && App.Game.Units.GetUnit(1) != null));
+            Assert.Equal(Core.Game.PlayerType.Remote, App.Game.Processor.GetPlayer(2).PlayerType);
+            // The client first asks for turns and orders it has missed before it sends its own.
+            Wait(() => false, 100);
+            var tank = App.Game.Units.GetUnit(1);
+            RunningGame.Move(tank, new Hex(5, 3));
+            RunningGame.EndTurn();
+            Assert.Equal(2, App.Game.Processor.CurrentPlayer.Team);
+            Assert.True(Wait(() => !App.Multiplayer.IsSending()));
+
+            using (var bobClient = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { CookieContainer = new System.Net.CookieContainer() }))
+            {
+                Bob(bobClient, "userservice", "login", "bob", "secret-b", "1.0.0");
+                Bob(bobClient, "gameservice", "enterGame", new { gameId = created });
+                var turns = (JsonArray)Bob(bobClient, "gameservice", "getTurns", new { lastKnownTurn = 0 })["turns"];
+                Assert.Contains("MoveOrder", (string)turns.Single()["turnData"]);
+
+                int next = App.Game.OrderDispatcher.NextOrderId;
+                var orders = new[]
+                {
+                    new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.EndTurn) { Id = next },
+                    new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.BeginTurn) { Id = next + 1 }
+                };
+                Bob(bobClient, "gameservice", "logOrders", new { turnId = 2, closeTurn = true, gameValue = 0, orders = orders.Select(o => new { orderId = o.Id, orderData = Packed(o) }).ToArray() });
+            }
+            Assert.True(Wait(() => App.Game.Processor.CurrentPlayer.Team == 1 && App.Game.OrderDispatcher.IsEmpty));
+
+            // Ann's next order goes out, and with it the autosave taken when bob's turn ended.
+            RunningGame.Move(tank, new Hex(6, 3));
+            Core.Model.OnlineGamePlayer[] players = null;
+            App.Web.GameService.getPlayers.onComplete += r => players = r.players;
+            Assert.True(Wait(() => !App.Multiplayer.IsSending()));
+            App.Multiplayer.GetPlayers();
+            Assert.True(Wait(() => players != null));
+            Assert.NotNull(players.Single(p => p.userId == ann).savegame);
+
+            bool ended = false;
+            App.Game.Mission.MissionEnded += (s, e) => ended = !e.MissionEnd.IsTeamVictorious(1);
+            App.Multiplayer.AbortOnlineGame();
+            Assert.True(Wait(() => ended));
+            App.Multiplayer.RefreshGames();
+            Assert.True(Wait(() => App.Multiplayer.RunningGames.Single(g => g.gameId == created).state == "ended"));
+            App.Multiplayer.LeaveOnlineGame();
         }
 
         [Fact]
