@@ -45,9 +45,9 @@ namespace GalsaNia.BW.Game.Tests
         /// Runs frames, a few milliseconds apart so that the server's answers can arrive, for up
         /// to about ten seconds.
         /// </summary>
-        private static bool Wait(Func<bool> condition, int frames = 2000)
+        private static bool Wait(Func<bool> condition)
         {
-            return RunningGame.RunUntil(() => { System.Threading.Thread.Sleep(5); return condition(); }, frames);
+            return RunningGame.RunUntil(() => { System.Threading.Thread.Sleep(5); return condition(); }, 2000);
         }
 
         [Fact]
@@ -284,12 +284,17 @@ namespace GalsaNia.BW.Game.Tests
             App.Multiplayer.RefreshGames();
             Assert.True(Wait(() => App.Multiplayer.RunningGames != null && App.Multiplayer.RunningGames.Any(g => g.gameId == created)));
 
+            // Games are entered from the menu, outside a running game.
             var handler = (GameStateHandler)App.StateHandler;
+            handler.LeaveGame();
+            Assert.True(Wait(() => !handler.Loading && handler.CurrentState == "start"));
+            bool caughtUp = false;
+            App.Web.GameService.getOrders.onComplete += r => caughtUp = true;
             App.Multiplayer.EnterGame(created);
             Assert.True(Wait(() => App.Multiplayer.IsOnlineGameRunning && !handler.Loading && App.Game.Units.GetUnit(1) != null));
             Assert.Equal(Core.Game.PlayerType.Remote, App.Game.Processor.GetPlayer(2).PlayerType);
             // The client first asks for turns and orders it has missed before it sends its own.
-            Wait(() => false, 100);
+            Assert.True(Wait(() => caughtUp));
             var tank = App.Game.Units.GetUnit(1);
             RunningGame.Move(tank, new Hex(5, 3));
             RunningGame.EndTurn();
