@@ -180,7 +180,8 @@ namespace GameServer
             return new JsonObject
             {
                 ["gameId"] = game.Id, ["mapGuid"] = game.MapGuid, ["name"] = game.Name, ["ownerId"] = game.OwnerId,
-                ["currentTurn"] = closed.Count + 1, ["state"] = game.State, ["maxResponseTime"] = game.MaxResponseTime,
+                ["currentTurn"] = closed.Count + 1, ["currentRound"] = closed.Count / game.Seats.Count + 1,
+                ["nextplayerId"] = game.Seats[closed.Count % game.Seats.Count].PlayerId, ["state"] = game.State, ["maxResponseTime"] = game.MaxResponseTime,
                 ["players"] = Players(game, 0)
             };
         }

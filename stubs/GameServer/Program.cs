@@ -1,6 +1,6 @@
 // Plain stand-in for the game's servers. Usage: GameServer <web port> <chat port> <users file>,
-// where each line of the users file is "email;password;name", "stat;id;name" or
-// "achievement;id;name". Stops on Enter.
+// where each line of the users file is "email;password;name", "stat;id;name",
+// "achievement;id;name" or "news;header;text". Stops on Enter.
 using System;
 using System.IO;
 using System.Linq;
@@ -24,6 +24,8 @@ namespace GameServer
                     server.AddStat(int.Parse(parts[1]), parts[2]);
                 else if (parts[0] == "achievement")
                     server.AddAchievement(int.Parse(parts[1]), parts[2]);
+                else if (parts[0] == "news")
+                    server.AddGlobalMessage(parts[1], parts[2]);
                 else
                     server.AddUser(parts[0], parts[1], parts[2]);
             }

@@ -77,6 +77,17 @@ namespace GameServer
             return port;
         }
 
+        private readonly List<(int id, string header, string text)> _globalMessages = new List<(int, string, string)>();
+
+        /// <summary>
+        /// A message to every player, as the news of the game's makers.
+        /// </summary>
+        public void AddGlobalMessage(string header, string text)
+        {
+            lock (_lock)
+                _globalMessages.Add((_nextId++, header, text));
+        }
+
         public void AddUser(string email, string password, string name)
         {
             lock (_lock)
@@ -234,6 +245,11 @@ namespace GameServer
                 case "deleteMessage":
                     OwnMessage(p).Deleted = true;
                     return new JsonObject { ["result"] = true };
+                case "getGlobalMessages":
+                    return new JsonObject { ["messages"] = new JsonArray(_globalMessages.Select(m => (JsonNode)new JsonObject
+                    {
+                        ["id"] = m.id, ["header"] = m.header, ["text"] = m.text, ["target_version"] = (string)p[0]["version"]
+                    }).ToArray()) };
                 default:
                     return CallLeaguesAndAchievements(method, p, session);
             }

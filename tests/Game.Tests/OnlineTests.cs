@@ -284,6 +284,15 @@ namespace GalsaNia.BW.Game.Tests
             App.Multiplayer.RefreshGames();
             Assert.True(Wait(() => App.Multiplayer.RunningGames != null && App.Multiplayer.RunningGames.Any(g => g.gameId == created)));
 
+            int open = 0;
+            App.Web.GameService.createOpenGame.onComplete += r => open = r.id;
+            App.Multiplayer.CreateOpenGame("Open duel", hotSeat.Uid, new[]
+            {
+                new Core.Model.OnlineGamePlayer { userId = ann, team = 1, color = "#C03020" },
+                new Core.Model.OnlineGamePlayer { team = 2, color = "#2040C0" }
+            }, 0);
+            Assert.True(Wait(() => open != 0));
+
             // Games are entered from the menu, outside a running game.
             var handler = (GameStateHandler)App.StateHandler;
             handler.LeaveGame();
@@ -304,6 +313,8 @@ namespace GalsaNia.BW.Game.Tests
             using (var bobClient = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { CookieContainer = new System.Net.CookieContainer() }))
             {
                 Bob(bobClient, "userservice", "login", "bob", "secret-b", "1.0.0");
+                Assert.Contains((JsonArray)Bob(bobClient, "gameservice", "getGames", new { })["openGames"], g => (int)g["gameId"] == open);
+                Bob(bobClient, "gameservice", "joinGame", new { gameId = open, team = 2 });
                 Bob(bobClient, "gameservice", "enterGame", new { gameId = created });
                 var turns = (JsonArray)Bob(bobClient, "gameservice", "getTurns", new { lastKnownTurn = 0 })["turns"];
                 Assert.Contains("MoveOrder", (string)turns.Single()["turnData"]);
@@ -333,7 +344,34 @@ namespace GalsaNia.BW.Game.Tests
             Assert.True(Wait(() => ended));
             App.Multiplayer.RefreshGames();
             Assert.True(Wait(() => App.Multiplayer.RunningGames.Single(g => g.gameId == created).state == "ended"));
+            Assert.Equal("running", App.Multiplayer.RunningGames.Single(g => g.gameId == open).state);
             App.Multiplayer.LeaveOnlineGame();
+        }
+
+        [Fact]
+        public void TheNewsFeedShowsTheLatestSaveGamesOnTurnAndGlobalMessages()
+        {
+            RunningGame.StartMap("Hot Seat");
+            App.SaveGameManager.CreateSavegame("news save");
+            LogIn();
+            int bob = UserId("bob");
+            int created = 0;
+            App.Web.GameService.createGame.onComplete += r => created = r.id;
+            App.Multiplayer.CreateGame("News duel", Program.FindMap("Hot Seat").Uid, new[]
+            {
+                new Core.Model.OnlineGamePlayer { userId = App.Multiplayer.CurrentUser.userId, team = 1, color = "#C03020" },
+                new Core.Model.OnlineGamePlayer { userId = bob, team = 2, color = "#2040C0" }
+            }, 0);
+            Assert.True(Wait(() => created != 0));
+            App.Multiplayer.RefreshGames();
+            App.Community.GetGlobalMessages();
+            Assert.True(Wait(() => App.News.GetMessages().Any(n => n.Source == "Your turn!") && App.News.GetMessages().Any(n => n.Data.Contains("Server news"))));
+            Assert.Contains(App.News.GetMessages(), n => n.Source == "Continue Game");
+
+            var global = App.News.GetMessages().First(n => n.Data.Contains("Server news"));
+            App.News.DeleteGlobalMessage(global.msgId);
+            App.Profiles.LoadProfile();
+            Assert.DoesNotContain(App.News.GetMessages(), n => n.Data.Contains("Server news"));
         }
 
         [Fact]
