@@ -63,6 +63,7 @@ namespace GalsaNia.BW.Game.Tests
 
             LogIn();
             Assert.Equal("ann", App.Multiplayer.CurrentUser.name);
+            Assert.True(Wait(() => App.Multiplayer.CurrentOnlineProfile != null));
             string token = App.Profiles.CurrentProfile.LastLoginToken;
             Assert.NotNull(token);
 
