@@ -101,6 +101,44 @@ namespace GalsaNia.BW.Game.Tests
             Assert.True(health.Hitpoints < health.MaxHitpoints);
         }
 
+        /// <summary>
+        /// Starts the mode as the unit's action buttons do and clicks the field.
+        /// </summary>
+        private static void Click(InputMode mode, Hex field)
+        {
+            App.Input.startInputMode(mode);
+            App.Input.injectMouseOverHex(field);
+            App.Input.injectMouseDown(InputManager.MouseFunction.INTERACT);
+            App.Input.injectMouseUp(InputManager.MouseFunction.INTERACT);
+            RunningGame.RunUntil(() => Game.OrderDispatcher.IsEmpty);
+            App.Input.StopInputMode(mode);
+        }
+
+        [Fact]
+        public void ClicksInUnloadMoveOutAndLayMineModesBecomeTheirOrders()
+        {
+            RunningGame.StartMap("Hot Seat");
+            var transporter = Game.Units.Spawn(Game.Units.GetFreeUnitId(), "transporter", 1, new Hex(5, 5), SegmentDirection.North);
+            var layer = Game.Units.Spawn(Game.Units.GetFreeUnitId(), "minelayer", 1, new Hex(9, 4), SegmentDirection.North);
+            EngineLoop.RunFrames(1);
+            var scout = Game.Units.GetUnit(2);
+            var tank = Game.Units.GetUnit(1);
+            RunningGame.Move(scout, new Hex(5, 5));
+            RunningGame.Move(tank, new Hex(5, 4));
+            RunningGame.EndTurn();
+            RunningGame.EndTurn();
+
+            Click(new UnloadUnitInputMode(scout, transporter, Game.Map), new Hex(6, 6));
+            Assert.Equal(new Hex(6, 6), scout.Placement.Position);
+            RunningGame.Move(tank, new Hex(5, 5));
+            RunningGame.EndTurn();
+            RunningGame.EndTurn();
+            Click(new MoveOutUnitInputMode(tank, transporter, Game.Map), new Hex(7, 4));
+            Assert.Equal(new Hex(7, 4), tank.Placement.Position);
+            Click(new LayMineInputMode(layer, Game.Map), new Hex(9, 5));
+            Assert.Equal("mine", Game.Map.Units[new Hex(9, 5)].Template.Name);
+        }
+
         [Fact]
         public void MissionTargetsChangeAndAWinningOneEndsTheMissionWithBadges()
         {
