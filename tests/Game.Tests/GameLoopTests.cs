@@ -115,7 +115,7 @@ namespace GalsaNia.BW.Game.Tests
         }
 
         [Fact]
-        public void ClicksInUnloadMoveOutAndLayMineModesBecomeTheirOrders()
+        public void ClicksInUnloadMoveOutLayMineAndOrbitalSupportModesBecomeTheirOrders()
         {
             RunningGame.StartMap("Hot Seat");
             var transporter = Game.Units.Spawn(Game.Units.GetFreeUnitId(), "transporter", 1, new Hex(5, 5), SegmentDirection.North);
@@ -137,6 +137,11 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal(new Hex(7, 4), tank.Placement.Position);
             Click(new LayMineInputMode(layer, Game.Map), new Hex(9, 5));
             Assert.Equal("mine", Game.Map.Units[new Hex(9, 5)].Template.Name);
+
+            int before = Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap);
+            Click(new Core.Missions.Abilities.OrbitalSupportInputMode(Game, 1), new Hex(7, 2));
+            Assert.True(RunningGame.RunUntil(() => Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap) == before + 4, 2000));
+            Assert.Contains(Game.Units.GetUnitsOnMap(), u => u.Template.Name == "lighttank" && u.Placement.Position.Distance(new Hex(7, 2)) <= 2);
         }
 
         [Fact]
