@@ -67,7 +67,8 @@ cannon;10-20
             app.Game.Variables.SetValue("found_crates", 3);
 
             var first = saves.CreateSavegame("first");
-            System.Threading.Thread.Sleep(20);
+            // Save dates are written to the second.
+            System.Threading.Thread.Sleep(1100);
             var second = saves.CreateSavegame("second");
             Assert.NotEqual(first.Filename, second.Filename);
             Assert.Equal(".bwg", Path.GetExtension(second.Filename));

@@ -259,13 +259,17 @@ namespace GalsaNia.BW.Game.Tests
         public void EveryFifthHumanTurnWritesAnAutosave()
         {
             RunningGame.StartMap("Hot Seat");
-            int before = App.SaveGameManager.GetSavegames().Length;
+            // Save dates are written to the second, so earlier autosaves are a second older.
+            System.Threading.Thread.Sleep(1100);
+            var now = System.DateTime.Now;
+            var start = now.AddTicks(-(now.Ticks % System.TimeSpan.TicksPerSecond));
+            System.Func<bool> autosaved = () => App.SaveGameManager.GetSavegames().Any(s => s.Name.StartsWith("Autosave") && s.Date >= start);
             // The first turn counts, so the fourth end of a turn begins the fifth.
             for (int i = 0; i < 3; i++)
                 RunningGame.EndTurn();
-            Assert.Equal(before, App.SaveGameManager.GetSavegames().Length);
+            Assert.False(autosaved());
             RunningGame.EndTurn();
-            Assert.Contains(App.SaveGameManager.GetSavegames(), s => s.Name == "Autosave 1");
+            Assert.True(autosaved());
         }
 
         [Fact]
