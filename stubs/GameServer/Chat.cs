@@ -65,7 +65,17 @@ namespace GameServer
                 while ((line = reader.ReadLine()) != null)
                 {
                     lock (_chatClients)
-                        Handle(client, line);
+                    {
+                        try
+                        {
+                            Handle(client, line);
+                        }
+                        catch (IndexOutOfRangeException)
+                        {
+                            string command = line.Split(' ')[0];
+                            Send(client, ":" + ChatHost + " 461 " + client.Nick + " " + command + " :Not enough parameters");
+                        }
+                    }
                 }
             }
             catch (IOException)

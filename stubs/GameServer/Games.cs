@@ -70,12 +70,12 @@ namespace GameServer
                     foreach (var player in (JsonArray)p[0]["players"])
                     {
                         int userId = (int?)player["userId"] ?? 0;
-                        var named = _users.FirstOrDefault(u => u.Name == (string)player["name"]);
-                        game.Seats.Add(new Seat
-                        {
-                            PlayerId = _nextId++, Team = (int)player["team"], Color = (string)player["color"] ?? "#FFFFFF",
-                            UserId = method == "createOpenGame" && userId != session.Id ? 0 : userId > 0 ? userId : named?.Id ?? 0
-                        });
+                        // An open game keeps every seat but the creator's free until joinGame.
+                        if (method == "createOpenGame" && userId != session.Id)
+                            userId = 0;
+                        else if (userId == 0)
+                            userId = _users.FirstOrDefault(u => u.Name == (string)player["name"])?.Id ?? 0;
+                        game.Seats.Add(new Seat { PlayerId = _nextId++, UserId = userId, Team = (int)player["team"], Color = (string)player["color"] ?? "#FFFFFF" });
                     }
                     if (game.Seats.All(s => s.UserId > 0))
                         game.State = "running";
@@ -129,7 +129,7 @@ namespace GameServer
                         ["pollCooldown"] = 3,
                         ["turns"] = new JsonArray(polled.Turns.Where(t => t.Closed && t.Id > (int)p[0]["lastKnownTurn"]).OrderBy(t => t.Id).Select(t => (JsonNode)new JsonObject
                         {
-                            ["turnId"] = t.Id, ["gameId"] = polled.Id, ["minOrderId"] = t.Orders.Min(o => o.id), ["maxOrderId"] = t.Orders.Max(o => o.id),
+                            ["turnId"] = t.Id, ["gameId"] = polled.Id, ["minOrderId"] = t.Orders.Select(o => o.id).DefaultIfEmpty().Min(), ["maxOrderId"] = t.Orders.Select(o => o.id).DefaultIfEmpty().Max(),
                             ["turnData"] = "<orders>" + string.Concat(t.Orders.OrderBy(o => o.id).Select(o => o.data)) + "</orders>"
                         }).ToArray())
                     };

@@ -121,8 +121,17 @@ namespace GameServer
             }
             string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
             string answer;
-            lock (_lock)
-                answer = context.Request.Url.AbsolutePath.EndsWith("/accesstoken") ? AccessToken(HttpUtility.ParseQueryString(body)) : Rpc(context, body);
+            try
+            {
+                lock (_lock)
+                    answer = context.Request.Url.AbsolutePath.EndsWith("/accesstoken") ? AccessToken(HttpUtility.ParseQueryString(body)) : Rpc(context, body);
+            }
+            catch (Exception e)
+            {
+                // A request the stand-in cannot read is answered as an error rather than ending
+                // the listener's thread.
+                answer = new JsonObject { ["error"] = new JsonObject { ["code"] = -32603, ["message"] = e.Message } }.ToJsonString();
+            }
             var bytes = Encoding.UTF8.GetBytes(answer);
             context.Response.ContentType = "application/json; charset=utf-8";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -151,6 +160,7 @@ namespace GameServer
             User session = null;
             if (cookie != null)
                 _sessions.TryGetValue(cookie.Value, out session);
+            var signedIn = session;
             var answer = new JsonObject { ["id"] = request["id"]?.ToString() };
             try
             {
@@ -161,11 +171,13 @@ namespace GameServer
             {
                 answer["error"] = new JsonObject { ["code"] = e.Code, ["message"] = e.Message };
             }
-            if (session != null && cookie == null)
+            // A login binds the session to its user, also when the client already had a cookie.
+            if (session != signedIn)
             {
-                string id = Guid.NewGuid().ToString("N");
+                string id = cookie != null ? cookie.Value : Guid.NewGuid().ToString("N");
                 _sessions[id] = session;
-                context.Response.SetCookie(new Cookie("session", id, "/"));
+                if (cookie == null)
+                    context.Response.SetCookie(new Cookie("session", id, "/"));
             }
             return answer.ToJsonString();
         }
