@@ -31,6 +31,9 @@ namespace GalsaNia.BW.Game.Tests
         /// </summary>
         private static void LogIn()
         {
+            // Community and achievements start at login only while someone listens, as the
+            // menu does.
+            App.Multiplayer.LoginChanged -= OnLoginChanged;
             App.Multiplayer.LoginChanged += OnLoginChanged;
             if (App.Multiplayer.CurrentUser == null)
                 App.Multiplayer.Login("ann@example.invalid", "secret-a");
