@@ -36,9 +36,7 @@ namespace GalsaNia.BW.Game.Host
             var root = Prefab(name);
             var model = new GameObject(name + "_model") { tag = "Unit" };
             model.transform.parent = root.transform;
-            model.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
-            model.AddComponent<MeshRenderer>().sharedMaterial = Material(name);
-            model.AddComponent<Animation>();
+            WithMesh(model, name).AddComponent<Animation>();
             var wreck = new GameObject(name + "_wreck") { tag = "Wreck" };
             wreck.transform.parent = root.transform;
             wreck.AddComponent<MeshRenderer>().sharedMaterial = Material(name + "_wreck");
@@ -50,6 +48,16 @@ namespace GalsaNia.BW.Game.Host
             smoke.StunEffect = Effect("stun");
             smoke.Explosion = Effect("explosion");
             return root;
+        }
+
+        /// <summary>
+        /// Gives the object a blank mesh and a material of the name, as a mesh asset's object has.
+        /// </summary>
+        public static GameObject WithMesh(GameObject owner, string name)
+        {
+            owner.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
+            owner.AddComponent<MeshRenderer>().sharedMaterial = Material(name);
+            return owner;
         }
 
         /// <summary>

@@ -118,8 +118,9 @@ namespace GalsaNia.BW.Game.Host
         private static readonly System.Collections.Generic.HashSet<string> _registered = new System.Collections.Generic.HashSet<string>();
 
         /// <summary>
-        /// The assets the game's Resources folders would hold: a visual per unit, ground and map
-        /// object of the loaded manifests, each a blank placeholder.
+        /// The assets the game's Resources folders would hold: a visual per unit, ground, bridge
+        /// street and map object of the loaded manifests, and a forest-edge seam, each a blank
+        /// placeholder.
         /// </summary>
         public static void RegisterAssets()
         {
@@ -162,11 +163,7 @@ namespace GalsaNia.BW.Game.Host
                 // One piece per mesh index of BridgeRenderComponent's lookup table.
                 visual.Placables = new GameObject[13];
                 for (int i = 0; i < visual.Placables.Length; i++)
-                {
-                    visual.Placables[i] = Placeholders.Prefab("bridge" + i);
-                    visual.Placables[i].AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "bridge" + i };
-                    visual.Placables[i].AddComponent<MeshRenderer>().sharedMaterial = Placeholders.Material("bridge");
-                }
+                    visual.Placables[i] = Placeholders.WithMesh(Placeholders.Prefab("bridge" + i), "bridge" + i);
                 Resources.Register("Bridges", visual);
             }
             if (_registered.Add("Seams/forest"))
@@ -179,9 +176,7 @@ namespace GalsaNia.BW.Game.Host
                 seam.Density = 2;
                 seam.SegmentConnectionMask = 15;
                 seam.MaxTangentPlacement = seam.MaxEdgeDistance = 1;
-                var bush = Placeholders.Prefab("bush");
-                bush.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "bush" };
-                bush.AddComponent<MeshRenderer>().sharedMaterial = Placeholders.Material("bush");
+                var bush = Placeholders.WithMesh(Placeholders.Prefab("bush"), "bush");
                 seam.Placables = new[] { new ScatterSeamTemplate.ScatterSeamObjectTemplate { Prefab = bush, MinScale = 1, MaxScale = 1 } };
                 Resources.Register("Seams", seam);
             }
