@@ -226,7 +226,7 @@ namespace GalsaNia.BW.Game.Tests
             var i18n = App.I18n;
             Assert.Equal("Telit", i18n.Translate("faction_telit"));
             Assert.Equal("unknown_key", i18n.Translate("unknown_key"));
-            Assert.Equal("Yerla is playing", i18n.Translate("notification_otherPlayersTurn", new KeyValuePair<string, string>("player", "Yerla")));
+            Assert.Equal("Yerla is playing", i18n.Translate("notification_otherPlayersTurn", new KeyValuePair<string, string>("playerName", "Yerla")));
             Assert.Contains(i18n.AvailableLanguages, l => l.Name == "English");
             ((IConfigurableMapTranslationManager)App.MapTranslationManager).TextsByLanguageByKey["map_title"] = new Dictionary<string, string> { { "en", "The Pass" } };
             Assert.Equal("The Pass", i18n.Translate("map_title"));
@@ -250,6 +250,11 @@ namespace GalsaNia.BW.Game.Tests
             bool ended = false;
             help.OnBasicTutorialEnd += (s, e) => ended = true;
             help.LoadMap(Xml("<tutorial entry='100' />", "tutorial"));
+            // A save that names the step continues its chain once the loaded game starts.
+            var save = App.SaveGameManager.CreateSavegame("tutorial step");
+            var handler = (GalsaNia.BW.Game.Unity.GameStateHandler)App.StateHandler;
+            handler.LoadGame(save.GameState, save.CampaignId, save.CampaignNodeId, save.MapGuid);
+            EngineLoop.RunUntil(() => !handler.Loading, 1000);
             help.EndBasicTutorial();
             Assert.True(ended);
 
@@ -286,6 +291,21 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Contains(messages, m => m == "Your turn" || m.EndsWith("is playing"));
             Game.Mission.MissionTargets.Single(t => t.Name == "win").State = MissionTarget.MissionState.Success;
             Assert.Contains(messages, m => m.Contains("Goal achieved"));
+        }
+
+        [Fact]
+        public void AChallengeWonInPlayRecordsItsScore()
+        {
+            RunningGame.StartMap("Challenge One");
+            bool ended = false;
+            Game.Mission.MissionEnded += (s, e) => ended = true;
+            var tank = Game.Units.GetUnit(1);
+            var turret = Game.Units.GetUnit(2);
+            turret.Modules.FindFirst<HealthModule>().ApplyDamage(null, turret.Modules.FindFirst<HealthModule>().Hitpoints - 1);
+            RunningGame.Move(tank, new Hex(5, 3));
+            RunningGame.Play(new UnitInteractOrder(tank, turret));
+            Assert.True(RunningGame.RunUntil(() => ended, 300));
+            Assert.Contains(App.HighScoreManager.getScores(App.StateHandler.MapGuid), s => s.value == 100);
         }
 
         [Fact]

@@ -50,9 +50,6 @@ namespace GalsaNia.BW.Game.Tests
             Environment.SetEnvironmentVariable("BW_CHAT_HOST", "127.0.0.1");
             Environment.SetEnvironmentVariable("BW_CHAT_PORT", Server.ChatPort.ToString());
             Program.Start(Root);
-            // The grounds, units and map object that the random map needs, loaded before any
-            // scene holds the assets of the manifest.
-            GameApplication.Instance.Resources.LoadManifestXml(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "randommap.xml")));
             return GameApplication.Instance;
         }
 

@@ -45,14 +45,16 @@ namespace GalsaNia.BW.Game.Tests
             var app = RunningGame.App;
             bool ended = false, telitWon = false;
             int unhashed = 0;
-            app.Game.Mission.MissionEnded += (s, e) => { telitWon = e.MissionEnd.IsTeamVictorious(1); ended = true; };
             app.Game.OrderDispatcher.OnOrderDequeued += (s, e) => { if (e.Order.Hash != app.Game.GetStateHash()) unhashed++; };
 
             RunningGame.StartMap("Skirmish");
+            // Listens after the game's own listeners, the sound manager's among them.
+            app.Game.Mission.MissionEnded += (s, e) => { telitWon = e.MissionEnd.IsTeamVictorious(1); ended = true; };
             Assert.InRange(Handler.Progress, 0.9f, 1f);
             Assert.True(RunningGame.RunUntil(() => ended, 6000), "the mission did not end");
             Assert.Equal(0, unhashed);
             Assert.True(telitWon);
+            Assert.Empty(app.Game.Units.GetUnitsOfTeam(2));
         }
 
         [Fact]

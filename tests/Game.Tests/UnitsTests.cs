@@ -168,6 +168,7 @@ namespace GalsaNia.BW.Game.Tests
 
             var artillery = Spawn("artillery", 2, 10, 2);
             Assert.Equal("undeployed", artillery.Modules.FindFirst<ModeModule>().CurrentModeName);
+            Assert.Equal(0f, artillery.Properties.Get("attackpower"));
             RunningGame.Play(new UnitInteractOrder(artillery, artillery));
             Assert.Equal("deployed", artillery.Modules.FindFirst<ModeModule>().CurrentModeName);
 
@@ -190,6 +191,7 @@ namespace GalsaNia.BW.Game.Tests
             var scout = Game.Units.GetUnit(2);
             scout.Modules.FindFirst<HealthModule>().ApplyDamage(null, 25);
             var factory = Spawn("factory", 1, 6, 2);
+            var artillery = Spawn("artillery", 2, 10, 2);
             factory.Resources.ChangeAmount("material", -30);
             int material = factory.Resources.GetValue("material");
             var state = ResourceManager.CreateSerializer("<battleworldsmap />", "battleworldsmap");
@@ -201,6 +203,33 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal(35, Game.Units.GetUnit(2).Modules.FindFirst<HealthModule>().Hitpoints);
             Assert.Equal(material, Game.Units.GetUnit(factory.Id).Resources.GetValue("material"));
             Assert.Equal(new Hex(3, 5), Game.Units.GetUnit(2).Placement.Position);
+            Assert.Equal(0f, Game.Units.GetUnit(artillery.Id).Properties.Get("attackpower"));
+        }
+
+        [Fact]
+        public void HiddenUnitsCutMovesAndMinesStopAndStunTheirEnemy()
+        {
+            RunningGame.StartMap("Hot Seat");
+            var layer = Spawn("minelayer", 2, 5, 2);
+            RunningGame.Play(new LayMineOrder(layer, new Hex(5, 3)));
+            var mine = Game.Map.Units[new Hex(5, 3)];
+            Assert.True(mine.IsHiddenFor(1));
+            var tank = Game.Units.GetUnit(1);
+            var path = tank.Modules.FindFirst<MovementModule>().FindPath(new Hex(6, 3)).ToList();
+            Assert.Contains(new Hex(5, 3), path);
+            RunningGame.Play(new MoveOrder(tank, path));
+            Assert.Equal(new Hex(5, 3), tank.Placement.Position);
+            Assert.Null(Game.Units.GetUnit(mine.Id));
+            Assert.Equal(0f, tank.Properties.Get("movementPoints"));
+
+            // A hidden unit without a sensor stops a mover before it, here on the first hex.
+            var hidden = Spawn("scout", 2, 8, 5);
+            hidden.Hide();
+            var scout = Spawn("scout", 1, 7, 5);
+            RunningGame.Move(scout, new Hex(9, 5));
+            Assert.Equal(new Hex(7, 5), scout.Placement.Position);
+            RunningGame.EndTurn();
+            Assert.Equal(2, Game.Processor.CurrentPlayer.Team);
         }
 
         [Fact]

@@ -103,7 +103,6 @@ namespace GalsaNia.BW.Game.Core.Help
             // Locked entries are read when the game starts, so any entries unlocked earlier get no
             // triggers.
             AddTriggers(_game);
-            _lastBasicEntry = null;
         }
 
 

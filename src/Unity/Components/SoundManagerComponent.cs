@@ -407,8 +407,9 @@ namespace GalsaNia.BW.Game.Unity.Components
 
         private void Mission_MissionEnded(object sender, GalsaNia.BW.Game.Core.Missions.MissionEndEventArgs e)
         {
-            // First throws if there is no local human player.
-            Player localPlayer = Game.Processor.GetPlayers().First(p => p.PlayerType == PlayerType.LocalHuman);
+            Player localPlayer = Game.Processor.GetPlayers().FirstOrDefault(p => p.PlayerType == PlayerType.LocalHuman);
+            if (localPlayer == null)
+                return;
 
             if (e.MissionEnd.IsTeamVictorious(localPlayer.Team))
             {

@@ -65,6 +65,7 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
             base.Init(moduleContainer);
             _actionModule = moduleContainer.FindFirst<ActionModule>();
             Container.RegisterCallback<UnitEffectOrder>(ExecuteUnitEffectOrder);
+            _currentAura = Container.Unit.Manager.ApplyAuraOnUnit(GetMode(_currentMode).aura, Container.Unit, false);
         }
 
 

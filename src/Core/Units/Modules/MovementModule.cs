@@ -123,6 +123,8 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
             // Pruning happens after validation, so a hidden unit can shorten a valid path but
             // never invalidates it.
             var hexes = PrunePath(pathHexes).ToList();
+            if (hexes.Count == 0)
+                return false;
 
             var action = _actionModule.UseAction(ActionType.Move);
             if (action != null)
