@@ -1,5 +1,6 @@
 // Blank placeholder assets for the art the game has none of.
 using GalsaNia.BW.Game.Unity.Components;
+using GalsaNia.BW.Game.Unity.Components.Projectiles;
 using UnityEngine;
 
 namespace GalsaNia.BW.Game.Host
@@ -27,16 +28,32 @@ namespace GalsaNia.BW.Game.Host
         }
 
         /// <summary>
-        /// A unit's visual: a root holding the model, a child tagged "Unit" with a blank mesh, a
-        /// material and an animation holder, a child tagged "Wreck" for what it leaves and one tagged
-        /// "DamageEffect" for its smoke.
+        /// A unit's visual: a root holding the model, a child tagged "Unit" and named after the unit
+        /// with a blank mesh, a material and its blank driving and attack clips, a child tagged
+        /// "Wreck" for what it leaves, one tagged "DamageEffect" for its smoke, a launcher of shells,
+        /// the clips' sound player and a trail.
         /// </summary>
         public static GameObject Model(string name)
         {
             var root = Prefab(name);
-            var model = new GameObject(name + "_model") { tag = "Unit" };
+            var model = new GameObject(name) { tag = "Unit" };
             model.transform.parent = root.transform;
-            WithMesh(model, name).AddComponent<Animation>();
+            var animation = WithMesh(model, name).AddComponent<Animation>();
+            var sounds = root.AddComponent<AnimationSoundPlayer>();
+            sounds.AnimationSounds = new AnimationSound[4];
+            var clips = new[] { "anfahren", "fahren", "anhalten", "attack" };
+            for (int i = 0; i < clips.Length; i++)
+            {
+                var clip = new AnimationClip { name = name + "@" + clips[i], length = 0.5f, wrapMode = clips[i] == "fahren" ? WrapMode.Loop : WrapMode.Once };
+                animation.AddClip(clip, clip.name);
+                sounds.AnimationSounds[i] = new AnimationSound { Animation = clip, AudioClip = AudioClip.Create(clip.name, 1) };
+            }
+            var shell = Prefab(name + "_shell").AddComponent<TankProjectile>();
+            shell.Speed = 20;
+            root.AddComponent<ProjectileLauncher>().ProjectilePrefab = shell.gameObject;
+            var trail = root.AddComponent<TrailComponent>();
+            trail.Material = Material(name + "_trail");
+            trail.TrailWidth = 0.5f;
             var wreck = new GameObject(name + "_wreck") { tag = "Wreck" };
             wreck.transform.parent = root.transform;
             wreck.AddComponent<MeshRenderer>().sharedMaterial = Material(name + "_wreck");

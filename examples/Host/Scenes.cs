@@ -95,6 +95,7 @@ namespace GalsaNia.BW.Game.Host
             minimap.Material = Placeholders.Material("Minimap");
             minimap.TerrainTexMaterial = Placeholders.Material("MinimapTerrain");
             minimap.Camera = new GameObject("Minimap Camera", typeof(Camera)).GetComponent<Camera>();
+            minimap.Camera.transform.rotation = Quaternion.Euler(90, 0, 0);
             Add<ActivityFocusComponent>("Focus", game);
             AddByName("DropSquadComponent", "Drops", game, "DropShipPrefab", Placeholders.Model("dropship"));
             var sound = Add<SoundManagerComponent>("Sound", game);
@@ -104,6 +105,8 @@ namespace GalsaNia.BW.Game.Host
             sound.Music = new System.Collections.Generic.List<AudioClip> { AudioClip.Create("theme1", 60), AudioClip.Create("theme2", 60) };
             sound.AmbientSourceTemplate = Placeholders.Prefab("Ambience");
             sound.AmbientSourceTemplate.AddComponent<AudioSource>();
+            foreach (var soundscape in new[] { "land", "water" })
+                sound.Ambience.Add(new SoundManagerComponent.AmbientSoundscape { Name = soundscape, Clips = new System.Collections.Generic.List<AudioClip> { AudioClip.Create(soundscape, 60) } });
             var listener = new GameObject("Listener", typeof(AudioListener));
             listener.transform.parent = sound.transform;
             Add<AutoSaveComponent>("AutoSave", game);
@@ -113,6 +116,10 @@ namespace GalsaNia.BW.Game.Host
             screenshots.ingameHUD = new GameObject("Ingame HUD");
             AddByName("RenderSettingsComponent", "RenderSettings", game, "mainLight", new GameObject("Sun", typeof(Light)), "mainCamera", camera.GetComponent<Camera>());
             AddByName("StatsComponent", "Stats", game);
+            var clouds = Add<Projector>("Clouds", game);
+            clouds.material = Placeholders.Material("Clouds");
+            clouds.gameObject.AddComponent<CookieClouds>();
+            Add<UnitMouseOverComponent>("MouseOver", game);
         }
 
         private static readonly System.Collections.Generic.HashSet<string> _registered = new System.Collections.Generic.HashSet<string>();
@@ -134,6 +141,7 @@ namespace GalsaNia.BW.Game.Host
                 visual.Prefab = Placeholders.Model(template.VisualTemplate);
                 visual.Speed = 4;
                 visual.MaxSpeed = 8;
+                visual.Animated = true;
                 visual.Icon = visual.IconBase = visual.Thumbnail = Placeholders.Texture(template.VisualTemplate);
                 Resources.Register("Units", visual);
             }
@@ -150,6 +158,8 @@ namespace GalsaNia.BW.Game.Host
                 visual.TransMaterial = Placeholders.Material(ground.Name + "_transition");
                 visual.Icon = Placeholders.Texture(ground.Name);
                 visual.MinimapColor = Color.grey;
+                // The ambience of a ground follows its type.
+                visual.Soundscape = ground.Type;
                 Resources.Register("Terrain", visual);
             }
             foreach (var street in manifest.StreetDefs.GetEntries())

@@ -15,8 +15,19 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool Started { get; set; }
-		internal readonly List<Coroutine> Coroutines = new List<Coroutine>();
-		internal readonly List<KeyValuePair<string, float>> Invokes = new List<KeyValuePair<string, float>>();
+		internal List<Coroutine> Coroutines = new List<Coroutine>();
+		internal List<KeyValuePair<string, float>> Invokes = new List<KeyValuePair<string, float>>();
+
+		/// <summary>
+		/// A copy starts afresh: it gets its own Start, and none of the original's coroutines or
+		/// invokes.
+		/// </summary>
+		internal override void OnCloned(Component original)
+		{
+			Started = false;
+			Coroutines = new List<Coroutine>();
+			Invokes = new List<KeyValuePair<string, float>>();
+		}
 
 		public bool useGUILayout { get; set; }
 

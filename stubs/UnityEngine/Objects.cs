@@ -500,11 +500,11 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// The old form: an axis through the origin and an angle in radians.
+		/// The old form: turns the transform in place about the axis, by an angle in radians.
 		/// </summary>
 		public void RotateAround(Vector3 axis, float radians)
 		{
-			RotateAround(Vector3.zero, axis, radians * Mathf.Rad2Deg);
+			RotateAround(position, axis, radians * Mathf.Rad2Deg);
 		}
 
 		public void LookAt(Vector3 worldPosition) { forward = worldPosition - position; }

@@ -155,6 +155,11 @@ namespace GalsaNia.BW.Game.Tests
             App.Game.Map.FocusField(target);
             EngineLoop.RunFrames(60);
             Assert.Equal(target, view.GetHexAtWorldPos(cam.rootTransform.position));
+
+            // A point of the minimap leads to the hex under it.
+            var minimap = Find<MinimapRenderComponent>();
+            var corner = minimap.Camera.WorldToViewportPoint(view.HexToWorld(new Hex(2, 1)));
+            Assert.Equal(new Hex(2, 1), view.GetHexAtWorldPos(minimap.GetWorldPosFromMinimapPoint(new Vector2(corner.x, 1 - corner.y))));
         }
 
         [Fact]
@@ -171,10 +176,30 @@ namespace GalsaNia.BW.Game.Tests
             var model = controller.GetComponentsInChildren<Renderer>().First();
             Assert.Equal(manager.GetUnitColor(1), model.material.GetColor("_UnitColor"));
             Assert.NotEqual(manager.GetUnitColor(1), manager.GetUnitColor(2));
+            var trail = controller.GetComponentInChildren<TrailComponent>();
+            int trailPoints = (Field(Field(trail, "_renderJob"), "Mesh") as Mesh)?.vertexCount ?? 0;
 
             RunningGame.Move(tank, new Hex(6, 3));
             Assert.True(RunningGame.RunUntil(() => !manager.HasBusyUnits(), 1000));
             Assert.Equal(manager.GetScenePositionOfField(new Hex(6, 3)), controller.transform.position);
+            Assert.True(((Mesh)Field(Field(trail, "_renderJob"), "Mesh")).vertexCount > trailPoints);
+
+            // The tank's launcher fires a shell that flies to the target, and its attack clip asks for its sound.
+            var enemy = App.Game.Units.Spawn(App.Game.Units.GetFreeUnitId(), "scout", 2, new Hex(7, 3), SegmentDirection.North);
+            EngineLoop.RunFrames(1);
+            Vector3? launched = null, landed = null;
+            App.Input.InjectOrder(new Core.Orders.UnitInteractOrder(tank, enemy));
+            Assert.True(RunningGame.RunUntil(() =>
+            {
+                var flying = Object.FindObjectsOfType<Unity.Components.Projectiles.TankProjectile>().FirstOrDefault(p => p.name == "tank_shell(Clone)");
+                if (flying != null)
+                    landed = flying.transform.position;
+                launched = launched ?? landed;
+                return launched != null && flying == null && App.Game.OrderDispatcher.IsEmpty && !manager.HasBusyUnits();
+            }, 1000));
+            Assert.Equal(controller.transform.position, launched.Value);
+            Assert.True(Vector3.Distance(manager.GetScenePositionOfField(new Hex(7, 3)), landed.Value) < GameComponent.HexEdge);
+            Assert.Equal("tank@attack", controller.GetComponentInChildren<AnimationSoundPlayer>().audio.clip.name);
 
             var health = tank.Modules.FindFirst<HealthModule>();
             health.ApplyDamage(null, health.Hitpoints * 2 / 3);
@@ -215,6 +240,9 @@ namespace GalsaNia.BW.Game.Tests
             RunningGame.Play(new Core.Orders.UnitInteractOrder(App.Game.Units.GetUnit(1), scout));
             Assert.False(scout.Placement.IsOnMap);
             Assert.Equal(1, objects.transform.childCount);
+            var wreck = objects.transform.GetChild(0);
+            Assert.Equal(Find<UnitManagerComponent>().GetScenePositionOfField(new Hex(4, 3)), wreck.position);
+            Assert.Equal(wreck.position, wreck.GetChild(0).position);
         }
 
         [Fact]
@@ -230,6 +258,31 @@ namespace GalsaNia.BW.Game.Tests
             App.Game.Mission.MissionTargets.First(t => t.Name == "win").State = Core.Missions.MissionTarget.MissionState.Success;
             EngineLoop.RunFrames(1);
             Assert.Same(sound.ThemeVictory, music.clip);
+
+            // A 16x12 map, water in its west: its one 10x10 block plays the water ambience.
+            var rows = Enumerable.Range(0, 12).Select(y => string.Join(" ", Enumerable.Range(0, 16).Select(x => x < 7 ? "5|0" : "1|0")));
+            var map = File.ReadAllText(Path.Combine(RunningGame.Root, "Data", "StreamingAssets", "Maps", "hotseat.bwm"));
+            map = System.Text.RegularExpressions.Regex.Replace(map, "width=\"16\" height=\"8\">\\s*<grounds>[^<]*", "width=\"16\" height=\"12\">\n  <grounds>" + string.Join("\n", rows)).Replace("x=\"3\"", "x=\"8\"");
+            Handler.StartGame(Core.Resources.ResourceManager.CreateSerializer(map, "battleworldsmap"), Host.Program.FindMap("Hot Seat").GetPlayers(App.I18n), -1, -1, System.Guid.Empty);
+            EngineLoop.RunUntil(() => !Handler.Loading, 1000);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(12, App.Game.Map.Grounds.Height);
+            var playing = Find<SoundManagerComponent>().GetComponentsInChildren<AudioSource>().Where(s => s.isPlaying).Select(s => s.clip.name).ToList();
+            Assert.Contains("water", playing);
+            Assert.DoesNotContain("land", playing);
+        }
+
+        [Fact]
+        public void CloudsDriftAndHoveringAUnitReachesTheMouseOver()
+        {
+            RunningGame.StartMap("Hot Seat");
+            var clouds = (Texture2D)Find<CookieClouds>().GetComponent<Projector>().material.GetTexture("_MainTex");
+            float alpha = clouds.GetPixel(3, 3).a;
+            EngineLoop.RunFrames(10);
+            Assert.NotEqual(alpha, clouds.GetPixel(3, 3).a);
+
+            App.Game.Map.HoverHex(new Hex(3, 5));
+            Assert.Same(Find<UnitManagerComponent>().GetUnitControllerByUnit(App.Game.Units.GetUnit(2)), Field(Find<UnitMouseOverComponent>(), "_selectedUnit"));
         }
 
         [Fact]
