@@ -46,7 +46,7 @@ namespace GameServer
                 case "getLeagues":
                     return new JsonObject { ["leagues"] = new JsonArray(_leagues.Select(ToJson).ToArray()) };
                 case "getMyLeagues":
-                    return new JsonObject { ["myLeagues"] = new JsonArray(_leagues.Where(l => l.Members.Contains(Int(p, 0))).Select(ToJson).ToArray()) };
+                    return new JsonObject { ["myLeagues"] = new JsonArray(_leagues.Where(l => l.Members.Contains(SignedIn(session).Id)).Select(ToJson).ToArray()) };
                 case "createLeague":
                     if (_leagues.Any(l => l.Name == (string)p[0]["name"]))
                         return new JsonObject { ["result"] = false };
@@ -57,12 +57,12 @@ namespace GameServer
                 case "joinLeague":
                     var joined = LeagueById((int)p[0]["league_id"]);
                     bool allowed = string.IsNullOrEmpty(joined.Password) || joined.Password == (string)p[0]["password"];
-                    if (allowed && !joined.Members.Contains((int)p[0]["user_id"]))
-                        joined.Members.Add((int)p[0]["user_id"]);
+                    if (allowed && !joined.Members.Contains(SignedIn(session).Id))
+                        joined.Members.Add(session.Id);
                     return new JsonObject { ["result"] = allowed, ["league_id"] = joined.Id };
                 case "leaveLeague":
                     var left = LeagueById((int)p[0]["league_id"]);
-                    return new JsonObject { ["result"] = left.Members.Remove((int)p[0]["user_id"]), ["league_id"] = left.Id };
+                    return new JsonObject { ["result"] = left.Members.Remove(SignedIn(session).Id), ["league_id"] = left.Id };
                 case "getLeagueDetails":
                     var league = LeagueById((int)p[0]["league_id"]);
                     return new JsonObject { ["league"] = ToJson(league), ["member"] = new JsonArray(league.Members.Select(m => (JsonNode)Profile(UserById(m), session)).ToArray()) };

@@ -199,6 +199,7 @@ namespace GameServer
 
         private JsonNode Call(string method, JsonArray p, ref User session)
         {
+            var signedIn = session;
             switch (method)
             {
                 case "login":
@@ -216,46 +217,46 @@ namespace GameServer
                 case "getProfileByName":
                     return Profile(UserByName((string)p[0]), session);
                 case "updateProfile":
-                    var changed = UserById((int)p[0]["userId"]);
+                    var changed = SignedIn(session);
                     changed.Avatar = (string)p[0]["avatar_id"] ?? changed.Avatar;
                     changed.RealName = (string)p[0]["realname"] ?? changed.RealName;
                     changed.Languages = (string)p[0]["languages"] ?? changed.Languages;
                     changed.HomeTown = (string)p[0]["hometown"] ?? changed.HomeTown;
                     return ToJson(changed);
                 case "getWatchlist":
-                    return new JsonObject { ["watchlist"] = new JsonArray(_watchlist.Where(w => w.UserId == Int(p, 0)).Select(ToJson).ToArray()) };
+                    return new JsonObject { ["watchlist"] = new JsonArray(_watchlist.Where(w => w.UserId == SignedIn(signedIn).Id).Select(ToJson).ToArray()) };
                 case "addUserToWatchlist":
-                    var entry = new WatchEntry { Id = _nextId++, UserId = Int(p, 0), FriendId = UserByName((string)p[1]).Id };
+                    var entry = new WatchEntry { Id = _nextId++, UserId = SignedIn(session).Id, FriendId = UserByName((string)p[1]).Id };
                     _watchlist.Add(entry);
                     return new JsonObject { ["result"] = true, ["entry"] = ToJson(entry) };
                 case "removeUserFromWatchlist":
                     var friend = UserByName((string)p[1]);
-                    var removed = _watchlist.FirstOrDefault(w => w.UserId == Int(p, 0) && w.FriendId == friend.Id)
+                    var removed = _watchlist.FirstOrDefault(w => w.UserId == SignedIn(signedIn).Id && w.FriendId == friend.Id)
                         ?? throw new RpcError(404, friend.Name + " is not on the watchlist");
                     _watchlist.Remove(removed);
                     return new JsonObject { ["result"] = true, ["entry"] = ToJson(removed) };
                 case "getMessages":
-                    return new JsonObject { ["messageBundle"] = new JsonArray(_messages.Where(m => m.ReceiverId == Int(p, 0) && !m.Deleted)
+                    return new JsonObject { ["messageBundle"] = new JsonArray(_messages.Where(m => m.ReceiverId == SignedIn(signedIn).Id && !m.Deleted)
                         .Select(m => (JsonNode)new JsonObject { ["message"] = ToJson(m), ["info"] = Info(m) }).ToArray()) };
                 case "getMessage":
-                    var read = OwnMessage(p);
+                    var read = OwnMessage(p, session);
                     read.Read = true;
                     var last = _messages.FirstOrDefault(m => m.Id == read.LastMessageId);
                     return new JsonObject { ["message"] = ToJson(read), ["last_message"] = last == null ? null : ToJson(last) };
                 case "sendMessage":
                     var sent = new Message
                     {
-                        Id = _nextId++, AuthorId = (int)p[0]["userId"], ReceiverId = UserByName((string)p[0]["receiverName"]).Id,
+                        Id = _nextId++, AuthorId = SignedIn(session).Id, ReceiverId = UserByName((string)p[0]["receiverName"]).Id,
                         Text = (string)p[0]["message"], LastMessageId = (int)p[0]["lastMessage"],
                         Timestamp = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")
                     };
                     _messages.Add(sent);
                     return new JsonObject { ["result"] = true, ["wasResponse"] = sent.LastMessageId > 0, ["lastMessageId"] = sent.Id };
                 case "discardMessage":
-                    OwnMessage(p).Discarded = true;
+                    OwnMessage(p, session).Discarded = true;
                     return new JsonObject { ["result"] = true };
                 case "deleteMessage":
-                    OwnMessage(p).Deleted = true;
+                    OwnMessage(p, session).Deleted = true;
                     return new JsonObject { ["result"] = true };
                 case "getGlobalMessages":
                     return new JsonObject { ["messages"] = new JsonArray(_globalMessages.Select(m => (JsonNode)new JsonObject
@@ -267,9 +268,9 @@ namespace GameServer
             }
         }
 
-        private Message OwnMessage(JsonArray p)
+        private Message OwnMessage(JsonArray p, User session)
         {
-            return _messages.FirstOrDefault(m => m.Id == Int(p, 1) && m.ReceiverId == Int(p, 0))
+            return _messages.FirstOrDefault(m => m.Id == Int(p, 1) && m.ReceiverId == SignedIn(session).Id)
                 ?? throw new RpcError(404, "no message " + p[1]);
         }
 
@@ -282,12 +283,19 @@ namespace GameServer
             };
         }
 
+        /// <summary>
+        /// The match counts follow from the games the user sits in: played once under way,
+        /// finished once ended, won as the game's end gave it.
+        /// </summary>
         private JsonObject Profile(User user, User viewer)
         {
+            var seats = _games.Where(g => g.State != "open").SelectMany(g => g.Seats.Where(s => s.UserId == user.Id).Select(s => (game: g, seat: s))).ToList();
+            int finished = seats.Count(s => s.game.State == "ended"), won = seats.Count(s => s.seat.State == "won");
             return new JsonObject
             {
                 ["user"] = ToJson(user),
-                ["mp_stats"] = new JsonObject { ["userId"] = user.Id },
+                ["mp_stats"] = new JsonObject { ["userId"] = user.Id, ["finished"] = finished, ["won"] = won },
+                ["played_matches"] = seats.Count, ["finished_matches"] = finished, ["won_matches"] = won,
                 ["on_watchlist"] = viewer != null && _watchlist.Any(w => w.UserId == viewer.Id && w.FriendId == user.Id)
             };
         }

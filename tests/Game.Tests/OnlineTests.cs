@@ -105,22 +105,61 @@ namespace GalsaNia.BW.Game.Tests
             players.deleteMessage.onComplete += r => deleted = r.result;
             community.SendMessage("bob", "hello bob", 0);
             Assert.True(Wait(() => sentOk));
-            players.GetMessages(bob);
-            Assert.True(Wait(() => inbox != null && inbox.Any()));
-            var sent = inbox.Single().message;
-            Assert.Equal("ann", sent.author_name);
-            players.GetMessage(bob, sent.id);
-            Assert.True(Wait(() => read != null));
-            Assert.Equal("hello bob", read.message.message);
-            inbox = null;
-            players.DeleteMessage(bob, sent.id);
-            Assert.True(Wait(() => deleted));
+            // Ann's session lists her own inbox, whatever user it names.
             players.GetMessages(bob);
             Assert.True(Wait(() => inbox != null));
-            Assert.Empty(inbox);
+            Assert.DoesNotContain(inbox, m => m.message.message == "hello bob");
+            using (var bobClient = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { CookieContainer = new System.Net.CookieContainer() }))
+            {
+                Bob(bobClient, "userservice", "login", "bob", "secret-b", "1.0.0");
+                var received = ((JsonArray)Bob(bobClient, "userservice", "getMessages", bob)["messageBundle"]).Single()["message"];
+                Assert.Equal("ann", (string)received["author_name"]);
+                Bob(bobClient, "userservice", "sendMessage", new { userId = bob, receiverName = "ann", message = "hello ann", lastMessage = (int)received["id"] });
+                Bob(bobClient, "userservice", "deleteMessage", bob, (int)received["id"]);
+            }
+
+            int ann = community.CurrentUser.userId;
+            inbox = null;
+            players.GetMessages(ann);
+            Assert.True(Wait(() => inbox != null));
+            var sent = inbox.Single(m => m.message.message == "hello ann").message;
+            Assert.Equal("bob", sent.author_name);
+            players.GetMessage(ann, sent.id);
+            Assert.True(Wait(() => read != null));
+            Assert.Equal("hello bob", read.last_message.message);
+            inbox = null;
+            players.DeleteMessage(ann, sent.id);
+            Assert.True(Wait(() => deleted));
+            players.GetMessages(ann);
+            Assert.True(Wait(() => inbox != null));
+            Assert.DoesNotContain(inbox, m => m.message.id == sent.id);
         }
 
-        private static int UserId(string name)
+        [Fact]
+        public void LoggingOutAndInAsAnotherUserSwitchesTheCommunityAndTheAchievements()
+        {
+            LogIn();
+            Assert.True(Wait(() => App.Achievements.initialized));
+            App.Multiplayer.Logout();
+            try
+            {
+                App.Multiplayer.Login("bob@example.invalid", "secret-b");
+                Assert.True(Wait(() => App.Multiplayer.CurrentUser != null && App.Community.initialized && App.Achievements.initialized));
+                int bob = App.Multiplayer.CurrentUser.userId;
+                Assert.Equal("bob", App.Community.CurrentUser.name);
+                Assert.All(App.Achievements.userStats.Values, s => Assert.Equal(bob, s.user_id));
+                App.Community.AddUserToWatchlist("ann");
+                Assert.True(Wait(() => App.Community.GetCurrentUserWatchlist.Any(w => w.friend_name == "ann" && w.user_id == bob)));
+                App.Community.RemoveUserFromWatchlist("ann");
+                Assert.True(Wait(() => !App.Community.GetCurrentUserWatchlist.Any()));
+            }
+            finally
+            {
+                App.Multiplayer.Logout();
+            }
+        }
+
+        private static Core.Model.OnlineProfile Profile(string name)
         {
             Core.Model.OnlineProfile profile = null;
             Core.Network.AsyncCall<Core.Model.OnlineProfile>.AsyncCallComplete found = r => profile = r;
@@ -128,14 +167,19 @@ namespace GalsaNia.BW.Game.Tests
             App.Community.GetProfile(name);
             Assert.True(Wait(() => profile != null));
             App.Web.PlayerService.getProfileByName.onComplete -= found;
-            return profile.user.userId;
+            return profile;
+        }
+
+        private static int UserId(string name)
+        {
+            return Profile(name).user.userId;
         }
 
         [Fact]
         public void LeaguesAreCreatedJoinedWithTheirPasswordDetailedAndLeft()
         {
             LogIn();
-            int bob = UserId("bob");
+            int ann = App.Multiplayer.CurrentUser.userId;
             var service = App.Web.LeagueService;
             Core.League.OnlineLeague league = null;
             bool? joined = null;
@@ -150,27 +194,35 @@ namespace GalsaNia.BW.Game.Tests
             App.League.CreateLeague("Harbour League " + Guid.NewGuid().ToString("N"), "1", "pw");
             Assert.True(Wait(() => league != null));
             Assert.Equal("ann", league.owner);
-            App.League.JoinLeague(bob, league.id, "wrong");
+            // Bob's league, which ann joins with its password.
+            int bobs;
+            using (var bobClient = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { CookieContainer = new System.Net.CookieContainer() }))
+            {
+                Bob(bobClient, "userservice", "login", "bob", "secret-b", "1.0.0");
+                bobs = (int)Bob(bobClient, "leagueservice", "createLeague", new { name = "Bay League " + Guid.NewGuid().ToString("N"), image = "2", password = "pw2" })["league"]["id"];
+            }
+            App.League.JoinLeague(ann, bobs, "wrong");
             Assert.True(Wait(() => joined != null));
             Assert.False(joined);
             joined = null;
-            App.League.JoinLeague(bob, league.id, "pw");
+            App.League.JoinLeague(ann, bobs, "pw2");
             Assert.True(Wait(() => joined != null));
             Assert.True(joined);
-            App.League.GetLeagueDetails(league.id);
+            App.League.GetLeagueDetails(bobs);
             Assert.True(Wait(() => details != null));
-            Assert.Equal(new[] { "ann", "bob" }, details.member.Select(m => m.user.name));
+            Assert.Equal(new[] { "bob", "ann" }, details.member.Select(m => m.user.name));
 
             bool left = false;
             service.leaveLeague.onComplete += r => left = r.result;
-            App.League.LeaveLeague(bob, league.id);
+            App.League.LeaveLeague(ann, bobs);
             Assert.True(Wait(() => left));
-            App.League.GetMyLeagues(bob);
+            App.League.GetMyLeagues(ann);
             Assert.True(Wait(() => mine != null));
-            Assert.DoesNotContain(mine, l => l.id == league.id);
+            Assert.DoesNotContain(mine, l => l.id == bobs);
+            Assert.Contains(mine, l => l.id == league.id);
             App.League.GetLeagues();
             Assert.True(Wait(() => all != null));
-            Assert.Contains(all, l => l.id == league.id && l.playerCount == 1);
+            Assert.Contains(all, l => l.id == bobs && l.playerCount == 1);
         }
 
         [Fact]
@@ -342,6 +394,8 @@ namespace GalsaNia.BW.Game.Tests
             Assert.True(Wait(() => players != null));
             Assert.NotNull(players.Single(p => p.userId == ann).savegame);
 
+            var annBefore = Profile("ann");
+            var bobBefore = Profile("bob");
             bool ended = false;
             App.Game.Mission.MissionEnded += (s, e) => ended = !e.MissionEnd.IsTeamVictorious(1);
             App.Multiplayer.AbortOnlineGame();
@@ -350,6 +404,18 @@ namespace GalsaNia.BW.Game.Tests
             Assert.True(Wait(() => App.Multiplayer.RunningGames.Single(g => g.gameId == created).state == "ended"));
             Assert.Equal("running", App.Multiplayer.RunningGames.Single(g => g.gameId == open).state);
             App.Multiplayer.LeaveOnlineGame();
+
+            // The profiles count the finished game: bob won it, ann did not.
+            var annAfter = Profile("ann");
+            var bobAfter = Profile("bob");
+            Assert.Equal(annBefore.played_matches, annAfter.played_matches);
+            Assert.Equal(annBefore.finished_matches + 1, annAfter.finished_matches);
+            Assert.Equal(annBefore.won_matches, annAfter.won_matches);
+            Assert.Equal(bobBefore.finished_matches + 1, bobAfter.finished_matches);
+            Assert.Equal(bobBefore.won_matches + 1, bobAfter.won_matches);
+            Assert.Equal(bobAfter.won_matches, bobAfter.mp_stats.won);
+            Assert.Equal(annAfter.finished_matches, annAfter.mp_stats.finished);
+            Assert.True(annAfter.played_matches >= annAfter.finished_matches && annAfter.finished_matches > 0);
         }
 
         [Fact]
@@ -409,14 +475,52 @@ namespace GalsaNia.BW.Game.Tests
                 while (line != null && !line.Contains("PRIVMSG"));
                 Assert.Equal(":ann!player_1@127.0.0.1 PRIVMSG #lobby :hi bob", line);
 
+                // Twenty lines each way keep the connection open.
+                bool dropped = false;
+                Core.Chat.ChatConnection.StateChangeHandler watch = s => dropped |= s == Core.Chat.ChatConnection.ChatState.disconnected;
+                chat.StateChanged += watch;
+                for (int i = 0; i < 20; i++)
+                {
+                    writer.WriteLine("PRIVMSG #lobby :from bob " + i);
+                    chat.SendMessage("#lobby", "from ann " + i);
+                }
+                for (int i = 0; i < 20; i++)
+                    Assert.Equal(":ann!player_1@127.0.0.1 PRIVMSG #lobby :from ann " + i, reader.ReadLine());
+                Assert.True(Wait(() => lobby.Messages.Count(m => m.message.StartsWith("from bob")) == 20));
+                chat.StateChanged -= watch;
+                Assert.False(dropped);
+
                 lobby.Part();
                 do
                     line = reader.ReadLine();
                 while (line != null && !line.Contains("PART"));
                 Assert.StartsWith(":ann!", line);
+
+                // After a new login the channel is joined again on the new connection.
+                chat.JoinChannel("#harbour");
+                chat.Logout();
+                Assert.Equal(Core.Chat.ChatConnection.ChatState.disconnected, chat.State);
+                chat.Login();
+                Assert.True(Wait(() => chat.State == Core.Chat.ChatConnection.ChatState.loggedIn));
+                var harbour = chat.JoinChannel("#harbour");
+                writer.WriteLine("JOIN #harbour");
+                writer.WriteLine("PRIVMSG #harbour :welcome back");
+                Assert.True(Wait(() => harbour.Messages.Any(m => m.message == "welcome back") && harbour.Users.Any(u => u.name == "bob")));
             }
             chat.Logout();
             Assert.Equal(Core.Chat.ChatConnection.ChatState.disconnected, chat.State);
+
+            // A connection the server closes is seen as closed at the next message.
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var connection = new Core.Chat.GalsaNiaServerConnection();
+            bool disconnected = false;
+            connection.Disconnected += () => disconnected = true;
+            connection.Connect("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port);
+            listener.AcceptTcpClient().Close();
+            listener.Stop();
+            Assert.True(Wait(() => { connection.QueueMessage("PING x"); return disconnected; }));
+            connection.Close();
         }
 
         [Fact]

@@ -196,6 +196,7 @@ namespace GalsaNia.BW.Game.Core.Chat
                 _galsaNiaIRCprotocol.DisplayMessage -= _galsaNiaIRCprotocol_DisplayMessage;
                 _galsaNiaIRCprotocol.WelcomeReceived -= _galsaNiaIRCprotocol_WelcomeReceived;
                 _galsaNiaIRCprotocol = null;
+                _channels.Clear();
             }
 
             if(_galsaNiaServerConnection != null) {

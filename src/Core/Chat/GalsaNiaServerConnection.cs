@@ -30,6 +30,7 @@ namespace GalsaNia.BW.Game.Core.Chat
 		private bool queueIsRunning;
 		
 		private bool connectionIsActive;
+		private bool endOfStream;
 		
 		public bool debugLogging = false;
 		
@@ -56,13 +57,9 @@ namespace GalsaNia.BW.Game.Core.Chat
 		{
 			get 
 			{
-				try {
-					// Poll reports readable with nothing available when the peer has closed the
-					// socket, so that case counts as disconnected.
-					return !(client.Poll(1, SelectMode.SelectRead) && client.Available == 0);
-				} catch (SocketException) {
-					return false;
-				}
+				// The pending receive takes whatever arrives, so the socket counts as closed once
+				// that receive has read the end of the stream.
+				return client.Connected && !endOfStream;
 			}
 		}
 		
@@ -73,6 +70,7 @@ namespace GalsaNia.BW.Game.Core.Chat
 			// A new queue on every Connect drops any messages still waiting from the previous
 			// connection.
 			this.messageQueue = new Queue<string>();
+			endOfStream = false;
 			
 			try {
 				IPAddress ipAddress = IPAddress.Parse(ipAddressString);
@@ -204,6 +202,7 @@ namespace GalsaNia.BW.Game.Core.Chat
 				}
 				
 				int bytesRead = clientSocket.EndReceive(result);
+				endOfStream = bytesRead == 0;
 				string readData = Encoding.UTF8.GetString(state.buffer, 0, bytesRead);
   			    
   			    dataCache += readData;

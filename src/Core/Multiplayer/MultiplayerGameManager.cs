@@ -226,6 +226,8 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
 		public void Logout()
 		{
 			_currentUser = null;
+			_app.Community.shutdown();
+			_app.Achievements.shutdown();
 			_app.Profiles.CurrentProfile.LastLoginToken = null;
 			_app.Profiles.SaveProfile();
 
