@@ -199,6 +199,7 @@ namespace GameServer
 
         private JsonNode Call(string method, JsonArray p, ref User session)
         {
+            // The session's user, as the lambdas below may capture it.
             var signedIn = session;
             switch (method)
             {

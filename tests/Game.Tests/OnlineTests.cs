@@ -141,10 +141,13 @@ namespace GalsaNia.BW.Game.Tests
             LogIn();
             Assert.True(Wait(() => App.Achievements.initialized));
             App.Multiplayer.Logout();
+            bool listed = false;
+            Core.Network.AsyncCall<Core.WebServices.DataTransfer.GetWatchlistResponse>.AsyncCallComplete onList = r => listed = true;
+            App.Web.PlayerService.getWatchlist.onComplete += onList;
             try
             {
                 App.Multiplayer.Login("bob@example.invalid", "secret-b");
-                Assert.True(Wait(() => App.Multiplayer.CurrentUser != null && App.Community.initialized && App.Achievements.initialized));
+                Assert.True(Wait(() => App.Multiplayer.CurrentUser != null && App.Community.initialized && App.Achievements.initialized && listed));
                 int bob = App.Multiplayer.CurrentUser.userId;
                 Assert.Equal("bob", App.Community.CurrentUser.name);
                 Assert.All(App.Achievements.userStats.Values, s => Assert.Equal(bob, s.user_id));
@@ -155,6 +158,7 @@ namespace GalsaNia.BW.Game.Tests
             }
             finally
             {
+                App.Web.PlayerService.getWatchlist.onComplete -= onList;
                 App.Multiplayer.Logout();
             }
         }
@@ -452,7 +456,9 @@ namespace GalsaNia.BW.Game.Tests
             chat.Login();
             Assert.True(Wait(() => chat.State == Core.Chat.ChatConnection.ChatState.loggedIn));
             var lobby = chat.JoinChannel("#lobby");
-            Assert.True(Wait(() => lobby.Users.Any(u => u.name == "ann")));
+            // The chat's socket thread fills the channel's users and messages, so they are read
+            // from copies.
+            Assert.True(Wait(() => lobby.Users.ToArray().Any(u => u?.name == "ann")));
 
             // bob, on a plain IRC connection of his own.
             using (var bob = new System.Net.Sockets.TcpClient("127.0.0.1", RunningGame.Server.ChatPort))
@@ -464,9 +470,9 @@ namespace GalsaNia.BW.Game.Tests
                 writer.WriteLine("NICK bob");
                 writer.WriteLine("USER player_2 host server bob");
                 writer.WriteLine("JOIN #lobby");
-                Assert.True(Wait(() => lobby.Users.Any(u => u.name == "bob")));
+                Assert.True(Wait(() => lobby.Users.ToArray().Any(u => u?.name == "bob")));
                 writer.WriteLine("PRIVMSG #lobby :hi ann");
-                Assert.True(Wait(() => lobby.Messages.Any(m => m.sender == "bob" && m.message == "hi ann")));
+                Assert.True(Wait(() => lobby.Messages.ToArray().Any(m => m?.sender == "bob" && m.message == "hi ann")));
 
                 chat.SendMessage("#lobby", "hi bob");
                 string line;
@@ -486,7 +492,7 @@ namespace GalsaNia.BW.Game.Tests
                 }
                 for (int i = 0; i < 20; i++)
                     Assert.Equal(":ann!player_1@127.0.0.1 PRIVMSG #lobby :from ann " + i, reader.ReadLine());
-                Assert.True(Wait(() => lobby.Messages.Count(m => m.message.StartsWith("from bob")) == 20));
+                Assert.True(Wait(() => lobby.Messages.ToArray().Count(m => m?.message?.StartsWith("from bob") == true) == 20));
                 chat.StateChanged -= watch;
                 Assert.False(dropped);
 
@@ -505,7 +511,7 @@ namespace GalsaNia.BW.Game.Tests
                 var harbour = chat.JoinChannel("#harbour");
                 writer.WriteLine("JOIN #harbour");
                 writer.WriteLine("PRIVMSG #harbour :welcome back");
-                Assert.True(Wait(() => harbour.Messages.Any(m => m.message == "welcome back") && harbour.Users.Any(u => u.name == "bob")));
+                Assert.True(Wait(() => harbour.Messages.ToArray().Any(m => m?.message == "welcome back") && harbour.Users.ToArray().Any(u => u?.name == "bob")));
             }
             chat.Logout();
             Assert.Equal(Core.Chat.ChatConnection.ChatState.disconnected, chat.State);
