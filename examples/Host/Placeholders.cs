@@ -40,8 +40,8 @@ namespace GalsaNia.BW.Game.Host
             model.transform.parent = root.transform;
             var animation = WithMesh(model, name).AddComponent<Animation>();
             var sounds = root.AddComponent<AnimationSoundPlayer>();
-            sounds.AnimationSounds = new AnimationSound[4];
             var clips = new[] { "anfahren", "fahren", "anhalten", "attack" };
+            sounds.AnimationSounds = new AnimationSound[clips.Length];
             for (int i = 0; i < clips.Length; i++)
             {
                 var clip = new AnimationClip { name = name + "@" + clips[i], length = 0.5f, wrapMode = clips[i] == "fahren" ? WrapMode.Loop : WrapMode.Once };

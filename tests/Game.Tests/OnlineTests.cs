@@ -109,9 +109,8 @@ namespace GalsaNia.BW.Game.Tests
             players.GetMessages(bob);
             Assert.True(Wait(() => inbox != null));
             Assert.DoesNotContain(inbox, m => m.message.message == "hello bob");
-            using (var bobClient = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { CookieContainer = new System.Net.CookieContainer() }))
+            using (var bobClient = BobSignedIn())
             {
-                Bob(bobClient, "userservice", "login", "bob", "secret-b", "1.0.0");
                 var received = ((JsonArray)Bob(bobClient, "userservice", "getMessages", bob)["messageBundle"]).Single()["message"];
                 Assert.Equal("ann", (string)received["author_name"]);
                 Bob(bobClient, "userservice", "sendMessage", new { userId = bob, receiverName = "ann", message = "hello ann", lastMessage = (int)received["id"] });
@@ -200,9 +199,8 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal("ann", league.owner);
             // Bob's league, which ann joins with its password.
             int bobs;
-            using (var bobClient = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { CookieContainer = new System.Net.CookieContainer() }))
+            using (var bobClient = BobSignedIn())
             {
-                Bob(bobClient, "userservice", "login", "bob", "secret-b", "1.0.0");
                 bobs = (int)Bob(bobClient, "leagueservice", "createLeague", new { name = "Bay League " + Guid.NewGuid().ToString("N"), image = "2", password = "pw2" })["league"]["id"];
             }
             App.League.JoinLeague(ann, bobs, "wrong");
@@ -306,6 +304,16 @@ namespace GalsaNia.BW.Game.Tests
         }
 
         /// <summary>
+        /// Bob's own client, signed in, with his own session cookie.
+        /// </summary>
+        private static System.Net.Http.HttpClient BobSignedIn()
+        {
+            var client = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { CookieContainer = new System.Net.CookieContainer() });
+            Bob(client, "userservice", "login", "bob", "secret-b", "1.0.0");
+            return client;
+        }
+
+        /// <summary>
         /// A JSON-RPC call of bob's own client, with his own session cookie.
         /// </summary>
         private static JsonNode Bob(System.Net.Http.HttpClient client, string service, string method, params object[] parameters)
@@ -370,9 +378,8 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal(2, App.Game.Processor.CurrentPlayer.Team);
             Assert.True(Wait(() => !App.Multiplayer.IsSending()));
 
-            using (var bobClient = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { CookieContainer = new System.Net.CookieContainer() }))
+            using (var bobClient = BobSignedIn())
             {
-                Bob(bobClient, "userservice", "login", "bob", "secret-b", "1.0.0");
                 Assert.Contains((JsonArray)Bob(bobClient, "gameservice", "getGames", new { })["openGames"], g => (int)g["gameId"] == open);
                 Bob(bobClient, "gameservice", "joinGame", new { gameId = open, team = 2 });
                 Bob(bobClient, "gameservice", "enterGame", new { gameId = created });
