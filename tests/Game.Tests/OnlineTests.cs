@@ -374,6 +374,10 @@ namespace GalsaNia.BW.Game.Tests
             Assert.True(Wait(() => caughtUp));
             var tank = App.Game.Units.GetUnit(1);
             RunningGame.Move(tank, new Hex(5, 3));
+            // Ann's factory, and beside it bob's hacker, which takes it on his turn.
+            var factory = App.Game.Units.Spawn(App.Game.Units.GetFreeUnitId(), "factory", 1, new Hex(6, 2), SegmentDirection.North);
+            var hacker = App.Game.Units.Spawn(App.Game.Units.GetFreeUnitId(), "hacker", 2, new Hex(7, 2), SegmentDirection.North);
+            int conquered = App.Achievements.userStats[48].value;
             RunningGame.EndTurn();
             Assert.Equal(2, App.Game.Processor.CurrentPlayer.Team);
             Assert.True(Wait(() => !App.Multiplayer.IsSending()));
@@ -387,14 +391,19 @@ namespace GalsaNia.BW.Game.Tests
                 Assert.Contains("MoveOrder", (string)turns.Single()["turnData"]);
 
                 int next = App.Game.OrderDispatcher.NextOrderId;
-                var orders = new[]
+                var orders = new Order[]
                 {
-                    new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.EndTurn) { Id = next },
-                    new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.BeginTurn) { Id = next + 1 }
+                    new Core.Orders.UnitInteractOrder(hacker, factory) { Id = next },
+                    new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.EndTurn) { Id = next + 1 },
+                    new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.BeginTurn) { Id = next + 2 }
                 };
                 Bob(bobClient, "gameservice", "logOrders", new { turnId = 2, closeTurn = true, gameValue = 0, orders = orders.Select(o => new { orderId = o.Id, orderData = Packed(o) }).ToArray() });
             }
             Assert.True(Wait(() => App.Game.Processor.CurrentPlayer.Team == 1 && App.Game.OrderDispatcher.IsEmpty));
+            // The building changed hands in an online game: the stat counts it on the server.
+            Assert.Equal(2, factory.Team);
+            App.Achievements.SyncUserStats();
+            Assert.True(Wait(() => App.Achievements.userStats[48].value == conquered + 1));
 
             // Ann's next order goes out, and with it the autosave taken when bob's turn ended.
             RunningGame.Move(tank, new Hex(6, 3));

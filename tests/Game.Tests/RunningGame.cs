@@ -36,12 +36,13 @@ namespace GalsaNia.BW.Game.Tests
                 Root = Path.GetDirectoryName(Root);
             Home = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("HOME", Home);
-            // The stand-in for the game's servers, with two players, a statistic, an achievement and a news message, before the game reads the
+            // The stand-in for the game's servers, with two players, two statistics, an achievement and a news message, before the game reads the
             // addresses.
             Server = new GameServer.StandInServer();
             Server.AddUser("ann@example.invalid", "secret-a", "ann");
             Server.AddUser("bob@example.invalid", "secret-b", "bob");
             Server.AddStat(1, "units destroyed");
+            Server.AddStat(48, "buildings conquered");
             Server.AddAchievement(7, "first blood");
             Server.AddGlobalMessage("Server news", "The league season starts today.");
             Server.Start();
