@@ -393,7 +393,7 @@ namespace GalsaNia.BW.Game.Tests
                 int next = App.Game.OrderDispatcher.NextOrderId;
                 var orders = new Order[]
                 {
-                    new Core.Orders.UnitInteractOrder(hacker, factory) { Id = next },
+                    new UnitInteractOrder(hacker, factory) { Id = next },
                     new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.EndTurn) { Id = next + 1 },
                     new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.BeginTurn) { Id = next + 2 }
                 };
