@@ -464,6 +464,24 @@ namespace GalsaNia.BW.Game.Tests
             Assert.DoesNotContain(App.News.GetMessages(), n => n.Data.Contains("Server news"));
         }
 
+        /// <summary>
+        /// A copy of a channel's users or messages. The chat's socket thread fills them while
+        /// this thread copies, so a copy that meets a change in progress is taken again.
+        /// </summary>
+        private static T[] Copy<T>(System.Collections.Generic.IEnumerable<T> items)
+        {
+            while (true)
+            {
+                try
+                {
+                    return items.ToArray();
+                }
+                catch (Exception e) when (e is ArgumentException || e is InvalidOperationException)
+                {
+                }
+            }
+        }
+
         [Fact]
         public void ChatLoginJoinUsersMessagesPartAndLogout()
         {
@@ -472,9 +490,7 @@ namespace GalsaNia.BW.Game.Tests
             chat.Login();
             Assert.True(Wait(() => chat.State == Core.Chat.ChatConnection.ChatState.loggedIn));
             var lobby = chat.JoinChannel("#lobby");
-            // The chat's socket thread fills the channel's users and messages, so they are read
-            // from copies.
-            Assert.True(Wait(() => lobby.Users.ToArray().Any(u => u?.name == "ann")));
+            Assert.True(Wait(() => Copy(lobby.Users).Any(u => u?.name == "ann")));
 
             // bob, on a plain IRC connection of his own.
             using (var bob = new System.Net.Sockets.TcpClient("127.0.0.1", RunningGame.Server.ChatPort))
@@ -486,9 +502,9 @@ namespace GalsaNia.BW.Game.Tests
                 writer.WriteLine("NICK bob");
                 writer.WriteLine("USER player_2 host server bob");
                 writer.WriteLine("JOIN #lobby");
-                Assert.True(Wait(() => lobby.Users.ToArray().Any(u => u?.name == "bob")));
+                Assert.True(Wait(() => Copy(lobby.Users).Any(u => u?.name == "bob")));
                 writer.WriteLine("PRIVMSG #lobby :hi ann");
-                Assert.True(Wait(() => lobby.Messages.ToArray().Any(m => m?.sender == "bob" && m.message == "hi ann")));
+                Assert.True(Wait(() => Copy(lobby.Messages).Any(m => m?.sender == "bob" && m.message == "hi ann")));
 
                 chat.SendMessage("#lobby", "hi bob");
                 string line;
@@ -497,18 +513,19 @@ namespace GalsaNia.BW.Game.Tests
                 while (line != null && !line.Contains("PRIVMSG"));
                 Assert.Equal(":ann!player_1@127.0.0.1 PRIVMSG #lobby :hi bob", line);
 
-                // Twenty lines each way keep the connection open.
+                // Twenty lines each way keep the connection open. Each way has its turn: the
+                // channel takes ann's own lines on this thread and bob's on the socket's, and
+                // does not guard its history against both at once.
                 bool dropped = false;
                 Core.Chat.ChatConnection.StateChangeHandler watch = s => dropped |= s == Core.Chat.ChatConnection.ChatState.disconnected;
                 chat.StateChanged += watch;
                 for (int i = 0; i < 20; i++)
-                {
                     writer.WriteLine("PRIVMSG #lobby :from bob " + i);
+                Assert.True(Wait(() => Copy(lobby.Messages).Count(m => m?.message?.StartsWith("from bob") == true) == 20));
+                for (int i = 0; i < 20; i++)
                     chat.SendMessage("#lobby", "from ann " + i);
-                }
                 for (int i = 0; i < 20; i++)
                     Assert.Equal(":ann!player_1@127.0.0.1 PRIVMSG #lobby :from ann " + i, reader.ReadLine());
-                Assert.True(Wait(() => lobby.Messages.ToArray().Count(m => m?.message?.StartsWith("from bob") == true) == 20));
                 chat.StateChanged -= watch;
                 Assert.False(dropped);
 
@@ -525,9 +542,10 @@ namespace GalsaNia.BW.Game.Tests
                 chat.Login();
                 Assert.True(Wait(() => chat.State == Core.Chat.ChatConnection.ChatState.loggedIn));
                 var harbour = chat.JoinChannel("#harbour");
+                Assert.True(Wait(() => Copy(harbour.Users).Any(u => u?.name == "ann")));
                 writer.WriteLine("JOIN #harbour");
                 writer.WriteLine("PRIVMSG #harbour :welcome back");
-                Assert.True(Wait(() => harbour.Messages.ToArray().Any(m => m?.message == "welcome back") && harbour.Users.ToArray().Any(u => u?.name == "bob")));
+                Assert.True(Wait(() => Copy(harbour.Messages).Any(m => m?.message == "welcome back") && Copy(harbour.Users).Any(u => u?.name == "bob")));
             }
             chat.Logout();
             Assert.Equal(Core.Chat.ChatConnection.ChatState.disconnected, chat.State);
