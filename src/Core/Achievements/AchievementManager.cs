@@ -41,6 +41,7 @@ namespace GalsaNia.BW.Game.Core.Achievements
 
         private int currentUserId;
         private float updateCoolDown;
+        private UserStat[] pendingUserStats;
 
         public AchievementManager(GameApplication gameApp)
         {
@@ -154,7 +155,8 @@ namespace GalsaNia.BW.Game.Core.Achievements
             {
                 // Copies to an array so the sync sends a snapshot, even though the dictionary
                 // keeps changing until the response arrives.
-                UserStat[] userStatsToSync = localUserStats.Values.ToArray<UserStat>();
+                UserStat[] userStatsToSync = localUserStats.Values.Select(s => new UserStat { id = s.id, stat_id = s.stat_id, user_id = s.user_id, value = s.value }).ToArray<UserStat>();
+                pendingUserStats = userStatsToSync;
                 _web.AchievementService.SyncUserStats(userStatsToSync);
             }
             else
@@ -165,14 +167,15 @@ namespace GalsaNia.BW.Game.Core.Achievements
         {
             // Folds local increments into the server totals only on success; on failure they stay
             // local and are sent again with the next sync.
-            if (response.result == true)
+            if (response.result == true && pendingUserStats != null)
             {
-                foreach (var pair in localUserStats)
+                foreach (UserStat sent in pendingUserStats)
                 {
-                    userStats[pair.Key].value += pair.Value.value;
-                    localUserStats[pair.Key].value = 0;
+                    userStats[sent.stat_id].value += sent.value;
+                    localUserStats[sent.stat_id].value -= sent.value;
                 }
             }
+            pendingUserStats = null;
         }
 
         public void IncreaseStat(int statId)
@@ -212,7 +215,7 @@ namespace GalsaNia.BW.Game.Core.Achievements
                 ua.id = 1;
                 ua.user_id = currentUserId;
                 ua.achievement_id = response.result_id;
-                userAchievements.Add(ua.achievement_id, ua);
+                userAchievements[ua.achievement_id] = ua;
             }
         }
 
@@ -244,6 +247,7 @@ namespace GalsaNia.BW.Game.Core.Achievements
                 // These dictionaries are not really needed anymore.
                 userStats = new Dictionary<int, UserStat>();
                 localUserStats = new Dictionary<int, UserStat>();
+                pendingUserStats = null;
                 stats = new Dictionary<int, Stat>();
                 userAchievements = new Dictionary<int, UserAchievement>();
                 achievements = new Dictionary<int, Achievement>();
