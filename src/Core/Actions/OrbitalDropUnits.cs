@@ -40,17 +40,17 @@ namespace GalsaNia.BW.Game.Core.Actions
                 units.Add(_units.Create(name, this.Team));
             }
 
-            // A default hex means "no fixed field": the hex is taken from the event, and because
-            // it is stored in Field, later runs reuse it.
-            if (Field == new Hex())
+            // A default hex means "no fixed field": the hex is taken from the event on each run.
+            var field = Field;
+            if (field == new Hex())
             {
-                Field = e.GetValue<Hex>();
+                field = e.GetValue<Hex>();
             }
             var squad = new OrbitalDropSquad(_map);
             var count = 0;
             // Every map hex is sorted by distance on each run; hexes are filled nearest first, one
             // unit each, skipping hexes that unit cannot stand on.
-            foreach (var hex in _map.Hexes.OrderBy(f => f.Distance(Field)))
+            foreach (var hex in _map.Hexes.OrderBy(f => f.Distance(field)))
             {
                 // Stops once every unit has a hex; if the map runs out first, the remaining units
                 // are left out of the squad.
