@@ -111,9 +111,13 @@ namespace GalsaNia.BW.Game.Core
 		public AreaChangeTracker this[int index]
 		{
 			get { return _trackers[index]; }
-			// The indexer setter bypasses Register/Unregister: the replaced item keeps forwarding
-			// and the new one does not.
-			set { _trackers[index] = value; }
+			// The indexer setter moves the subscription from the replaced item to the new one.
+			set
+			{
+				UnregisterItem(_trackers[index]);
+				RegisterItem(value);
+				_trackers[index] = value;
+			}
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
