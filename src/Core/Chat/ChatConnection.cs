@@ -166,6 +166,7 @@ namespace GalsaNia.BW.Game.Core.Chat
             // A new protocol object is made on every login. Handlers are attached before any
             // command is sent, so early server replies are not missed.
             _galsaNiaIRCprotocol = new GalsaNiaIrcProtocol(_galsaNiaServerConnection);
+            _channels.Clear();
             _galsaNiaIRCprotocol.GeneralError += _galsaNiaIRCprotocol_GeneralError;
             _galsaNiaIRCprotocol.NoSuchNickError+= _galsaNiaIRCprotocol_NoSuchNickError;
             _galsaNiaIRCprotocol.DisplayMessage += _galsaNiaIRCprotocol_DisplayMessage;
