@@ -285,7 +285,7 @@ namespace GalsaNia.BW.Game.Core.Chat
 
             // Parameter list is everything that comes after the command, if there is anything.
             // Parameters can be quoted with : to contain white-spaces.
-            MatchCollection parameterMatches = Regex.Matches(rawMessage.Substring(prefixCommand.Length + 1), "(:.+)|(\\S+)");
+            MatchCollection parameterMatches = Regex.Matches(rawMessage.Substring(Math.Min(prefixCommand.Length + 1, rawMessage.Length)), "(:.+)|(\\S+)");
             string[] parameters = new string[parameterMatches.Count];
             int i = 0;
             foreach (Match parameterMatch in parameterMatches)
@@ -335,7 +335,7 @@ namespace GalsaNia.BW.Game.Core.Chat
         private void HandleNickCommand(string prefix, string[] parameters)
         {
             // We don't care about domain or nickname user had before
-            string sender = prefix.Split('!')[0];
+            string sender = prefix.Split('!')[0].Substring(1);
             string newNickName = parameters[0];
 
             // Notify user
@@ -349,9 +349,9 @@ namespace GalsaNia.BW.Game.Core.Chat
         {
             // We don't care about domain
             string member = prefix.Split('!')[0].Substring(1);
-            // The first character is stripped, as with a leading ":" (":#lobby" gives "#lobby").
+            // A leading ":" is stripped, if present (":#lobby" gives "#lobby").
             // PART below passes its channel through unchanged.
-            string channel = parameters[0].Substring(1);
+            string channel = parameters[0].StartsWith(":") ? parameters[0].Substring(1) : parameters[0];
 
             // Notify user
             if (UserJoinedChannel != null)
