@@ -28,6 +28,8 @@ namespace GalsaNia.BW.Game.Core.Chat
 		
 		private Queue<string> messageQueue;
 		private bool queueIsRunning;
+		private readonly object queueLock = new object();
+		private readonly Decoder utf8Decoder = Encoding.UTF8.GetDecoder();
 		
 		private bool connectionIsActive;
 		private bool endOfStream;
@@ -107,31 +109,35 @@ namespace GalsaNia.BW.Game.Core.Chat
         }
         
         public void QueueMessage(string message) {
-            messageQueue.Enqueue(message);
-            // Only starts sending when no send is in flight; otherwise SendCallback picks the
-            // message up after the current send completes.
-            if ( !queueIsRunning ) {
-                SendNextMessage();
+            lock (queueLock) {
+                messageQueue.Enqueue(message);
+                // Only starts sending when no send is in flight; otherwise SendCallback picks the
+                // message up after the current send completes.
+                if ( !queueIsRunning ) {
+                    SendNextMessage();
+                }
             }
         }
 		
 		private void SendNextMessage() {
-			try {
-				if ( !IsConnected ) {
-					if ( Disconnected != null ) {
-						Disconnected();
+			lock (queueLock) {
+				try {
+					if ( !IsConnected ) {
+						if ( Disconnected != null ) {
+							Disconnected();
+						}
+						return;
 					}
-					return;
-				}
-				// Dequeue on an empty queue throws InvalidOperationException, and the catch below
-				// uses that to mark the queue idle.
-				string nextMessage = messageQueue.Dequeue();
-				queueIsRunning = true;
-				SendMessageToServer(nextMessage);
-			} catch (System.InvalidOperationException) {
-				queueIsRunning = false;
-				if ( debugLogging ) {
-					UnityEngine.Debug.Log ("All messages from queue sent.");
+					// Dequeue on an empty queue throws InvalidOperationException, and the catch below
+					// uses that to mark the queue idle.
+					string nextMessage = messageQueue.Dequeue();
+					queueIsRunning = true;
+					SendMessageToServer(nextMessage);
+				} catch (System.InvalidOperationException) {
+					queueIsRunning = false;
+					if ( debugLogging ) {
+						UnityEngine.Debug.Log ("All messages from queue sent.");
+					}
 				}
 			}
 		}
@@ -163,6 +169,9 @@ namespace GalsaNia.BW.Game.Core.Chat
 				// messages in order.
 				SendNextMessage();
 			} catch (Exception ex) {
+				lock (queueLock) {
+					queueIsRunning = false;
+				}
 				if ( debugLogging ) {
 					UnityEngine.Debug.LogError(ex);
 				}
@@ -203,7 +212,9 @@ namespace GalsaNia.BW.Game.Core.Chat
 				
 				int bytesRead = clientSocket.EndReceive(result);
 				endOfStream = bytesRead == 0;
-				string readData = Encoding.UTF8.GetString(state.buffer, 0, bytesRead);
+				char[] chars = new char[utf8Decoder.GetCharCount(state.buffer, 0, bytesRead)];
+				int charCount = utf8Decoder.GetChars(state.buffer, 0, bytesRead, chars, 0);
+				string readData = new string(chars, 0, charCount);
   			    
   			    dataCache += readData;
   			    
