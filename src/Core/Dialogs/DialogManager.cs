@@ -14,6 +14,8 @@ namespace GalsaNia.BW.Game.Core.Dialogs
 
 		public readonly DialogRepository Repository;
 
+		private bool dialogRunning;
+
 		public Dialog CurrentDialog
 		{
 			get; private set;
@@ -35,7 +37,7 @@ namespace GalsaNia.BW.Game.Core.Dialogs
 			}
 			else
 			{
-				if (CurrentDialog != null)
+				if (CurrentDialog != null && dialogRunning)
 				{
 					// The running dialog is stopped first, so listeners get the stop event before
 					// the start event of the new one.
@@ -44,6 +46,7 @@ namespace GalsaNia.BW.Game.Core.Dialogs
 
 				CurrentDialog = dialog;
 				CurrentDialog.Start();
+				dialogRunning = true;
 
 				FireDialogStarted();
 			}
@@ -56,6 +59,7 @@ namespace GalsaNia.BW.Game.Core.Dialogs
 		public void StopDialog()
 		{
 			CurrentDialog.Stop();
+			dialogRunning = false;
 			FireDialogStopped();
 		}
 
