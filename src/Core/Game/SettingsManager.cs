@@ -182,8 +182,12 @@ namespace GalsaNia.BW.Game.Core.Game
                     var line = stream.ReadLine();
                     // Splits at the first semicolon, so a value may itself contain semicolons. For
                     // example, "volume;0.5" gives key "volume" and value "0.5". A line with no
-                    // semicolon makes IndexOf return -1 and Substring throw.
+                    // semicolon makes IndexOf return -1 and is skipped.
                     var index = line.IndexOf(';');
+                    if (index < 0)
+                    {
+                        continue;
+                    }
                     var key = line.Substring(0, index);
                     var value = line.Substring(index + 1);
 
