@@ -39,7 +39,6 @@ namespace GalsaNia.BW.Game.Core.Gamestate
         public void StopRecording()
         {
             _state = ReplayMode.Idle;
-            _currentReplay = null;
         }
 
         public void StartReplay()
