@@ -458,9 +458,9 @@ namespace GalsaNia.BW.Game.Core.Help
 
         public void Load(IGraphSerializer node)
         {
-            // Unlocked ids are cleared before loading, but read ids are added on top of what is
-            // already held.
+            // Unlocked and read ids are both cleared before loading.
             _unlockedTutorialEntries.Clear();
+            _readTutorialEntries.Clear();
             // A missing attribute leaves the tutorial shown, which matches the constructor
             // default.
             this.ShowTutorial = node.GetAttribute<bool>("showTutorial", true);
