@@ -37,7 +37,7 @@ namespace GalsaNia.BW.Game.Core.I18n {
             {
                 // Removes the path prefix and its separator. For example, "Lang/de" with the path
                 // "Lang" gives "de".
-                string folderName = lang.Remove(0, LanguagePath.Length + 1);
+                string folderName = Path.GetFileName(lang);
                 string filename = Path.Combine(LanguagePath, folderName);
                 if (Directory.Exists(filename))
                 {
