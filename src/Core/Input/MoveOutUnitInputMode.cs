@@ -115,7 +115,7 @@ namespace GalsaNia.BW.Game.Core.Input
 				return;
 
 			// find the path and issue the move order if it's a valid target
-			if (_valid)
+			if (_valid && mouseOverHex.HasValue)
 			{
 				OrderDispatcher.Queue(new UnloadUnitOrder(_containerUnit, _unitToUnload, mouseOverHex.Value));
 			}
