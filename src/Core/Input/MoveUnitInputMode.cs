@@ -63,7 +63,8 @@ public class MoveUnitInputMode : BaseInputMode {
 		_visualisation = unit.Modules.FindFirst<VisualisationModule>();
 		// Subscriptions made here are undone in Stop; a mode that is never stopped keeps receiving
 		// the unit's events.
-		_visualisation.VisualizeSpecialAnimation += OnVisualizeSpecialAnimation;
+		if (_visualisation != null)
+			_visualisation.VisualizeSpecialAnimation += OnVisualizeSpecialAnimation;
 		unit.OrderVisualized += OnOrderVisualized;
 		unit.OrderReceived += OnOrderReceived;
 		_interaction = unit.Modules.FindFirst<InteractModule>();
@@ -120,7 +121,8 @@ public class MoveUnitInputMode : BaseInputMode {
 
 	public override void Stop() {
 		base.Stop();
-		_visualisation.VisualizeSpecialAnimation -= OnVisualizeSpecialAnimation;
+		if (_visualisation != null)
+			_visualisation.VisualizeSpecialAnimation -= OnVisualizeSpecialAnimation;
 		unit.OrderVisualized -= OnOrderVisualized;
 		unit.OrderReceived -= OnOrderReceived;
 		// Previews go first so that no health module keeps showing attack numbers after the mode
@@ -343,7 +345,7 @@ public class MoveUnitInputMode : BaseInputMode {
 				updateTargets(moveHex);
 			} else {
 				//	is the selected unit able to attack the unit under the cursor?
-				if (_interaction.CanAttack(this.mouseOverUnit, true)) {
+				if (_interaction != null && _interaction.CanAttack(this.mouseOverUnit, true)) {
 					_attackRangeHighlight.Clear(HighlightSet.Behavior.Instant);
 					_attackRangeHighlightSelf.ShowAttackRange(unit);
 					_targetUnitHighlight.Add(targetHex, HighlightType.ATTACKABLE_MOUSE_OVER);
