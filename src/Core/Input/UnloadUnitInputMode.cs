@@ -81,8 +81,7 @@ namespace GalsaNia.BW.Game.Core.Input
 		{
 			base.update();
 
-			// With the mouse off the map, _valid keeps its last value, so a click there uses the
-			// last hex that was valid.
+			// With the mouse off the map, _valid keeps its last value; a click there issues no order.
 			if (!mouseOverHex.HasValue)
 				return;
 
@@ -121,10 +120,10 @@ namespace GalsaNia.BW.Game.Core.Input
 				return;
 
 			// find the path and issue the move order if it's a valid target
-			if (_valid)
+			if (_valid && mouseOverHex.HasValue)
 			{
-				// mouseOverHex is not checked again here; this depends on _valid having been set
-				// only while it had a value.
+				// mouseOverHex is checked again here, since _valid may remain set after the mouse
+				// has left the map.
 				OrderDispatcher.Queue(new UnloadUnitOrder(_containerUnit, _unitToUnload, mouseOverHex.Value));
 			}
 		}
