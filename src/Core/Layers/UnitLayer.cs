@@ -111,10 +111,14 @@ namespace GalsaNia.BW.Game.Core.Layers
                 {
                     foreach (Hex field in blockedHexes)
                     {
+                        Unit oldUnit = this[field];
                         this[field] = newUnit;
                         FlagDirty(field.X, field.Y);
                         _triggerLayer.FireUnitEntered(field, unit);
-                        _triggerLayer.FireUnitLeft(field, prevUnit);
+                        if (oldUnit != null)
+                        {
+                            _triggerLayer.FireUnitLeft(field, oldUnit);
+                        }
                     }
                 }
             }
