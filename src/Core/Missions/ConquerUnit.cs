@@ -79,7 +79,7 @@ namespace GalsaNia.BW.Game.Core.Missions
         }
 
         private void RefreshLists() {
-            _conquerable = _unitManager.GetUnits().Where(each => (UnitFilter == null || UnitFilter.Match(each))).Select(each => each.Id).ToList();
+            _conquerable = _unitManager.GetUnits().Where(each => (UnitFilter == null || UnitFilter.Match(each)) && !each.IsAlly(Team)).Select(each => each.Id).ToList();
             _conquered = new List<int>(_conquerable.Count);
         }
 
