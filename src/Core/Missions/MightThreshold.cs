@@ -74,8 +74,10 @@ namespace GalsaNia.BW.Game.Core.Missions
 			foreach (var player in _processor.GetPlayers()) {
 				var might = _unitManager.GetTeamMight(player.Team);
 				
+				if (!teams.ContainsKey(player.Team)) {
+					total += might;
+				}
 				teams[player.Team] = might;
-				total += might;
 			}
 			
 			// Share is allied might over total, e.g. 300 of 1000 gives 0.3; if total is 0 the
