@@ -240,12 +240,12 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
 		private void login_onComplete(OnlineUser response)
 		{
 			_currentUser = response;
-			// Community and achievements are only initialised when something listens to
+			// Community and achievements are initialised whether or not something listens to
 			// LoginChanged.
+			GameApplication.Instance.Community.init(_currentUser);
+			GameApplication.Instance.Achievements.init(_currentUser.userId);
 			if (LoginChanged != null)
 			{
-				GameApplication.Instance.Community.init(_currentUser);
-				GameApplication.Instance.Achievements.init(_currentUser.userId);
 				LoginChanged(this, EventArgs.Empty);
 			}
 			RefreshProfile();
@@ -259,10 +259,10 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
 			_currentUser = response;
             _app.Profiles.SaveProfile();
 
+			GameApplication.Instance.Community.init(_currentUser);
+			GameApplication.Instance.Achievements.init(_currentUser.userId);
 			if (LoginChanged != null)
 			{
-				GameApplication.Instance.Community.init(_currentUser);
-				GameApplication.Instance.Achievements.init(_currentUser.userId);
 				LoginChanged(this, EventArgs.Empty);
 			}
 			RefreshProfile();
@@ -282,7 +282,7 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
 		/// </summary>
 		private void getProfile_onComplete(OnlineProfile response)
 		{
-			if (response.user.userId == _currentUser.userId)
+			if (_currentUser != null && response.user.userId == _currentUser.userId)
 			{
 				_currentUserOnlineProfile = response;
 				if (ProfileChanged != null)
