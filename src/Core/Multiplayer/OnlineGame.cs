@@ -370,7 +370,7 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
 
             OnlineGameTurn[] turns = response.turns;
             // Local copy of the id before this batch; orders above it are new, and the field
-            // itself moves to the highest id seen.
+            // itself ends at the last id queued without a gap.
             int lastKnownOrderId = this._lastKnownOrderId;
 
             foreach (OnlineGameTurn turn in turns)
@@ -402,8 +402,8 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
             foreach (Order order in turnOrders.OrderBy(order => order.Id))
             {
                 // Only a gapless run is queued: with last id 7 and received 8, 9, 11, orders 8 and
-                // 9 are queued and 11 is logged and dropped. The field already holds 11, so 10 and
-                // 11 are not fetched again.
+                // 9 are queued and 11 is logged and dropped. The field ends at 9, so 10 and 11 are
+                // fetched again.
                 if (lastKnownOrderId + 1 == order.Id)
                 {
                     lastKnownOrderId = order.Id;
@@ -414,6 +414,8 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
                     Logger.Log(string.Format("Wrong order id: {0} where {1} expected", order.Id, lastKnownOrderId + 1), LogLevel.Warning);
                 }
             }
+
+            this._lastKnownOrderId = lastKnownOrderId;
 
             // After complete turns, orders of the still open turn after the last known one are
             // fetched.
@@ -463,6 +465,8 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
                 }
             }
 
+            this._lastKnownOrderId = lastKnownOrderId;
+
             this.checkMode();
         }
 
@@ -488,6 +492,7 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
         private void updateCurrentSavegame_onComplete(UpdateCurrentSavegameResponse response)
         {
             this._sending = false;
+            this.SendPendingOrders();
         }
 
         private void updateCurrentSavegame_onError(JsonRpcError error)
