@@ -100,6 +100,10 @@ namespace GalsaNia.BW.Game.Core.Network
 				}
 			}
 			catch(Exception) {
+				if(Connected) {
+					Connected = false;
+					FireConnectionChanged();
+				}
 			}
 		}
 
@@ -114,10 +118,14 @@ namespace GalsaNia.BW.Game.Core.Network
 		}
 
 		private void WriteCallback(IAsyncResult result) {
-			var state = result.AsyncState as TcpClient;
-			var net = state.GetStream();
-			net.EndWrite(result);
-			net.Flush();
+			try {
+				var state = result.AsyncState as TcpClient;
+				var net = state.GetStream();
+				net.EndWrite(result);
+				net.Flush();
+			}
+			catch(Exception) {
+			}
 		}
 
 		private TcpClient tcpClient;
