@@ -53,7 +53,7 @@ namespace GalsaNia.BW.Game.Core.Network
             if (server != null)
                 server.Write(data);
 
-            if (client != null)
+            if (client != null && client.Connected)
                 client.Write(data);
 
             return true;
