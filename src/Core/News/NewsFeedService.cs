@@ -126,7 +126,7 @@ namespace GalsaNia.BW.Game.Core.News
 
             // Only the opening tag of each matched link is replaced here; the closing tags are all
             // replaced after the loop.
-            for (Match m = Regex.Match(text, @"\[url=((https?:\/\/)?([\da-z\.-]+)\.([a-z\.]{2,6})([\/\w \.-]*)*\/?)\]([^\[\]]+)\[/url\]");
+            for (Match m = Regex.Match(text, @"\[url=((https?:\/\/)?([\da-z\.-]+)\.([a-z\.]{2,6})([\/\w \.-]*)\/?)\]([^\[\]]+)\[/url\]");
                 m.Success;
                 m = m.NextMatch())
             {
