@@ -10,6 +10,8 @@ namespace GalsaNia.BW.Game.Core.Orders
         {
             string orderType = orderNode.GetAttribute("type", "");
             Type type = Type.GetType(orderType);
+            if (type == null || !typeof(Order).IsAssignableFrom(type))
+                throw new FormatException("Unknown order type: " + orderType);
             Order order = Activator.CreateInstance(type) as Order;
             order.Deserialize(orderNode);
             return order;
