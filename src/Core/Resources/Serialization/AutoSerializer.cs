@@ -185,7 +185,7 @@ namespace GalsaNia.BW.Game.Core.Resources.Serialization
 
       int length = int.Parse(serializer.GetAttribute("Length", ""));            
       // listType needs a constructor taking one int. For an array type this gives length slots,
-      // filled below by index.
+      // filled below by index. Other list types treat the int as capacity and are filled by Add.
       var set = (IList)Activator.CreateInstance(listType, length);
 
       var iter = serializer.GetChildNodes(elementName).GetEnumerator();
@@ -194,7 +194,15 @@ namespace GalsaNia.BW.Game.Core.Resources.Serialization
       for (int i = 0; i < length; i++)
       {
         iter.MoveNext();
-        set[i] = Unserialize(iter.Current, elementType);
+        var item = Unserialize(iter.Current, elementType);
+        if (listType.IsArray)
+        {
+          set[i] = item;
+        }
+        else
+        {
+          set.Add(item);
+        }
       }
 
       return set;
