@@ -202,7 +202,15 @@ namespace GalsaNia.BW.Game.Core.Resources
 
         public IGraphSerializer GetParent()
         {
-            return new XmlHelper(xml.ParentNode as XmlElement);
+            XmlElement parent = xml.ParentNode as XmlElement;
+            if (parent != null)
+            {
+                return new XmlHelper(parent);
+            }
+            else
+            {
+                return null;
+            }
         }
 
         public IGraphSerializer CreateChildNode(string nodeName)
