@@ -23,7 +23,7 @@ namespace GalsaNia.BW.Game.Core.Triggers.Conditions
         {
             foreach (var unit in _unitManager.GetUnits())
             {
-                if (UnitFilter.Match(unit))
+                if (UnitFilter == null || UnitFilter.Match(unit))
                 {
                     return false;
                 }
