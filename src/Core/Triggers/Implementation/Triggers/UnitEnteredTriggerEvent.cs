@@ -103,7 +103,7 @@ namespace GalsaNia.BW.Game.Core.Triggers.Implementation.Triggers
         /// </summary>
         public IEnumerable<Hex> ValidHexes
         {
-            // The set is created on first read, so the getter never returns null.
+            // The set is created with the event and again if missing, so the getter never returns null.
             get { return _validHexes ?? (_validHexes = new HashSet<Hex>()); }
             set
             {
@@ -113,7 +113,7 @@ namespace GalsaNia.BW.Game.Core.Triggers.Implementation.Triggers
                 _validHexes.TrimExcess();
             }
         }
-        private HashSet<Hex> _validHexes;
+        private HashSet<Hex> _validHexes = new HashSet<Hex>();
         private Map _map;
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace GalsaNia.BW.Game.Core.Triggers.Implementation.Triggers
         /// </summary>
         public override string ToString()
         {
-            // This throws if _validHexes was never created through ValidHexes.
+            // _validHexes exists from construction, so an event without hexes is described too.
             return string.Format("Unit matching {0} entered one of {1}", _unitFilter, _validHexes.Aggregate(string.Empty, (soFar, each) => string.Format("{0}{1}", soFar, each)));
         }
 
