@@ -21,7 +21,7 @@ namespace GalsaNia.BW.Game.Core.Triggers.Implementation.Triggers
         #region Fields
 
         private IUnitFilter _unitFilter;
-        private HashSet<Hex> _validHexes;
+        private HashSet<Hex> _validHexes = new HashSet<Hex>();
         private Map _map;
         private int _distance;
 
@@ -59,8 +59,7 @@ namespace GalsaNia.BW.Game.Core.Triggers.Implementation.Triggers
             // A null filter matches every unit.
             bool matchesUnit = (_unitFilter != null && _unitFilter.Match(e.Unit)) || _unitFilter == null;
             bool matchesHex = true;
-            // An empty hex set matches any field. OnUnitLeft reads _validHexes directly, so it
-            // throws if ValidHexes was never read or set.
+            // An empty hex set matches any field; _validHexes exists from construction.
             if (_validHexes.Count > 0)
             {
                 // With a positive Distance a field matches when it is within that many hexes of
@@ -105,7 +104,7 @@ namespace GalsaNia.BW.Game.Core.Triggers.Implementation.Triggers
 
         public IEnumerable<Hex> ValidHexes
         {
-            // Creates the set on first read, so a fresh trigger reports no hexes instead of null.
+            // The set is created with the trigger and again if missing, so the getter never returns null.
             get { return _validHexes ?? (_validHexes = new HashSet<Hex>()); }
             set
             {
