@@ -70,7 +70,7 @@ namespace GalsaNia.BW.Game.Core.Triggers.Implementation.Triggers
 
             bool foundTarget = false;
             // We iterate over all the other units, and search for any that match our Target Unit Filter and are closer than distance.
-            foreach (Unit targetCheck in _units.GetUnits().Where(each => (_targetUnitFilter == null || _targetUnitFilter.Match(each))))
+            foreach (Unit targetCheck in _units.GetUnits().Where(each => !ReferenceEquals(each, e.Unit) && (_targetUnitFilter == null || _targetUnitFilter.Match(each))))
             {
                 int distance = targetCheck.Placement.GetDistance(e.Unit.Placement.Position);
                 // The test is inclusive, so a target exactly Distance away counts.
