@@ -52,7 +52,7 @@ public class AttackResult
     public AttackResult(Unit attacker, float attackModifier, Unit defender)
     {
         Attacker = attacker;
-        AttackPosition = attacker.Placement.Position;
+        AttackPosition = attacker != null ? attacker.Placement.Position : default;
         Defender = defender;
         DefendPosition = defender.Placement.Position;
         Determined = false;
