@@ -13,6 +13,7 @@ namespace GalsaNia.BW.Game.Core.Units.Filter
 
         public MatchAll()
         {
+            Filters = new List<IUnitFilter>();
 
         }
 
