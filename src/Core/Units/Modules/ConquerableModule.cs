@@ -123,7 +123,6 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
         {
             bool hasChanged = false;
             bool change = false;
-            bool contested = true;
             // Points are taken in index order, one power per point that is not already newTeam;
             // points already owned are skipped without using power. Example: 4 points, power 2,
             // first point already ours gives points 1 and 2 taken.
@@ -135,23 +134,20 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
                 {
                     _conquerPoints[i] = newTeam;
                     hasChanged = true;
-                    // Taking the last point completes the capture: the team changes and the unit
-                    // is no longer contested.
+                    // Taking the last point completes the capture: the team changes.
                     if (i == _conquerPoints.Length - 1)
                     {
                         change = true;
-                        contested = false;
-                    }
-                    else if (i == 0)
-                    {
-                        contested = false;
-                        for (int j = 1; j < _conquerPoints.Length; j++)
-                        {
-                            contested |= _conquerPoints[j] != newTeam;
-                        }
                     }
                     conquerPower--;
                 }
+            }
+
+            // Contested is rebuilt from all points: true when any point differs from the first one.
+            bool contested = false;
+            for (int j = 1; j < _conquerPoints.Length; j++)
+            {
+                contested |= _conquerPoints[j] != _conquerPoints[0];
             }
 
             // The tag and event update only when a point actually flipped, so a call with zero
