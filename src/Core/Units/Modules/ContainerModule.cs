@@ -459,8 +459,12 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
         /// </summary>
         private bool UnloadUnit(Unit unit, Hex targetHex)
         {
-            // The unit is taken out of the list first; locked or unknown units are rejected before
-            // any map change.
+            // Units that cannot move, locked or unknown units are rejected before they leave the
+            // list or the map changes.
+            if (unit == null || unit.Modules.FindFirst<MovementModule>() == null)
+            {
+                return false;
+            }
             if (!RemoveUnit(unit))
             {
                 return false;
