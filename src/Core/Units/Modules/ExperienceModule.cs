@@ -82,7 +82,7 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
             this.FireExperienceChanged();
 
             // check for rank up
-            if (this.Experience >= this.NeededExperience && this.Rank < 2)
+            while (this.Experience >= this.NeededExperience && this.Rank < 2)
             {
                 this.Rank++;
                 if (this.Rank == 2)
