@@ -119,6 +119,10 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
             // Ground is not enterable, but an enterable street makes the hex a legal end point.
             if (streetCost >= 0 && _moveCostProvider.MayEnter(streetCost))
             {
+                if (loadResult != null && !loadResult.Possible)
+                {
+                    return new ValidHexResult(false, loadResult);
+                }
                 return new ValidHexResult(true);
             }
 
