@@ -116,7 +116,8 @@ public static class CRSpline
         {
             float sampleLength = (pts[i+1]-pts[i]).magnitude;
             sectionLength[i] = sampleLength;
-            totLength += sampleLength;
+            if (i>=1 && i<=numSections)
+                totLength += sampleLength;
         }
 
         // Starts at 1 because pts[0] is only a control point; measured distance therefore excludes
@@ -139,7 +140,7 @@ public static class CRSpline
         }
         while (currSection<numSections+1);
         currSection = Mathf.Min(currSection, numSections);
-        // Normalised by total length including the end gaps, so t = 1 may not reach pts[Length-2];
+        // Normalised by the length of sections 1..numSections, so t = 1 reaches pts[Length-2];
         // the clamp stops extrapolation.
         u = Mathf.Clamp01((float)u);
         Vector3 a = pts[currSection-1];
