@@ -54,7 +54,7 @@ public class GameViewComponent : GameComponent
 
     public Vector3 HexToWorld(Hex hex)
     {
-        return HexGrid.HexToWorldPos(hex, 1);
+        return HexGrid.HexToWorldPos(hex, HexEdge);
     }
 
     /// <summary>
@@ -83,8 +83,7 @@ public class GameViewComponent : GameComponent
     }
 
     /// <summary>
-    /// Uses HexEdge for the lookup, while HexToWorld always passes 1, so the two are only inverses
-    /// when HexEdge is 1.
+    /// Uses HexEdge for the lookup, as HexToWorld does, so the two are inverses.
     /// </summary>
     public Hex GetHexAtWorldPos(Vector3 worldPos)
     {
