@@ -154,6 +154,7 @@ namespace GalsaNia.BW.Game.Unity.Components
         private TacticalMeshSource _iconMeshSrc = new TacticalMeshSource();
         private List<RenderJob> _iconRenderJobs = new List<RenderJob>();
         private List<HighlightSet> _highlightSets = new List<HighlightSet>();
+        private Material _iconMat;
 
         private Dictionary<string, VisualUnit> _visualUnitLookup = new Dictionary<string, VisualUnit>();
         #endregion
@@ -296,7 +297,9 @@ namespace GalsaNia.BW.Game.Unity.Components
                 }
             }
 
+            if ( _iconMat != null ) UnityEngine.Object.Destroy( _iconMat );
             var mat = new Material(IconMaterial);
+            _iconMat = mat;
             mat.color = new Color( 1.0f, 1.0f, 1.0f, 0.66f );
             mat.mainTexture = _atlas.AtlasTexture;
             // 2501 puts icons before highlights (2700) and outlines (2701), so those draw on top
@@ -415,7 +418,12 @@ namespace GalsaNia.BW.Game.Unity.Components
 
             // Extinct jobs are removed before progressing, so a job is drawn once more on the
             // frame it expires.
+            var extinct = _dynamicJobs.FindAll( entry => entry.IsExtinct() );
             _dynamicJobs.RemoveAll( entry => entry.IsExtinct() );
+            foreach ( var oldMat in extinct.Select( j => j.Material ).Distinct() )
+            {
+                if ( !_dynamicJobs.Any( j => j.Material == oldMat ) ) UnityEngine.Object.Destroy( oldMat );
+            }
 
             Matrix4x4 mtx = new Matrix4x4();
             foreach ( var job in _dynamicJobs )
@@ -453,6 +461,8 @@ namespace GalsaNia.BW.Game.Unity.Components
             // sets.
             _iconMeshSrc.Clear();
 
+            foreach ( var oldMat in _dynamicJobs.Select( j => j.Material ).Distinct() )
+                UnityEngine.Object.Destroy( oldMat );
             _dynamicJobs.Clear();
             foreach ( var set in Game.Map.Highlights )
                 CreateOverlay( set );
