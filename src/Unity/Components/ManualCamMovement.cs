@@ -87,6 +87,7 @@ namespace GalsaNia.BW.Game.Unity.Components
             base.DeinitializeComponent();
             Game.Map.OnMapLoaded -= Map_OnMapLoaded;
             Game.Map.Grounds.OnAreaChanged -= Grounds_OnAreaChanged;
+            GameApp.Settings.GetEnum<Water.WaterMode>("Water Quality").Changed -= this.ManualCamMovement_Changed;
         }
 
         void ManualCamMovement_Changed(object sender, GalsaNia.BW.Game.Core.Game.ValueChangedEventArgs<Water.WaterMode> e)
