@@ -113,6 +113,8 @@ namespace GalsaNia.BW.Game.Unity.Components
 		private void PullSettings()
 		{
 			// The resolution is applied only when the setting reports its default value.
+			_width = Screen.width;
+			_height = Screen.height;
 			if (GameApp.Settings.HasDefaultValue("ScreenResolution"))
 			{
 				ParseResolution(GameApp.Settings.GetList("ScreenResolution").Value, out _width, out _height);
@@ -180,7 +182,7 @@ namespace GalsaNia.BW.Game.Unity.Components
 		}
 
 		/// <summary>
-		/// Reapplies the last parsed size; before any parse this is 0x0.
+		/// Reapplies the last parsed size, or the screen size read at startup.
 		/// </summary>
 		private void FullScreenChanged(object sender, ValueChangedEventArgs<bool> e)
 		{
