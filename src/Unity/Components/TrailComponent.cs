@@ -30,7 +30,10 @@ namespace GalsaNia.BW.Game.Unity.Components
                 ExtendTrail();
                 _oldPos = pos;
             }
-            Render();
+            if (_renderJob.Mesh != null)
+            {
+                Render();
+            }
         }
 
         private void Render()
