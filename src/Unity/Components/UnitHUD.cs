@@ -176,13 +176,20 @@ namespace GalsaNia.BW.Game.Unity.Components
         internal void SetIngameUnitUI(AbstractIngameUnitUI ingameUI)
         {
             _ingameUI = ingameUI;
-            // The overlay gets a back reference to this HUD, and the current unit is pushed at
-            // once if setUnit ran first. Any order of setUnit and SetIngameUnitUI gives the same
-            // result.
+            // The overlay gets a back reference to this HUD, and the current unit and display
+            // state are pushed at once if setUnit ran first. Any order of setUnit and
+            // SetIngameUnitUI gives the same result.
             _ingameUI.UnitHUD = this;
+            _ingameUI.SetVisible(_visible);
             if (_unit != null)
             {
                 _ingameUI.SetUnit(_unit);
+            }
+            _ingameUI.ActionsFollowMouse = _actionsFollowMouse;
+            _ingameUI.ShowActions = _showActions;
+            if (_attackResult != null)
+            {
+                _ingameUI.PreviewAttackResult(_attackResult);
             }
         }
 
