@@ -66,6 +66,7 @@ namespace GalsaNia.BW.Game.Unity.Components
 			var ssi = GameApp.StateHandler.StartupInfo;
 			if (ssi != null 
 				&& !string.IsNullOrEmpty(ssi.StartWindowName) 
+				&& _registeredViewmodels.ContainsKey(ssi.StartWindowName)
 				&& GetViewModel<ViewModel>(ssi.StartWindowName) != null)
 			{
 				if(!string.IsNullOrEmpty(ssi.StartWindowParams))
