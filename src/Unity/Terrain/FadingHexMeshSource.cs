@@ -37,8 +37,8 @@ namespace GalsaNia.BW.Game.Unity.Terrain
             // another half hex height.
             if (bottomRight.IsLow)
             {
-                bottomRightCorner -= new Vector3(0f, 0f, -0.8660254f);
-                bottomLeftCorner -= new Vector3(0f, 0f, -0.8660254f);
+                bottomRightCorner += new Vector3(0f, 0f, -0.8660254f);
+                bottomLeftCorner += new Vector3(0f, 0f, -0.8660254f);
             }
 
 			PushVertex(topLeftCorner + extraX + extraY, 0f);
