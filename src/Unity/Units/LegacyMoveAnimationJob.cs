@@ -72,11 +72,10 @@ namespace GalsaNia.BW.Game.Unity.Units
             // Set the first/last position on the midpoint of the way to drive in/out of the position.
             // (otherwise car won't align itself so nicely towards next field).
             pathPositions[0] = Vector3.Lerp(pathPositions[0], pathPositions[1], 0.5f);
-            // With two hexes both endpoints collapse to the single midpoint, leaving a zero-length
-            // curve.
+            // With two hexes the curve runs from the single midpoint to the target itself.
             if (pathPositions.Length == 2)
             {
-                pathPositions[1] = pathPositions[0];
+                pathPositions[1] = _targetPosition;
             }
             else
             {
@@ -322,7 +321,7 @@ namespace GalsaNia.BW.Game.Unity.Units
             }
 
             // Final notice reports arrival at the last hex with moving = false.
-            this.NotifyMotionStateChange(this.pathHexes[this.pathHexes.Length - 1], this.pathHexes[this.pathHexes.Length - 2].GetDirection(this.pathHexes[this.pathHexes.Length - 1]), false);
+            this.NotifyMotionStateChange(this.pathHexes[this.pathHexes.Length - 1], this.pathHexes[this.pathHexes.Length - 1].GetDirection(this.pathHexes[this.pathHexes.Length - 2]), false);
         }
 
         private void NotifyMotionStateChange(Hex hex, SegmentDirection segmentDirection, bool moving)
