@@ -75,8 +75,8 @@ namespace GalsaNia.BW.Game.Core.Input
             Logger.Log("LayMineInputMode:mouseup valid? "+_valid+" mo: "+(mouseOverHex==null?"null":mouseOverHex.ToString()),LogLevel.Log);
 
             // The order is queued only when the last update found the hovered hex among the
-            // reachable hexes.
-            if (_valid)
+            // reachable hexes and the mouse is still over the map.
+            if (_valid && mouseOverHex.HasValue)
                 OrderDispatcher.Queue(new LayMineOrder(_mineLayer, mouseOverHex.Value));
         }
 
