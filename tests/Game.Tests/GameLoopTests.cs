@@ -104,10 +104,12 @@ namespace GalsaNia.BW.Game.Tests
         /// <summary>
         /// Starts the mode as the unit's action buttons do and clicks the field.
         /// </summary>
-        private static void Click(InputMode mode, Hex field)
+        private static void Click(InputMode mode, Hex field, bool releasedOffMap = false)
         {
             App.Input.startInputMode(mode);
             App.Input.injectMouseOverHex(field);
+            if (releasedOffMap)
+                App.Input.injectMouseOverHex(null);
             App.Input.injectMouseDown(InputManager.MouseFunction.INTERACT);
             App.Input.injectMouseUp(InputManager.MouseFunction.INTERACT);
             RunningGame.RunUntil(() => Game.OrderDispatcher.IsEmpty);
@@ -128,6 +130,9 @@ namespace GalsaNia.BW.Game.Tests
             RunningGame.EndTurn();
             RunningGame.EndTurn();
 
+            // A button released off the map, after a valid hex was hovered, gives no order.
+            Click(new UnloadUnitInputMode(scout, transporter, Game.Map), new Hex(6, 6), releasedOffMap: true);
+            Assert.True(transporter.Modules.FindFirst<ContainerModule>().HasLoaded(scout));
             Click(new UnloadUnitInputMode(scout, transporter, Game.Map), new Hex(6, 6));
             Assert.Equal(new Hex(6, 6), scout.Placement.Position);
             RunningGame.Move(tank, new Hex(5, 5));
@@ -135,6 +140,8 @@ namespace GalsaNia.BW.Game.Tests
             RunningGame.EndTurn();
             Click(new MoveOutUnitInputMode(tank, transporter, Game.Map), new Hex(7, 4));
             Assert.Equal(new Hex(7, 4), tank.Placement.Position);
+            Click(new LayMineInputMode(layer, Game.Map), new Hex(9, 5), releasedOffMap: true);
+            Assert.Null(Game.Map.Units[new Hex(9, 5)]);
             Click(new LayMineInputMode(layer, Game.Map), new Hex(9, 5));
             Assert.Equal("mine", Game.Map.Units[new Hex(9, 5)].Template.Name);
 
