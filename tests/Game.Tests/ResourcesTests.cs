@@ -103,8 +103,8 @@ cannon;10-20
             RunningGame.Move(app.Game.Units.GetUnit(2), new Hex(4, 6));
             RunningGame.EndTurn();
             RunningGame.Move(app.Game.Units.GetUnit(4), new Hex(11, 6));
-            replays.Save("recorded");
             replays.StopRecording();
+            replays.Save("recorded");
             Assert.True(File.Exists(Path.Combine(app.Config.UserDataPath, "Replays", "recorded.bwr")));
 
             RunningGame.StartMap("Hot Seat");
