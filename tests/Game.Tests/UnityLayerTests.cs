@@ -356,6 +356,9 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal(LightShadows.Hard, sun.shadows);
             App.Settings.GetBool("VSync").Value = true;
             Assert.Equal(1, QualitySettings.vSyncCount);
+            // Without a saved resolution, fullscreen keeps the screen's size.
+            App.Settings.GetBool("Fullscreen").Value = true;
+            Assert.Equal(1280, Screen.width);
         }
 
         private class TestWindow : PopupViewModel
