@@ -405,11 +405,23 @@ namespace GalsaNia.BW.Game.Tests
             App.Achievements.SyncUserStats();
             Assert.True(Wait(() => App.Achievements.userStats[48].value == conquered + 1));
 
-            // Ann's next order goes out, and with it the autosave taken when bob's turn ended.
-            RunningGame.Move(tank, new Hex(6, 3));
+            // Ann's next order goes out, and with it the autosave taken when bob's turn ended. She
+            // ends her turn while that autosave is uploading; her end of turn still reaches bob.
+            bool uploading = false;
+            App.Web.GameService.logOrders.onComplete += r =>
+            {
+                if (uploading || !App.Multiplayer.IsSending())
+                    return;
+                uploading = true;
+                App.Input.InjectOrder(new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.EndTurn));
+                App.Game.OrderDispatcher.Dispatch(0);
+            };
+            RunningGame.Play(new SleepOrder(tank));
             Core.Model.OnlineGamePlayer[] players = null;
             App.Web.GameService.getPlayers.onComplete += r => players = r.players;
-            Assert.True(Wait(() => !App.Multiplayer.IsSending()));
+            Assert.True(Wait(() => uploading && !App.Multiplayer.IsSending()));
+            using (var bobClient = BobSignedIn())
+                Assert.Contains((JsonArray)Bob(bobClient, "gameservice", "getOrders", new { turnId = 3 })["orders"], o => ((string)o["orderData"]).Contains("PlayerOrder"));
             App.Multiplayer.GetPlayers();
             Assert.True(Wait(() => players != null));
             Assert.NotNull(players.Single(p => p.userId == ann).savegame);
