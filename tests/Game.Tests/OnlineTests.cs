@@ -237,7 +237,11 @@ namespace GalsaNia.BW.Game.Tests
             int before = achievements.userStats[1].value;
             achievements.IncreaseStat(1);
             achievements.SyncUserStats();
+            // A stat raised while the sync is under way goes out with the next sync.
+            achievements.IncreaseStat(1);
             Assert.True(Wait(() => achievements.userStats[1].value == before + 1));
+            achievements.SyncUserStats();
+            Assert.True(Wait(() => achievements.userStats[1].value == before + 2));
             achievements.SetAchievement(7);
             Assert.True(Wait(() => achievements.userAchievements.ContainsKey(7)));
             Assert.DoesNotContain(7, achievements.user_open_achievements.Keys);
