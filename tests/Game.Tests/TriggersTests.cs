@@ -161,6 +161,14 @@ namespace GalsaNia.BW.Game.Tests
             RunningGame.RunUntil(() => Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap) == before + 2, 2000);
             Assert.Equal(before + 2, Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap));
 
+            // Without a fixed field each drop lands where its own event happened.
+            var follow = ActionFactory.FromXml(Xml("<a><action type='OrbitalDropUnits' team='1'><unit>tank</unit></action></a>", "a").GetChildNodes("action"), true);
+            Run(follow, new EventContext("field", new Hex(3, 3)));
+            Assert.True(RunningGame.RunUntil(() => Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap) == before + 3, 2000));
+            Run(follow, new EventContext("field", new Hex(10, 6)));
+            Assert.True(RunningGame.RunUntil(() => Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap) == before + 4, 2000));
+            Assert.Contains(Game.Units.GetUnitsOfTeam(1), u => u.Template.Name == "tank" && u.Placement.IsOnMap && u.Placement.Position.Distance(new Hex(10, 6)) <= 1);
+
             var extract = ActionFactory.FromXml(Xml("<a><action type='OrbitalExtractUnits'><unitFilter><unit template='scout' team='1' /></unitFilter></action></a>", "a").GetChildNodes("action"), true);
             Run(extract, new EventContext());
             RunningGame.RunUntil(() => !Game.Units.GetUnitsOfTeam(1).Any(u => u.Template.Name == "scout" && u.Placement.IsOnMap), 2000);
