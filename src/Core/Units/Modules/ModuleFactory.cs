@@ -146,17 +146,17 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
                 var effectOnOpponent = patternNode.GetAttribute("effectOnOpponent", "");
                 // The "self" flag on each tag node sorts it into a set: false for the target unit,
                 // true for the unit carrying the sensor.
-                var includeTargetTags = LoadTags(patternNode, "include_for", true);
-                var excludeTargetTags = LoadTags(patternNode, "exclude_for", true);
-                var includeSelfTags = LoadTags(patternNode, "include_for", false);
-                var excludeSelfTags = LoadTags(patternNode, "exclude_for", false);
+                var includeSelfTags = LoadTags(patternNode, "include_for", true);
+                var excludeSelfTags = LoadTags(patternNode, "exclude_for", true);
+                var includeTargetTags = LoadTags(patternNode, "include_for", false);
+                var excludeTargetTags = LoadTags(patternNode, "exclude_for", false);
                 // Without these attributes the pattern uses no path pruning and a plain radius
                 // sensor.
                 var pruning = patternNode.GetAttribute("pruning", MovementModule.PathPruning.None);
                 var sensorType = patternNode.GetAttribute("sensorType", SensorModule.SensorType.Radius);
 	            bool selfinduced = patternNode.GetAttribute("selfinduced", false);
 
-                sensorModule.AddEvent(sensorType, radiusInner, radiusOuter, effectOnSelf, effectOnOpponent, includeTargetTags, excludeTargetTags, includeSelfTags, excludeSelfTags, affectedFaction, pruning, selfinduced);
+                sensorModule.AddEvent(sensorType, radiusInner, radiusOuter, effectOnSelf, effectOnOpponent, includeSelfTags, excludeSelfTags, includeTargetTags, excludeTargetTags, affectedFaction, pruning, selfinduced);
 
             }
             newUnit.Modules.Add(sensorModule);
@@ -236,14 +236,14 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
 
             // The "self" flag splits tags: false entries filter the units being loaded, true
             // entries filter the carrying unit. A set with no entries stays null.
-            TagCollection includeTargetUnitTags = LoadTags(aspectNode, "include_for", true);
-            TagCollection excludeTargetUnitTags = LoadTags(aspectNode, "exclude_for", true);
-            TagCollection includeOwnerUnitTags = LoadTags(aspectNode, "include_for", false);
-            TagCollection excludeOwnerUnitTags = LoadTags(aspectNode, "exclude_for", false);
+            TagCollection includeOwnerUnitTags = LoadTags(aspectNode, "include_for", true);
+            TagCollection excludeOwnerUnitTags = LoadTags(aspectNode, "exclude_for", true);
+            TagCollection includeTargetUnitTags = LoadTags(aspectNode, "include_for", false);
+            TagCollection excludeTargetUnitTags = LoadTags(aspectNode, "exclude_for", false);
 
             // A container without "capacity" holds 0 units.
             int capacity = aspectNode.GetAttribute<int>("capacity", 0);
-            containerModule = new ContainerModule(capacity, includeTargetUnitTags, excludeTargetUnitTags, includeOwnerUnitTags, excludeOwnerUnitTags);
+            containerModule = new ContainerModule(capacity, includeOwnerUnitTags, excludeOwnerUnitTags, includeTargetUnitTags, excludeTargetUnitTags);
             containerModule.NoRepair = aspectNode.GetAttribute<bool>("noRepair", false);
             containerModule.NoUnload = aspectNode.GetAttribute<bool>("noUnload", false);
             containerModule.UnloadToContainerAllowed = aspectNode.GetAttribute<bool>("unloadToContainer", false);
