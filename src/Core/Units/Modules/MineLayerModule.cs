@@ -118,8 +118,8 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
             if (resources == null || !resources.Has("mines", 1))
                 return false;
 
-            int newAmount = resources.ChangeAmount("mines", -1);
-            if (newAmount != -1)
+            int appliedChange = resources.ChangeAmount("mines", -1);
+            if (appliedChange != -1)
                 return false;
 
             Logger.Log("Lay Mine at " + order.TargetField, LogLevel.Log);
