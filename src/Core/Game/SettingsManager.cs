@@ -13,7 +13,7 @@ namespace GalsaNia.BW.Game.Core.Game
         #region private fields
         private Config _config;
         private List<ISetting> _settings = new List<ISetting>();
-        private Dictionary<string, string> _defaultValues = new Dictionary<string, string>();
+        private Dictionary<string, string> _storedValues = new Dictionary<string, string>();
         #endregion private fields
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace GalsaNia.BW.Game.Core.Game
             _config = cfg;
 
             // Runs before any setting is registered, so Find finds nothing here and all values go
-            // only into _defaultValues.
+            // only into _storedValues.
             Load();
         }
 
@@ -36,21 +36,21 @@ namespace GalsaNia.BW.Game.Core.Game
         private void Register(ISetting setting)
         {
             // A stored value overrides the default given to the Init method.
-            if (_defaultValues.ContainsKey(setting.Name))
+            if (_storedValues.ContainsKey(setting.Name))
             {
-                setting.Selection = _defaultValues[setting.Name];
+                setting.Selection = _storedValues[setting.Name];
             }
             _settings.Add(setting);
         }
 
         /// <summary>
-        /// 是否有默认值
+        /// 是否有保存的值
         /// </summary>
         /// <param name="name">Name</param>
         /// <returns>bool</returns>
-        public bool HasDefaultValue(string name)
+        public bool HasStoredValue(string name)
         {
-            return _defaultValues.ContainsKey(name);
+            return _storedValues.ContainsKey(name);
         }
 
         /// <summary>
@@ -199,8 +199,7 @@ namespace GalsaNia.BW.Game.Core.Game
 
                     // Stored even when the setting exists, so a later Init for the same name also
                     // picks the value up.
-                    _defaultValues[line.Substring(0, index)] =
-                        line.Substring(index + 1);
+                    _storedValues[key] = value;
 
 
                 }

@@ -112,10 +112,10 @@ namespace GalsaNia.BW.Game.Unity.Components
         
 		private void PullSettings()
 		{
-			// The resolution is applied only when the setting reports its default value.
+			// The resolution is applied only when the settings file holds one.
 			_width = Screen.width;
 			_height = Screen.height;
-			if (GameApp.Settings.HasDefaultValue("ScreenResolution"))
+			if (GameApp.Settings.HasStoredValue("ScreenResolution"))
 			{
 				ParseResolution(GameApp.Settings.GetList("ScreenResolution").Value, out _width, out _height);
 				_fullscreen = GameApp.Settings.GetBool("Fullscreen").Value;
