@@ -15,7 +15,7 @@ using Xunit;
 namespace GalsaNia.BW.Game.Tests
 {
     /// <summary>
-    /// The game-loop issue: the application, new games and turns, input, missions, dialogs,
+    /// The game loop: the application, new games and turns, input, missions, dialogs,
     /// variables and the game log, settings, translation, help, the profile, notifications and the
     /// inventory.
     /// </summary>

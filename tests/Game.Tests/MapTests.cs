@@ -13,7 +13,7 @@ using Xunit;
 namespace GalsaNia.BW.Game.Tests
 {
     /// <summary>
-    /// The map issue: grounds and knowledge, paths, fog of war, map objects, overlays and damage.
+    /// The map: grounds and knowledge, paths, fog of war, map objects, overlays and damage.
     /// </summary>
     public class MapTests
     {

@@ -16,7 +16,7 @@ using Xunit;
 namespace GalsaNia.BW.Game.Tests
 {
     /// <summary>
-    /// The online issue: against the stand-in server (login, community, chat) and without one
+    /// Online play: against the stand-in server (login, community, chat) and without one
     /// (campaign progress, the loopback link).
     /// </summary>
     public class OnlineTests

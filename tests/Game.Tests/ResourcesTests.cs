@@ -11,7 +11,7 @@ using Xunit;
 namespace GalsaNia.BW.Game.Tests
 {
     /// <summary>
-    /// The resources issue: manifests, packing, save games, replays, the file repository and the
+    /// Resources: manifests, packing, save games, replays, the file repository and the
     /// XML attribute conversion.
     /// </summary>
     public class ResourcesTests

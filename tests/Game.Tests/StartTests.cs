@@ -10,7 +10,7 @@ using Xunit;
 namespace GalsaNia.BW.Game.Tests
 {
     /// <summary>
-    /// The start issue: Starter's first frame, starting, leaving and loading maps, the sync check
+    /// The start: Starter's first frame, starting, leaving and loading maps, the sync check
     /// and Starter's unit-selection handler.
     /// </summary>
     public class StartTests

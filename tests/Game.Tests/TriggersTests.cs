@@ -15,7 +15,7 @@ using Xunit;
 namespace GalsaNia.BW.Game.Tests
 {
     /// <summary>
-    /// The scripting and computer player issue: triggers, actions, the AI's turn and its state.
+    /// Scripting and computer players: triggers, actions, the AI's turn and its state.
     /// </summary>
     public class TriggersTests
     {

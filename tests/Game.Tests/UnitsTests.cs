@@ -12,7 +12,7 @@ using Xunit;
 namespace GalsaNia.BW.Game.Tests
 {
     /// <summary>
-    /// The units issue: templates, the unit manager, moves, attacks, the special abilities, unit
+    /// Units: templates, the unit manager, moves, attacks, the special abilities, unit
     /// state, selection and orders.
     /// </summary>
     public class UnitsTests
