@@ -28,8 +28,8 @@ namespace GalsaNia.BW.Game.Unity.Components
 			if (bottomRight.IsLow)
 			{
 				// Subtracting (0, 0, -√3/2) adds 0.866 to z, which is half a hex height at edge 1.
-				bottomRightPos -= new Vector3(0, 0, -0.8660254f);
-				bottomLeftPos -= new Vector3(0, 0, -0.8660254f);
+				bottomRightPos -= new Vector3(0, 0, -HexGrid.HALF_SQRT_3);
+				bottomLeftPos -= new Vector3(0, 0, -HexGrid.HALF_SQRT_3);
 			}
 
 			PushVertex(topLeftPos, new Vector2(0, 1));

@@ -29,16 +29,16 @@ namespace GalsaNia.BW.Game.Unity.Terrain
             Vector3 extraY = new Vector3(0.0f, 0.0f, -1.0f);
 			Vector3 topLeftCorner = HexGrid.HexToWorldPos(topLeft, 1f) + new Vector3(-0.5f, 0.0f, 0.0f);
             Vector3 topRightCorner = HexGrid.HexToWorldPos(bottomRight.X, topLeft.Y, 1f) + new Vector3(0.5f, 0.0f, 0.0f);
-            // 0.8660254 is sqrt(3)/2, the half height of a hex with edge length 1.
-            Vector3 bottomRightCorner = HexGrid.HexToWorldPos(bottomRight, 1f) + new Vector3(0.5f, 0.0f, -0.8660254f);
-            Vector3 bottomLeftCorner = HexGrid.HexToWorldPos(topLeft.X, bottomRight.Y, 1f) + new Vector3(-0.5f, 0.0f, -0.8660254f);
+            // HALF_SQRT_3 is sqrt(3)/2, the half height of a hex with edge length 1.
+            Vector3 bottomRightCorner = HexGrid.HexToWorldPos(bottomRight, 1f) + new Vector3(0.5f, 0.0f, -HexGrid.HALF_SQRT_3);
+            Vector3 bottomLeftCorner = HexGrid.HexToWorldPos(topLeft.X, bottomRight.Y, 1f) + new Vector3(-0.5f, 0.0f, -HexGrid.HALF_SQRT_3);
 
             // When the bottom-right hex sits in a lower column, the bottom edge is moved down by
             // another half hex height.
             if (bottomRight.IsLow)
             {
-                bottomRightCorner += new Vector3(0f, 0f, -0.8660254f);
-                bottomLeftCorner += new Vector3(0f, 0f, -0.8660254f);
+                bottomRightCorner += new Vector3(0f, 0f, -HexGrid.HALF_SQRT_3);
+                bottomLeftCorner += new Vector3(0f, 0f, -HexGrid.HALF_SQRT_3);
             }
 
 			PushVertex(topLeftCorner + extraX + extraY, 0f);

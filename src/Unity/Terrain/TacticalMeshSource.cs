@@ -36,10 +36,10 @@ namespace GalsaNia.BW.Game.Unity.Terrain
 		public void PushQuad(Hex field, Color color, float edgeLength, Rect texRect)
 		{
 			float deltaX = edgeLength;
-			// 0.8660254 is √3/2. A hex of edge e has height e·√3, so the quad spans 2e × e·√3.
+			// HALF_SQRT_3 is √3/2. A hex of edge e has height e·√3, so the quad spans 2e × e·√3.
 			// With e = 1 that is 2 × 1.732. The negative sign makes the corners run clockwise seen
 			// from above, so the face points up.
-			float deltaZ = -edgeLength * 0.8660254f;
+			float deltaZ = -edgeLength * HexGrid.HALF_SQRT_3;
 
 			PushQuad(HexGrid.HexToWorldPos(field, edgeLength), color, texRect, edgeLength, deltaX, deltaZ);
 		}
@@ -47,7 +47,7 @@ namespace GalsaNia.BW.Game.Unity.Terrain
 		public void PushQuad(Hex field, Color color, float edgeLength, Rect texRect, Vector2 scale)
 		{
 			float deltaX = edgeLength * scale.x;
-			float deltaZ = -edgeLength * 0.8660254f * scale.y;
+			float deltaZ = -edgeLength * HexGrid.HALF_SQRT_3 * scale.y;
 
 			PushQuad(HexGrid.HexToWorldPos(field, edgeLength), color, texRect, edgeLength, deltaX, deltaZ);
 		}
