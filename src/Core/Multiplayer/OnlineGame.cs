@@ -382,11 +382,6 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
                 {
                     Order order = OrderFactory.DeserializeOrder(orderSerializer);
 
-                    if (order.Id > this._lastKnownOrderId)
-                    {
-                        this._lastKnownOrderId = order.Id;
-                    }
-
                     if (order.Id > lastKnownOrderId)
                     {
                         turnOrders.Add(order);
@@ -440,11 +435,6 @@ namespace GalsaNia.BW.Game.Core.Multiplayer
                 IGraphSerializer orderDataSerializer = _resources.GetSerializerFromXml(packedOrderData, "order");
 
                 Order order = OrderFactory.DeserializeOrder(orderDataSerializer);
-
-                if (order.Id > this._lastKnownOrderId)
-                {
-                    this._lastKnownOrderId = order.Id;
-                }
 
                 if (order.Id > lastKnownOrderId)
                 {
