@@ -164,11 +164,21 @@ namespace GalsaNia.BW.Game.Tests
             Game.Variables.SetValue("crates", 2);
             Assert.Contains(changes, t => t.Name == "crates");
 
+            // A factory made in play for team 1 is its own, not one to conquer.
+            var conquer = new ConquerUnit { Team = 1, UnitFilter = new Core.Units.Filter.UnitFilter { TemplateName = "factory" } };
+            mission.AddMissionTarget(conquer);
+            var own = Game.Units.Spawn(Game.Units.GetFreeUnitId(), "factory", 1, new Hex(6, 2), SegmentDirection.North);
+            Assert.DoesNotContain(own.Id, conquer.Conquerable);
+
             MissionEndEventArgs end = null;
-            mission.MissionEnded += (s, e) => end = e;
+            int ends = 0;
+            mission.MissionEnded += (s, e) => { end = e; ends++; };
             mission.MissionTargets.Single(t => t.Name == "win").State = MissionTarget.MissionState.Success;
             Assert.NotNull(end);
             Assert.IsType<MissionSucceded>(end.MissionEnd);
+            // A target changing after the end does not end the mission again.
+            mission.MissionTargets.Single(t => t.Name == "crates").State = MissionTarget.MissionState.Failure;
+            Assert.Equal(1, ends);
         }
 
         [Fact]
@@ -193,6 +203,10 @@ namespace GalsaNia.BW.Game.Tests
             Assert.True(stopped);
             Assert.True(dialog.Exhausted);
             Assert.Equal(1, Game.Variables.GetValue<int>("skipped"));
+            // Reset, as its action does, the stopped dialog starts again at its first node.
+            dialog.Reset();
+            Game.Dialogs.StartDialog("briefing");
+            Assert.Equal("hello", dialog.CurrentNode.Name);
         }
 
         [Fact]

@@ -378,10 +378,12 @@ namespace GalsaNia.BW.Game.Tests
             Assert.True(Wait(() => caughtUp));
             var tank = App.Game.Units.GetUnit(1);
             RunningGame.Move(tank, new Hex(5, 3));
-            // Ann's factory, and beside it bob's hacker, which takes it on his turn.
-            var factory = App.Game.Units.Spawn(App.Game.Units.GetFreeUnitId(), "factory", 1, new Hex(6, 2), SegmentDirection.North);
-            var hacker = App.Game.Units.Spawn(App.Game.Units.GetFreeUnitId(), "hacker", 2, new Hex(7, 2), SegmentDirection.North);
+            // Bob's factory, and beside it ann's hacker, which takes it.
+            var factory = App.Game.Units.Spawn(App.Game.Units.GetFreeUnitId(), "factory", 2, new Hex(6, 2), SegmentDirection.North);
+            var hacker = App.Game.Units.Spawn(App.Game.Units.GetFreeUnitId(), "hacker", 1, new Hex(7, 2), SegmentDirection.North);
+            hacker.TurnStarted(App.Game.Processor.GetPlayer(1), false);
             int conquered = App.Achievements.userStats[48].value;
+            RunningGame.Play(new UnitInteractOrder(hacker, factory));
             RunningGame.EndTurn();
             Assert.Equal(2, App.Game.Processor.CurrentPlayer.Team);
             Assert.True(Wait(() => !App.Multiplayer.IsSending()));
@@ -397,15 +399,14 @@ namespace GalsaNia.BW.Game.Tests
                 int next = App.Game.OrderDispatcher.NextOrderId;
                 var orders = new Order[]
                 {
-                    new UnitInteractOrder(hacker, factory) { Id = next },
-                    new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.EndTurn) { Id = next + 1 },
-                    new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.BeginTurn) { Id = next + 2 }
+                    new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.EndTurn) { Id = next },
+                    new PlayerOrder(App.Game.Processor, PlayerOrder.ActionType.BeginTurn) { Id = next + 1 }
                 };
                 Bob(bobClient, "gameservice", "logOrders", new { turnId = 2, closeTurn = true, gameValue = 0, orders = orders.Select(o => new { orderId = o.Id, orderData = Packed(o) }).ToArray() });
             }
             Assert.True(Wait(() => App.Game.Processor.CurrentPlayer.Team == 1 && App.Game.OrderDispatcher.IsEmpty));
             // The building changed hands in an online game: the stat counts it on the server.
-            Assert.Equal(2, factory.Team);
+            Assert.Equal(1, factory.Team);
             App.Achievements.SyncUserStats();
             Assert.True(Wait(() => App.Achievements.userStats[48].value == conquered + 1));
 
@@ -557,11 +558,16 @@ namespace GalsaNia.BW.Game.Tests
                 Assert.Equal(Core.Chat.ChatConnection.ChatState.disconnected, chat.State);
                 chat.Login();
                 Assert.True(Wait(() => chat.State == Core.Chat.ChatConnection.ChatState.loggedIn));
+                var lobbyAgain = chat.JoinChannel("#lobby");
                 var harbour = chat.JoinChannel("#harbour");
                 Assert.True(Wait(() => Copy(harbour.Users).Any(u => u?.name == "ann")));
                 writer.WriteLine("JOIN #harbour");
                 writer.WriteLine("PRIVMSG #harbour :welcome back");
+                writer.WriteLine("PRIVMSG #lobby :still here");
                 Assert.True(Wait(() => Copy(harbour.Messages).Any(m => m?.message == "welcome back") && Copy(harbour.Users).Any(u => u?.name == "bob")));
+                // Each channel keeps only its own messages.
+                Assert.True(Wait(() => Copy(lobbyAgain.Messages).Any(m => m?.message == "still here")));
+                Assert.DoesNotContain(Copy(lobbyAgain.Messages), m => m?.message == "welcome back");
             }
             chat.Logout();
             Assert.Equal(Core.Chat.ChatConnection.ChatState.disconnected, chat.State);

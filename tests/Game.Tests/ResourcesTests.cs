@@ -65,6 +65,12 @@ cannon;10-20
             RunningGame.Move(app.Game.Units.GetUnit(1), new Hex(4, 3));
             RunningGame.EndTurn();
             app.Game.Variables.SetValue("found_crates", 3);
+            // Two factories to conquer, one of them taken before the save.
+            var conquer = new Core.Missions.ConquerUnit { Team = 1, UnitsToConquerZeroMeansAll = 2, UnitFilter = new Core.Units.Filter.UnitFilter { TemplateName = "factory" } };
+            app.Game.Mission.AddMissionTarget(conquer);
+            var factory = app.Game.Units.Spawn(app.Game.Units.GetFreeUnitId(), "factory", 2, new Hex(8, 2), SegmentDirection.North);
+            EngineLoop.RunFrames(1);
+            app.Game.Units.ChangeTeam(factory, 1);
 
             var first = saves.CreateSavegame("first");
             // Save dates are written to the second.
@@ -91,6 +97,7 @@ cannon;10-20
             Assert.Equal(new Hex(4, 3), app.Game.Units.GetUnit(1).Placement.Position);
             Assert.Equal(team, app.Game.Processor.CurrentPlayer.Team);
             Assert.Equal(3, app.Game.Variables.GetValue<int>("found_crates"));
+            Assert.Equal(new[] { factory.Id }, app.Game.Mission.MissionTargets.OfType<Core.Missions.ConquerUnit>().Single().Conquered);
         }
 
         [Fact]

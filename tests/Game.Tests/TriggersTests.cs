@@ -116,7 +116,7 @@ namespace GalsaNia.BW.Game.Tests
   <action type='SpawnStreet' streetId='1'><hexes><hex x='2' y='4' /></hexes></action>
   <action type='RemoveUnitFromMap' unitid='1' />
   <action type='SetMissionTargetState' target='win' state='Failure' />
-  <action type='SpawnMapObject' templatename='repairstation' x='9' y='6' />
+  <action type='SpawnMapObject' templatename='repairstation' x='9' y='6' direction='South' />
   <action type='SetVariable' variable='done' value='5' />
   <action type='ShowTextMessage' textmessage='welcome' />
   <action type='FocusField' x='4' y='4' />
@@ -134,7 +134,7 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal(1, Game.Map.Streets[2, 4]);
             Assert.False(Game.Units.GetUnit(1).Placement.IsOnMap);
             Assert.Equal(Core.Missions.MissionTarget.MissionState.Failure, Game.Mission.MissionTargets.Single(t => t.Name == "win").State);
-            Assert.Contains(Game.MapObjects.GetMapObjects(), o => o.Position == new Hex(9, 6));
+            Assert.Contains(Game.MapObjects.GetMapObjects(), o => o.Position == new Hex(9, 6) && o.Direction == SegmentDirection.South);
             Assert.Equal(5, Game.Variables.GetValue<int>("done"));
             Assert.Equal("welcome", message);
             Assert.Equal(new Hex(4, 4), focused);

@@ -157,6 +157,9 @@ namespace GalsaNia.BW.Game.Tests
             health.ApplyDamage(null, 30);
             RunningGame.Play(new UnitInteractOrder(truck, scout));
             Assert.True(health.Hitpoints > health.MaxHitpoints - 30);
+            // Its repair is spent for this turn.
+            health.ApplyDamage(null, 30);
+            Assert.False(truck.Modules.FindFirst<InteractModule>().CanInteractWith(scout).Possible);
 
             var hacker = Spawn("hacker", 2, 7, 2);
             RunningGame.Play(new UnitInteractOrder(hacker, factory));

@@ -177,6 +177,7 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal(manager.GetUnitColor(1), model.material.GetColor("_UnitColor"));
             Assert.NotEqual(manager.GetUnitColor(1), manager.GetUnitColor(2));
             var trail = controller.GetComponentInChildren<TrailComponent>();
+            Assert.Equal(0.5f, manager.GetDustColorOfField(new Hex(6, 3)).a);
             int trailPoints = (Field(Field(trail, "_renderJob"), "Mesh") as Mesh)?.vertexCount ?? 0;
 
             RunningGame.Move(tank, new Hex(6, 3));
@@ -187,6 +188,9 @@ namespace GalsaNia.BW.Game.Tests
             // The tank's launcher fires a shell that flies to the target, and its attack clip asks for its sound.
             var enemy = App.Game.Units.Spawn(App.Game.Units.GetFreeUnitId(), "scout", 2, new Hex(7, 3), SegmentDirection.North);
             EngineLoop.RunFrames(1);
+            // The scout has no sound player; its counter fire still plays its attack clip.
+            var scoutModel = manager.GetUnitControllerByUnit(enemy);
+            Object.DestroyImmediate(scoutModel.GetComponentInChildren<AnimationSoundPlayer>());
             Vector3? launched = null, landed = null;
             App.Input.InjectOrder(new Core.Orders.UnitInteractOrder(tank, enemy));
             Assert.True(RunningGame.RunUntil(() =>
@@ -200,6 +204,7 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal(controller.transform.position, launched.Value);
             Assert.True(Vector3.Distance(manager.GetScenePositionOfField(new Hex(7, 3)), landed.Value) < GameComponent.HexEdge);
             Assert.Equal("tank@attack", controller.GetComponentInChildren<AnimationSoundPlayer>().audio.clip.name);
+            Assert.True(scoutModel.GetComponentInChildren<Animation>()["scout@attack"].time > 0);
 
             var health = tank.Modules.FindFirst<HealthModule>();
             health.ApplyDamage(null, health.Hitpoints * 2 / 3);
@@ -254,19 +259,25 @@ namespace GalsaNia.BW.Game.Tests
             Assert.True(music.isPlaying);
             Assert.Contains(music.clip, sound.Music);
             Assert.Equal(SoundManagerComponent.GetVolumeByCategory(SoundManagerComponent.AudioCategories.Music), music.volume);
+            // A new music volume reaches the running track.
+            var track = music.clip;
+            App.Settings.GetList("Music").Value = "80%";
+            Assert.Same(track, music.clip);
+            Assert.Equal(SoundManagerComponent.GetVolumeByCategory(SoundManagerComponent.AudioCategories.Music), music.volume);
+            App.Settings.GetList("Music").Value = "50%";
 
             App.Game.Mission.MissionTargets.First(t => t.Name == "win").State = Core.Missions.MissionTarget.MissionState.Success;
             EngineLoop.RunFrames(1);
             Assert.Same(sound.ThemeVictory, music.clip);
 
-            // A 16x12 map, water in its west: its one 10x10 block plays the water ambience.
-            var rows = Enumerable.Range(0, 12).Select(y => string.Join(" ", Enumerable.Range(0, 16).Select(x => x < 7 ? "5|0" : "1|0")));
+            // A 16x10 map, water in its west: its one 10x10 block plays the water ambience.
+            var rows = Enumerable.Range(0, 10).Select(y => string.Join(" ", Enumerable.Range(0, 16).Select(x => x < 7 ? "5|0" : "1|0")));
             var map = File.ReadAllText(Path.Combine(RunningGame.Root, "Data", "StreamingAssets", "Maps", "hotseat.bwm"));
-            map = System.Text.RegularExpressions.Regex.Replace(map, "width=\"16\" height=\"8\">\\s*<grounds>[^<]*", "width=\"16\" height=\"12\">\n  <grounds>" + string.Join("\n", rows)).Replace("x=\"3\"", "x=\"8\"");
+            map = System.Text.RegularExpressions.Regex.Replace(map, "width=\"16\" height=\"8\">\\s*<grounds>[^<]*", "width=\"16\" height=\"10\">\n  <grounds>" + string.Join("\n", rows)).Replace("x=\"3\"", "x=\"8\"");
             Handler.StartGame(Core.Resources.ResourceManager.CreateSerializer(map, "battleworldsmap"), Host.Program.FindMap("Hot Seat").GetPlayers(App.I18n), -1, -1, System.Guid.Empty);
             EngineLoop.RunUntil(() => !Handler.Loading, 1000);
             EngineLoop.RunFrames(2);
-            Assert.Equal(12, App.Game.Map.Grounds.Height);
+            Assert.Equal(10, App.Game.Map.Grounds.Height);
             var playing = Find<SoundManagerComponent>().GetComponentsInChildren<AudioSource>().Where(s => s.isPlaying).Select(s => s.clip.name).ToList();
             Assert.Contains("water", playing);
             Assert.DoesNotContain("land", playing);

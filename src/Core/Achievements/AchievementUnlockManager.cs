@@ -68,13 +68,13 @@ namespace GalsaNia.BW.Game.Core.Achievements
 		}
 
 		/// <summary>
-		/// The category test is an exact, case-sensitive match on "Buildings"; the team and online
-		/// checks match the kill counter.
+		/// The category test is an exact, case-sensitive match on "Buildings". The team has already
+		/// changed, so the building counts when it now belongs to the local human's team.
 		/// </summary>
 		private void OnConquerBuilding(object Sender, UnitEventArgs.UnitChangedEventArgs e)
 		{
 			//MP stat progress
-			if (e.Unit.Template.Category == "Buildings" && _game.Game.Processor.LastLocalHuman != null && !e.Unit.IsMyTeam(_game.Game.Processor.LastLocalHuman.Team) && _game.Multiplayer.IsOnlineGameRunning)
+			if (e.Unit.Template.Category == "Buildings" && _game.Game.Processor.LastLocalHuman != null && e.Unit.IsMyTeam(_game.Game.Processor.LastLocalHuman.Team) && _game.Multiplayer.IsOnlineGameRunning)
 			{
 				_manager.IncreaseStat(48);
 			}

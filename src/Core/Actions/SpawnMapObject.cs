@@ -15,7 +15,7 @@ namespace GalsaNia.BW.Game.Core.Actions
 		string _templateName;
 		Hex _targetHex;
         /// <summary>
-        /// Zero is the default direction; it is not applied in Execute.
+        /// Zero is the default direction.
         /// </summary>
         SegmentDirection _direction = 0;
 		MapObjectManager _mapObjectManager;
@@ -48,9 +48,10 @@ namespace GalsaNia.BW.Game.Core.Actions
 		{
 			// The manager is only set in RegisterWithGame, so that must run before Execute.
 			var mapObject = _mapObjectManager.Create(_templateName);
-			// The position is set before Add, so the object is placed at the target hex when it
-			// joins the board.
+			// The position and direction are set before Add, so the object is placed at the target
+			// hex when it joins the board.
 			mapObject.Position = _targetHex;
+			mapObject.Direction = _direction;
 			_mapObjectManager.Add(mapObject);
 
 			Logger.Log(string.Format("MapObject {0} spawned at {1}",

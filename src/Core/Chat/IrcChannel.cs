@@ -186,12 +186,10 @@ namespace GalsaNia.BW.Game.Core.Chat
 			RemoveUser(nick);
 		}
 
-		/// <summary>
-		/// Unlike the user events, messages are not filtered by channel name, so every message the
-		/// protocol reports lands in this channel's history.
-		/// </summary>
 		void _protocol_ChannelReceivedNewMessage(string channelName, string userName, string message)
 		{
+			if (channelName != name)
+				return;
 			AddMessage(userName, message, channelName);
 		}
 

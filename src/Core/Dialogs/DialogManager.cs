@@ -31,7 +31,7 @@ namespace GalsaNia.BW.Game.Core.Dialogs
 			var dialog = Repository.GetDialog(name);
 			// Dialogs that are unknown, already running or exhausted are ignored without raising
 			// any event.
-			if (dialog == null || dialog == CurrentDialog || dialog.Exhausted)
+			if (dialog == null || (dialog == CurrentDialog && dialogRunning) || dialog.Exhausted)
 			{
 				return;
 			}
@@ -53,8 +53,8 @@ namespace GalsaNia.BW.Game.Core.Dialogs
 		}
 
 		/// <summary>
-		/// CurrentDialog is not cleared, so the stop event still carries the dialog, and starting
-		/// that same dialog again is ignored.
+		/// CurrentDialog is not cleared, so the stop event still carries the dialog; starting that
+		/// same dialog again starts it anew.
 		/// </summary>
 		public void StopDialog()
 		{

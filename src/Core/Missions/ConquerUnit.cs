@@ -64,9 +64,10 @@ namespace GalsaNia.BW.Game.Core.Missions
 			_unitManager.OnUnitDied += OnUnitDiedOrRemoved;
 			_unitManager.OnUnitRemoved += OnUnitDiedOrRemoved;
 
-            // The lists are built from the units present at Init; units added later come in
-            // through OnUnitAdded.
-            RefreshLists();
+            // The lists are built from the units present at Init, unless a saved game filled them;
+            // units added later come in through OnUnitAdded.
+            if (!_conquerable.Any() && !_conquered.Any())
+                RefreshLists();
 		}
 
         public override void Reset()
@@ -100,12 +101,12 @@ namespace GalsaNia.BW.Game.Core.Missions
 		}
 
 		/// <summary>
-		/// New units are only filtered, not checked for team, so a new unit already allied to Team
-		/// still joins the list to conquer.
+		/// New units join the list to conquer as RefreshLists does: matched by the filter and not
+		/// allied to Team.
 		/// </summary>
 		private void OnUnitManagerOnUnitAdded(object sender, UnitEventArgs unitEventArgs)
 		{
-			if (UnitFilter == null || UnitFilter.Match(unitEventArgs.Unit))
+			if ((UnitFilter == null || UnitFilter.Match(unitEventArgs.Unit)) && !unitEventArgs.Unit.IsAlly(Team))
 			{
 				_conquerable.Add(unitEventArgs.Unit.Id);
 			}

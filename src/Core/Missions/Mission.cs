@@ -75,9 +75,11 @@ namespace GalsaNia.BW.Game.Core.Missions
         }
 
         /// <summary>
-        /// Not guarded against repeats: every call replaces the end and raises MissionEnded again.
+        /// A mission ends once: after the first end, later calls are ignored until the next reset.
         /// </summary>
         public void EndMission(IMissionEnd missionEnd) {
+            if (_missionEnd != null)
+                return;
             _missionEnd = missionEnd;
             if(MissionEnded != null)
                 MissionEnded(this, new MissionEndEventArgs(missionEnd));

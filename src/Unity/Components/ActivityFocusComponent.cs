@@ -27,21 +27,17 @@ namespace GalsaNia.BW.Game.Unity.Components
         #endregion
 
         #region Component Interface
-        /// <summary>
-        /// Events are subscribed before the check below, so they are attached even when this
-        /// returns false.
-        /// </summary>
         public override bool InitializeComponent()
         {
             _view = GameApp.Components.Find<ManualCamMovement>();
             _unitMgr = GameApp.Components.Find<UnitManagerComponent>();
-            this.Game.Units.OnUnitSelected += OnUnitSelected;
-            this.Game.Map.HexFocused += Map_HexFocused;
 
             if ( !_view || !_unitMgr )
             {
                 return false;
             }
+            this.Game.Units.OnUnitSelected += OnUnitSelected;
+            this.Game.Map.HexFocused += Map_HexFocused;
             _unitMgr.UnitSetBusy += OnUnitSetBusy;
 
             return true;

@@ -226,9 +226,8 @@ namespace GalsaNia.BW.Game.Unity.Components
         private void MusicVolume_Changed(object sender, ValueChangedEventArgs<string> e)
         {
             Logger.Log("Music volume changed to " + GetVolumeByCategory(AudioCategories.Music) + " e.g. " + e.NewValue, LogLevel.Log);
-            // Changing the volume skips to the next track instead of only adjusting the running
-            // one.
-            PlayNextSong();
+            if (mMusicSource != null)
+                mMusicSource.volume = GetVolumeByCategory(AudioCategories.Music);
         }
 
         /// <summary>
@@ -421,8 +420,8 @@ namespace GalsaNia.BW.Game.Unity.Components
 
         /// <summary>
         /// Places one looping ambient source per 10x10 block of hexes, at the block centre, using
-        /// the soundscape most common in that block. The loops stop short of the far edges, so a
-        /// trailing partial block, or any map of 10 or fewer hexes, gets no source.
+        /// the soundscape most common in that block. A trailing partial block, or any map less than
+        /// 10 hexes wide or high, gets no source.
         /// </summary>
         protected void Rebuild() 
         {
@@ -438,9 +437,9 @@ namespace GalsaNia.BW.Game.Unity.Components
                 
                 int mapWidth = Game.Map.Grounds.Width;
                 int mapHeight = Game.Map.Grounds.Height;
-                for (int x = 0; x < mapWidth -10; x+= 10)
+                for (int x = 0; x <= mapWidth - 10; x+= 10)
                 {
-                    for (int y = 0; y < mapHeight - 10; y+=10)
+                    for (int y = 0; y <= mapHeight - 10; y+=10)
                     {
                         ssDist.Clear();
                         for (int xx = 0; xx < 10; xx++)

@@ -4,12 +4,9 @@ namespace GalsaNia.BW.Game.Unity.Extensions
 {
     public static class ColorExtension
     {
-        /// <summary>
-        /// The Unity color's alpha takes the constructor's default; the source alpha is not copied.
-        /// </summary>
         public static UnityEngine.Color ToUnityColor(this Color color)
         {
-            return new UnityEngine.Color((float)color.Red, (float)color.Green, (float)color.Blue);
+            return new UnityEngine.Color((float)color.Red, (float)color.Green, (float)color.Blue, (float)color.Alpha);
         }
 
         public static Color toPixelprachtColor(this UnityEngine.Color color)

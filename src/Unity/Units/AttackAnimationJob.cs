@@ -49,9 +49,9 @@ namespace GalsaNia.BW.Game.Unity.Units
 				}
 			}
 			this._animationName = null;
-			// The clip must be named after the animation's game object plus "@attack", and it only
-			// plays when a sound player exists.
-			if (this.animationSoundPlayer != null && this.animation && this.animation[this.animation.gameObject.name + "@attack"])
+			// The clip must be named after the animation's game object plus "@attack"; its sound
+			// only plays when a sound player exists.
+			if (this.animation && this.animation[this.animation.gameObject.name + "@attack"])
 			{
 				this._animationName = this.animation.gameObject.name + "@attack";
 				this.animation.Play(this._animationName);

@@ -320,8 +320,7 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
                 return result;
             }
 
-            // An ActionCost outside Attack, Move and Joker falls through and still returns the
-            // possible result, even though no action is available.
+            // An ActionCost outside Attack, Move and Joker has no own reason and reports NONE.
             if (!_actionModule.HasAction(result.Tool.ActionCost))
             {
                 switch (result.Tool.ActionCost)
@@ -329,6 +328,7 @@ namespace GalsaNia.BW.Game.Core.Units.Modules
                     case ActionType.Attack: return new CanInteractResult(false, CannotInteractReason.NO_ATTACK_ACTION);
                     case ActionType.Move: return new CanInteractResult(false, CannotInteractReason.NO_MOVE_ACTION);
                     case ActionType.Joker: return new CanInteractResult(false, CannotInteractReason.NO_JOKER_ACTION);
+                    default: return new CanInteractResult(false, CannotInteractReason.NONE);
                 }
             }
             return result;
