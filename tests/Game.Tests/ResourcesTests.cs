@@ -65,7 +65,7 @@ cannon;10-20
             RunningGame.Move(app.Game.Units.GetUnit(1), new Hex(4, 3));
             RunningGame.EndTurn();
             app.Game.Variables.SetValue("found_crates", 3);
-            // Two factories to conquer, one of them taken before the save.
+            // Two factories must be taken; one is taken before the save.
             var conquer = new Core.Missions.ConquerUnit { Team = 1, UnitsToConquerZeroMeansAll = 2, UnitFilter = new Core.Units.Filter.UnitFilter { TemplateName = "factory" } };
             app.Game.Mission.AddMissionTarget(conquer);
             var factory = app.Game.Units.Spawn(app.Game.Units.GetFreeUnitId(), "factory", 2, new Hex(8, 2), SegmentDirection.North);

@@ -176,8 +176,8 @@ namespace GalsaNia.BW.Game.Tests
             var model = controller.GetComponentsInChildren<Renderer>().First();
             Assert.Equal(manager.GetUnitColor(1), model.material.GetColor("_UnitColor"));
             Assert.NotEqual(manager.GetUnitColor(1), manager.GetUnitColor(2));
-            var trail = controller.GetComponentInChildren<TrailComponent>();
             Assert.Equal(0.5f, manager.GetDustColorOfField(new Hex(6, 3)).a);
+            var trail = controller.GetComponentInChildren<TrailComponent>();
             int trailPoints = (Field(Field(trail, "_renderJob"), "Mesh") as Mesh)?.vertexCount ?? 0;
 
             RunningGame.Move(tank, new Hex(6, 3));
