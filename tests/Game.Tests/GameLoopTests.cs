@@ -145,10 +145,22 @@ namespace GalsaNia.BW.Game.Tests
             Click(new LayMineInputMode(layer, Game.Map), new Hex(9, 5));
             Assert.Equal("mine", Game.Map.Units[new Hex(9, 5)].Template.Name);
 
+            // The orbital support mode starts with no hex hovered.
+            App.Input.injectMouseOverHex(null);
             int before = Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap);
             Click(new Core.Missions.Abilities.OrbitalSupportInputMode(Game, 1), new Hex(7, 2));
             Assert.True(RunningGame.RunUntil(() => Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap) == before + 4, 2000));
             Assert.Contains(Game.Units.GetUnitsOnMap(), u => u.Template.Name == "lighttank" && u.Placement.Position.Distance(new Hex(7, 2)) <= 2);
+
+            // Only a tank in the corner can still move, one field: fewer legal hexes than the squad's four, so none drops.
+            foreach (var unit in Game.Units.GetUnitsOfTeam(1))
+                unit.Properties.Set("movementPoints", 0f);
+            var cornered = Game.Units.Spawn(Game.Units.GetFreeUnitId(), "tank", 1, new Hex(1, 1), SegmentDirection.North);
+            EngineLoop.RunFrames(1);
+            cornered.Properties.Set("movementPoints", 10f);
+            before = Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap);
+            Click(new Core.Missions.Abilities.OrbitalSupportInputMode(Game, 1), new Hex(2, 1));
+            Assert.False(RunningGame.RunUntil(() => Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap) != before, 500));
         }
 
         [Fact]
@@ -193,6 +205,9 @@ namespace GalsaNia.BW.Game.Tests
 </dialog></dialogs>", "dialogs"));
             bool stopped = false;
             Game.Dialogs.DialogStopped += (s, e) => stopped = true;
+            // Stopping before any dialog has started does nothing.
+            Game.Dialogs.StopDialog();
+            Assert.False(stopped);
             Game.Dialogs.StartDialog("briefing");
             var dialog = Game.Dialogs.CurrentDialog;
             Assert.Equal("hello", dialog.CurrentNode.Name);

@@ -156,6 +156,18 @@ cannon;10-20
             int result = 0;
             repository.GetObjectAsynchronous(a, v => result = v);
             Assert.True(SpinWaitFor(() => result == 600));
+
+            // A smaller budget set while a load runs on the pool waits for that load.
+            var loading = new System.Threading.ManualResetEventSlim();
+            var release = new System.Threading.ManualResetEventSlim();
+            repository.AddLoader(p => p == b, p => { loading.Set(); release.Wait(); return new byte[600]; });
+            repository.FileSizeThreshold = 700;
+            repository.GetObjectAsynchronous(b, v => result = v);
+            Assert.True(loading.Wait(5000));
+            var shrink = System.Threading.Tasks.Task.Run(() => repository.CacheSizeThreshold = 800);
+            Assert.False(shrink.Wait(200));
+            release.Set();
+            Assert.True(shrink.Wait(5000));
         }
 
         [Fact]

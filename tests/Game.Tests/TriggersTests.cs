@@ -103,6 +103,15 @@ namespace GalsaNia.BW.Game.Tests
             Assert.False(ended);
             Game.Variables.SetValue("kills", 2);
             Assert.True(ended);
+
+            // A sub-event removed from an all-triggered event takes its flag along, so the other one alone fires it.
+            var all = Game.EventLoaders.Load(Xml("<trigger type='allTriggered'><subEvents><event type='NamedEvent' event='a' /><event type='NamedEvent' event='b' /></subEvents><triggerFlags /></trigger>", "trigger"));
+            all.RegisterWithGame(Game);
+            bool fired = false;
+            all.Triggered += (s, e) => fired = true;
+            all.RemoveSubEvent(all.SubEvents.First());
+            Run(ActionFactory.FromXml(Xml("<a><action type='NamedEvent' event='b' /></a>", "a").GetChildNodes("action"), true), new EventContext());
+            Assert.True(fired);
         }
 
         [Fact]
@@ -212,14 +221,21 @@ namespace GalsaNia.BW.Game.Tests
             var squad = agent.GetSquad("yerla_main");
             squad.OperationAreaCenter = new Hex(6, 5);
             squad.Mission = Squad.SquadMission.DefendOperationArea;
+            squad.Properties["aggression"] = 0.5f;
 
+            // Written and read on a machine with comma decimals, as on one with dots.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             var state = Xml("<ai />", "ai");
             new AiLoader(Game.Ai).SaveMap(state);
             Assert.Equal("6", state.GetChildNode("player[@team='2']/squad/operation_area").GetAttribute("x"));
+            Assert.Equal("0.5", state.GetChildNode("player[@team='2']/squad/properties/aggression").Text);
 
             Game.Ai.Clear();
             new AiLoader(Game.Ai).LoadMap(state);
+            System.Globalization.CultureInfo.CurrentCulture = culture;
             var loaded = Game.Ai.GetPlayerAgent(2).GetSquad("yerla_main");
+            Assert.Equal(0.5f, loaded.Properties["aggression"]);
             Assert.Equal(new Hex(6, 5), loaded.OperationAreaCenter);
             Assert.Equal(Squad.SquadMission.DefendOperationArea, loaded.Mission);
             Assert.Equal(3, loaded.MemberCount);

@@ -105,6 +105,12 @@ namespace GalsaNia.BW.Game.Tests
             atlas.Pack();
             Assert.Equal(new Vector2(8, 2), atlas.GetSize(atlas.Find(wide)));
             Assert.NotEqual(atlas.GetRegion(atlas.Find(small)), atlas.GetRegion(atlas.Find(wide)));
+
+            // The quad that no longer fits under the vertex cap starts a new mesh, and its triangles index that mesh.
+            var quads = new ColorHexMeshSource();
+            for (int i = 0; i <= 65000 / 4; i++)
+                quads.PushQuad(new Hex(1, 1), Color.white, 1f);
+            Assert.Equal(new[] { 0, 1, 2, 0, 2, 3 }, quads[1].triangles);
         }
 
         [Fact]
@@ -178,6 +184,11 @@ namespace GalsaNia.BW.Game.Tests
             Assert.NotEqual(manager.GetUnitColor(1), manager.GetUnitColor(2));
             Assert.Equal(0.5f, manager.GetDustColorOfField(new Hex(6, 3)).a);
             var trail = controller.GetComponentInChildren<TrailComponent>();
+            // A unit made while only visuals are created has no controller; the units made after it still update.
+            manager.createVisualsOnly = true;
+            App.Game.Units.Spawn(App.Game.Units.GetFreeUnitId(), "scout", 2, new Hex(12, 1), SegmentDirection.North);
+            EngineLoop.RunFrames(1);
+            manager.createVisualsOnly = false;
             int trailPoints = (Field(Field(trail, "_renderJob"), "Mesh") as Mesh)?.vertexCount ?? 0;
 
             RunningGame.Move(tank, new Hex(6, 3));

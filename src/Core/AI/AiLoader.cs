@@ -1,3 +1,4 @@
+using System.Globalization;
 using GalsaNia.BW.Game.Core.Game;
 using GalsaNia.BW.Game.Core.Resources;
 using GalsaNia.BW.Game.Core.Utils;
@@ -83,9 +84,9 @@ namespace GalsaNia.BW.Game.Core.AI
                 squad.Properties.Clear();
 
                 // Any child element counts: its element name is the key, and its text is parsed
-                // with the current culture, matching float.ToString in SaveSquad.
+                // with the invariant culture, matching float.ToString in SaveSquad.
                 foreach( var property in propertiesNode.GetChildNodes("*") ) {
-                    squad.Properties.Add( property.Name, float.Parse(property.Text) );
+                    squad.Properties.Add( property.Name, float.Parse(property.Text, CultureInfo.InvariantCulture) );
                 }
             }
             
@@ -131,7 +132,7 @@ namespace GalsaNia.BW.Game.Core.AI
                 foreach( var property in squad.Properties ) {
                     // Keys become element names, so they must be valid node names.
                     var propertyNode = propertiesNode.CreateChildNode( property.Key );
-                    propertyNode.Text = property.Value.ToString();
+                    propertyNode.Text = property.Value.ToString(CultureInfo.InvariantCulture);
                 }
             }
 

@@ -54,10 +54,12 @@ namespace GalsaNia.BW.Game.Core.Dialogs
 
 		/// <summary>
 		/// CurrentDialog is not cleared, so the stop event still carries the dialog; starting that
-		/// same dialog again starts it anew.
+		/// same dialog again starts it anew. Before any dialog has started there is nothing to stop.
 		/// </summary>
 		public void StopDialog()
 		{
+			if (CurrentDialog == null)
+				return;
 			CurrentDialog.Stop();
 			dialogRunning = false;
 			FireDialogStopped();

@@ -58,7 +58,10 @@ namespace GalsaNia.BW.Game.Core.FileRepository
                 // rechecked.
                 if(value < original)
                 {
-                    CheckFileSizes();
+                    lock(this)
+                    {
+                        CheckFileSizes();
+                    }
                 }
             }
         }
@@ -79,7 +82,10 @@ namespace GalsaNia.BW.Game.Core.FileRepository
                 // immediately.
                 if (value < original)
                 {
-                    DoReplacement();
+                    lock(this)
+                    {
+                        DoReplacement();
+                    }
                 }
             }
         }

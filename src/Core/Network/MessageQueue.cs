@@ -72,6 +72,10 @@ namespace GalsaNia.BW.Game.Core.Network
                 }
                 catch (WebException error)
                 {
+                    // An error status still carries a response, which must be closed to free its
+                    // connection.
+                    if (error.Response != null)
+                        error.Response.Close();
                     context.ProcessIncomingError(msg, error.Message, error.Status);
                 }
                 catch (IOException error)

@@ -496,6 +496,8 @@ namespace GalsaNia.BW.Game.Unity.Components {
             foreach (Transform unitNode in transform) {
 
                 UnitController unitController = unitNode.GetComponent<UnitController>();
+                if (unitController == null)
+                    continue;
                 unitController.ControllerUpdate(IsVisible (unitController.GetUnit(), false));
             }
         }

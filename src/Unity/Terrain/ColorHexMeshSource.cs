@@ -37,10 +37,10 @@ namespace GalsaNia.BW.Game.Unity.Terrain
             // depends on this sign.
             float ez = -edgeLength * sizeScale;
 
-            // Read before pushing, so the indices are relative to this quad's first vertex.
-            int i0 = Vertices.Count;
-
             Reserve(4);
+            // Read after Reserve, which may flush and clear the buffers, and before pushing, so
+            // the indices are relative to this quad's first vertex.
+            int i0 = Vertices.Count;
             PushVertex(new Vector3(center.x - ex, center.y, center.z - ez), color);
             PushVertex(new Vector3(center.x + ex, center.y, center.z - ez), color);
             PushVertex(new Vector3(center.x + ex, center.y, center.z + ez), color);

@@ -43,7 +43,6 @@ namespace GalsaNia.BW.Game.Unity.Terrain
         /// </summary>
         public void PushLine(Vector3 start, Vector3 end, Color color, float linewidth)
         {
-            int start_idx = Vertices.Count;
             // A vertical line, or one with start equal to end, gives a zero cross product, and the
             // division makes the vertices NaN.
             Vector3 start2end = end - start,
@@ -52,6 +51,8 @@ namespace GalsaNia.BW.Game.Unity.Terrain
             left *= 0.5f * linewidth / left.magnitude;
 
             Reserve(4);
+            // Read after Reserve, which may flush and clear the buffers.
+            int start_idx = Vertices.Count;
             PushVertex(start - left, color);
             PushVertex(start + left, color);
             PushVertex(end + left, color);

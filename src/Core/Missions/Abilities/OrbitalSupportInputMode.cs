@@ -85,8 +85,8 @@ namespace GalsaNia.BW.Game.Core.Missions.Abilities
         }
 
         /// <summary>
-        /// Assumes every unit tagged "land" has a MovementModule and that a hex is hovered when the
-        /// mode starts, because _mouseOverHex.Value is read here.
+        /// Assumes every unit tagged "land" has a MovementModule. With no hex hovered when the mode
+        /// starts, the highlight's origin is the default hex.
         /// </summary>
         private void FindLegalHexPositions()
         {
@@ -98,7 +98,7 @@ namespace GalsaNia.BW.Game.Core.Missions.Abilities
                 _legalDropPositions.UnionWith(movement.FindReachableFields());
             }
             _legalDropPositionsHighlight.Clear(HighlightSet.Behavior.Instant);
-            _legalDropPositionsHighlight.Add(_legalDropPositions, HighlightType.DEPLOYMENT_ZONE, _mouseOverHex.Value);
+            _legalDropPositionsHighlight.Add(_legalDropPositions, HighlightType.DEPLOYMENT_ZONE, _mouseOverHex.GetValueOrDefault());
         }
 
         public override void Stop()
@@ -155,11 +155,16 @@ namespace GalsaNia.BW.Game.Core.Missions.Abilities
                 // Hexes already assigned to earlier members are excluded so that no two members
                 // share a hex.
                 var availablePositions = _legalDropPositions.Except(_dropPositions.Values);
-                // If no free hex is legal for this member, FirstOrDefault yields default(Hex) and
-                // that value is assigned as its position.
-                Hex position = availablePositions.OrderBy(field => field.Distance(spawnPoint)).
-                    FirstOrDefault(pos => movementModule.IsLegalHex(pos, false));
-                _dropPositions[squadMember] = position;
+                // If no free hex is legal for this member, the squad cannot drop here, so the
+                // positions are emptied and SpawnDropSquad skips the request.
+                Hex? position = availablePositions.OrderBy(field => field.Distance(spawnPoint)).
+                    Where(pos => movementModule.IsLegalHex(pos, false)).Cast<Hex?>().FirstOrDefault();
+                if (!position.HasValue)
+                {
+                    _dropPositions.Clear();
+                    return;
+                }
+                _dropPositions[squadMember] = position.Value;
             }
 
             foreach (Hex position in _dropPositions.Values)
@@ -186,8 +191,8 @@ namespace GalsaNia.BW.Game.Core.Missions.Abilities
 
         private void SpawnDropSquad()
         {
-            // The positions are empty when the hovered hex is not a legal drop point, so the
-            // request is skipped.
+            // The positions are empty when the hovered hex is not a legal drop point, or when a
+            // member has no free legal hex, so the request is skipped.
             if (_dropPositions.Count > 0)
             {
                 var supportUnits = new List<OrbitalSupportUnit>();

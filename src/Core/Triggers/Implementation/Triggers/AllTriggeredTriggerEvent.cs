@@ -47,6 +47,17 @@ namespace GalsaNia.BW.Game.Core.Triggers.Implementation.Triggers
             }
         }
 
+        public override void RemoveSubEvent(TriggerEvent @event)
+        {
+            // The sub-event's flag goes with it, so the remaining flags keep their sub-events.
+            int index = this.SubEventsInternal.IndexOf(@event);
+            if (index >= 0 && index < this._triggered.Count)
+            {
+                this._triggered.RemoveAt(index);
+            }
+            base.RemoveSubEvent(@event);
+        }
+
         protected override void OnSubEventTriggered(TriggerEvent e, IEventContext c)
         {
             if (this._allTriggered == true) return;
