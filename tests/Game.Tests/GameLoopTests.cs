@@ -147,9 +147,10 @@ namespace GalsaNia.BW.Game.Tests
 
             // The orbital support mode starts with no hex hovered.
             App.Input.injectMouseOverHex(null);
-            int before = Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap);
+            System.Func<int> onMap = () => Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap);
+            int before = onMap();
             Click(new Core.Missions.Abilities.OrbitalSupportInputMode(Game, 1), new Hex(7, 2));
-            Assert.True(RunningGame.RunUntil(() => Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap) == before + 4, 2000));
+            Assert.True(RunningGame.RunUntil(() => onMap() == before + 4, 2000));
             Assert.Contains(Game.Units.GetUnitsOnMap(), u => u.Template.Name == "lighttank" && u.Placement.Position.Distance(new Hex(7, 2)) <= 2);
 
             // Only a tank in the corner can still move, one field: fewer legal hexes than the squad's four, so none drops.
@@ -158,9 +159,9 @@ namespace GalsaNia.BW.Game.Tests
             var cornered = Game.Units.Spawn(Game.Units.GetFreeUnitId(), "tank", 1, new Hex(1, 1), SegmentDirection.North);
             EngineLoop.RunFrames(1);
             cornered.Properties.Set("movementPoints", 10f);
-            before = Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap);
+            before = onMap();
             Click(new Core.Missions.Abilities.OrbitalSupportInputMode(Game, 1), new Hex(2, 1));
-            Assert.False(RunningGame.RunUntil(() => Game.Units.GetUnitsOfTeam(1).Count(u => u.Placement.IsOnMap) != before, 500));
+            Assert.False(RunningGame.RunUntil(() => onMap() != before, 500));
         }
 
         [Fact]

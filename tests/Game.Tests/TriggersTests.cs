@@ -228,12 +228,12 @@ namespace GalsaNia.BW.Game.Tests
             System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             var state = Xml("<ai />", "ai");
             new AiLoader(Game.Ai).SaveMap(state);
-            Assert.Equal("6", state.GetChildNode("player[@team='2']/squad/operation_area").GetAttribute("x"));
-            Assert.Equal("0.5", state.GetChildNode("player[@team='2']/squad/properties/aggression").Text);
-
             Game.Ai.Clear();
             new AiLoader(Game.Ai).LoadMap(state);
             System.Globalization.CultureInfo.CurrentCulture = culture;
+            Assert.Equal("6", state.GetChildNode("player[@team='2']/squad/operation_area").GetAttribute("x"));
+            Assert.Equal("0.5", state.GetChildNode("player[@team='2']/squad/properties/aggression").Text);
+
             var loaded = Game.Ai.GetPlayerAgent(2).GetSquad("yerla_main");
             Assert.Equal(0.5f, loaded.Properties["aggression"]);
             Assert.Equal(new Hex(6, 5), loaded.OperationAreaCenter);

@@ -183,12 +183,12 @@ namespace GalsaNia.BW.Game.Tests
             Assert.Equal(manager.GetUnitColor(1), model.material.GetColor("_UnitColor"));
             Assert.NotEqual(manager.GetUnitColor(1), manager.GetUnitColor(2));
             Assert.Equal(0.5f, manager.GetDustColorOfField(new Hex(6, 3)).a);
-            var trail = controller.GetComponentInChildren<TrailComponent>();
             // A unit made while only visuals are created has no controller; the units made after it still update.
             manager.createVisualsOnly = true;
             App.Game.Units.Spawn(App.Game.Units.GetFreeUnitId(), "scout", 2, new Hex(12, 1), SegmentDirection.North);
             EngineLoop.RunFrames(1);
             manager.createVisualsOnly = false;
+            var trail = controller.GetComponentInChildren<TrailComponent>();
             int trailPoints = (Field(Field(trail, "_renderJob"), "Mesh") as Mesh)?.vertexCount ?? 0;
 
             RunningGame.Move(tank, new Hex(6, 3));
